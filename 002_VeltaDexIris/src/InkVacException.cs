@@ -1,0 +1,31 @@
+using System;
+
+namespace VeltaDex.Iris
+{
+	/// <summary>
+	/// This custom exception is handled by the Iris code and might indicate a serious problem.
+	/// </summary>
+	public class InkVacException : ApplicationException
+	{
+		/// <summary>
+		/// Default constructor that does not provide a message.
+		/// </summary>
+		public InkVacException()
+		{}
+
+		/// <summary>
+		/// Constructor the provides an error or informational message.
+		/// </summary>
+		/// <param name="message">A text message that is displayed via a MessageBox.</param>
+		public InkVacException(string message): base(message)
+		{}
+
+		/// <summary>
+		/// Constructor that allows the message and inner exception to be set.
+		/// </summary>
+		/// <param name="message">A text message that is displayed via a MessageBox.</param>
+		/// <param name="innerException">An exception that is attached to this exception.</param>
+		public InkVacException(string message, Exception innerException): base(message, innerException)
+		{}
+	}
+}
