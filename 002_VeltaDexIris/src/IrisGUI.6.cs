@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Runtime.CompilerServices;
-using DMC_1000;
 using VeltaDex;
 using VeltaDex.GUIControls;
 using VeltaDex.Image;

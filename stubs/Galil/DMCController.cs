@@ -130,7 +130,7 @@ namespace Galil
                 {
                     generation = threadGenerations[0];
                 }
-                RunThread(0, auto, generation);
+                RunThread(0, auto + 1, generation, false);
             }
         }
 
@@ -236,6 +236,10 @@ namespace Galil
             }
         }
 
+        /// <summary>
+        /// Starts a thread at a label. Its lines up to the first wait (AM, MF, MR) run before XQ
+        /// returns, as fast as a real controller's would; the rest runs in the background.
+        /// </summary>
         void StartThread(int n, int line)
         {
             int generation;
@@ -243,24 +247,45 @@ namespace Galil
             {
                 threadGenerations[n]++;
                 generation = threadGenerations[n];
-                Thread thread = new Thread(() => RunThread(n, line, generation));
+                threads[n] = null;
+            }
+            int next = RunThread(n, line + 1, generation, true);
+            if (next < 0)
+            {
+                return;
+            }
+            lock (sync)
+            {
+                if (threadGenerations[n] != generation)
+                {
+                    return;
+                }
+                Thread thread = new Thread(() => RunThread(n, next, generation, false));
                 thread.IsBackground = true;
                 threads[n] = thread;
                 thread.Start();
             }
         }
 
-        /// <summary>Runs program lines from a label until EN, an error or a halt.</summary>
-        void RunThread(int n, int line, int generation)
+        /// <summary>
+        /// Runs program lines from index first until EN, an error or a halt (gives -1), or, with
+        /// stopAtWait, up to the first AM, MF or MR (gives its line index).
+        /// </summary>
+        int RunThread(int n, int first, int generation, bool stopAtWait)
         {
             string[] lines = ProgramLines;
-            for (int i = line + 1; i < lines.Length; i++)
+            for (int i = first; i < lines.Length; i++)
             {
                 if (lines[i].StartsWith("#") || lines[i].StartsWith("'"))
                 {
                     continue;
                 }
-                foreach (string part in lines[i].Split(';'))
+                string[] parts = lines[i].Split(';');
+                if (stopAtWait && parts.Any(p => IsWait(p.Trim())))
+                {
+                    return i;
+                }
+                foreach (string part in parts)
                 {
                     string command = part.Trim();
                     if (command.Length == 0)
@@ -269,16 +294,22 @@ namespace Galil
                     }
                     if (command == "EN" || ThreadHalted(n, generation))
                     {
-                        return;
+                        return -1;
                     }
                     string error;
                     Execute(command, n, out error);
                     if (error != null || WaitInThread(command, n, generation))
                     {
-                        return;
+                        return -1;
                     }
                 }
             }
+            return -1;
+        }
+
+        static bool IsWait(string command)
+        {
+            return command.StartsWith("AM") || command.StartsWith("MF") || command.StartsWith("MR");
         }
 
         /// <summary>AM, MF and MR make a thread wait; true if the thread was halted meanwhile.</summary>

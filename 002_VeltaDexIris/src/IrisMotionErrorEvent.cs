@@ -1,0 +1,21 @@
+using System;
+
+namespace VeltaDex.Iris
+{
+    /// <summary>
+    /// Carries the text of a motion error that IrisDMCMotion met off the caller's thread (for
+    /// example while watching a carriage home finish).
+    /// </summary>
+    public class IrisMotionErrorEvent : EventArgs
+    {
+        public IrisMotionErrorEvent(string message)
+        {
+            Message = message;
+        }
+
+        /// <summary>
+        /// What went wrong.
+        /// </summary>
+        public string Message { get; private set; }
+    }
+}
