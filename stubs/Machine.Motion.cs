@@ -207,16 +207,22 @@ namespace VeltaDex.Hosts
             return null;
         }
 
-        /// <summary>Advances every move to now and copies the carriage's linear encoder out.</summary>
+        /// <summary>Advances every move to now and copies the moving carriage's linear encoder out.</summary>
         public static void UpdateMotion()
         {
             lock (MotionLock)
             {
                 double now = MotionClock;
+                bool carriageMoving = CarriageAxis.Moving;
                 CarriageAxis.Update(now);
                 GantryXAxis.Update(now);
                 GantryYAxis.Update(now);
-                CarriageLinearEncoderCounts = (int)CarriageAxis.LinearCounts;
+                // Written only while the carriage moves (and when DP/DE or a reset redefine it), so
+                // a count set by a test through the field stays until the carriage next moves.
+                if (carriageMoving)
+                {
+                    CarriageLinearEncoderCounts = (int)CarriageAxis.LinearCounts;
+                }
             }
         }
 

@@ -575,7 +575,10 @@ namespace Galil
                         break;
                 }
             }
-            Machine.CarriageLinearEncoderCounts = (int)Machine.CarriageAxis.LinearCounts;
+            if (name == "DE")
+            {
+                Machine.CarriageLinearEncoderCounts = (int)Machine.CarriageAxis.LinearCounts;
+            }
             return "";
         }
 
