@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using VeltaDex.USB;
+using TemperatureResistanceLookup = DoubleBoardLib.TemperatureResistanceLookup;
 
 namespace VeltaDex.Iris
 {

@@ -7,7 +7,7 @@ using VeltaDex.Log;
 
 namespace VeltaDex.Iris.Head
 {
-    public class IrisZenlaVoPrinthead : BaseZenlaVoCE2Printhead
+    public class IrisZenlaVoPrinthead : BaseZenlaVoCE2HalfPrinthead
     {
         private const int totalNozzleCount = 324;
         private const int activeNozzleCount = 318;
