@@ -65,7 +65,8 @@ namespace VeltaDex.Iris
         public PIDSettingsElement Heater3;
 
         /// <summary>
-        /// Heater3 is loaded and cloned here, but the ink module never sends it to the board.
+        /// Heater3 is loaded and cloned here. IrisInkModule never sends it to the board;
+        /// T1000HeaterControl sends it as water heater 1.
         /// </summary>
         public HeaterSettings Clone()
         {
