@@ -15,7 +15,14 @@ namespace VeltaDex.GUIControls
 		{
 			Inches = 0,
 			Centimeters = 1,
-			Millimeters = 2
+			Millimeters = 2,
+			// Other names for the same units: English and the inch forms are inches, Metric and
+			// mmUnits are millimetres.
+			English = Inches,
+			inches = Inches,
+			InchesFrac16 = Inches,
+			Metric = Millimeters,
+			mmUnits = Millimeters
 		}
 
 		protected ConversionUnits units;

@@ -16,7 +16,7 @@ namespace VeltaDex.Global
             }
         }
 
-        public static void Fire(EventHandler handler, object sender)
+        public static void Fire(this EventHandler handler, object sender)
         {
             if(handler != null)
             {

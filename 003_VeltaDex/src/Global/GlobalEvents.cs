@@ -31,6 +31,14 @@ namespace VeltaDex.Global
             this.displayInStatusWindow = statusDisplay;
         }
 
+        /// <summary>
+        /// An entry with event ID 0 and category 0 that is not shown in the status window.
+        /// </summary>
+        public LogEventArgs(string eventSource, string eventMessage, EventLogEntryType eventEntryType)
+            : this(eventSource, eventMessage, eventEntryType, 0, 0, false)
+        {
+        }
+
         public bool DisplayInStatusWindow
         {
             get

@@ -26,6 +26,7 @@ namespace VeltaDex.Global
         protected double imageVerticalDPI;
         protected string name;
         protected bool editable;
+        protected bool whiteOnly;
         /// <summary>
         /// Starts empty while DefaultValue says "None", so an unset mode is still written out; a
         /// stored "None" is omitted on save and reads back as "".
@@ -119,6 +120,16 @@ namespace VeltaDex.Global
         {
             get { return editable; }
             set { editable = value; }
+        }
+        /// <summary>
+        /// True for a mode that prints white ink only; left out of the XML when false.
+        /// </summary>
+        [DefaultValue(false)]
+        [XmlElement("WhiteOnly", typeof(bool))]
+        public bool WhiteOnly
+        {
+            get { return whiteOnly; }
+            set { whiteOnly = value; }
         }
     }
 }

@@ -62,6 +62,14 @@ namespace VeltaDex.Image
         {
         }
 
+        /// <summary>
+        /// A print of one source image (with its copies).
+        /// </summary>
+        public StitchingImageLineSource(StitchingInfo sourceInfo, double hDPI, int bpp)
+            : this(new StitchingInfo[] { sourceInfo }, hDPI, bpp)
+        {
+        }
+
         public List<StitchingInfo> stitchInfos = new List<StitchingInfo>();
         public List<SingleSourceInfo> sourceInfos = new List<SingleSourceInfo>();
 

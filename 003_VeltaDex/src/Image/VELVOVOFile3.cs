@@ -51,9 +51,9 @@ namespace VeltaDex.Image
             : base(path, mode, access)
         {
             previewBlockSize *= 0; // 0 pixel preview
+            startOffset = fileStartOffset;
             previewOffset = startOffset + 8192 * 3;
             headerSize = 1024 * 24;
-            startOffset = fileStartOffset;
 
         }// constructors
 

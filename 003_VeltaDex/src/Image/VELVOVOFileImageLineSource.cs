@@ -200,7 +200,7 @@ namespace VeltaDex.Image
             }
             else
             {
-              if ((lineIndex > sourceFile.VerticalDots) || (lineIndex < 0))
+              if ((lineIndex >= sourceFile.VerticalDots) || (lineIndex < 0))
               {
                   return false;
               }// if

@@ -377,7 +377,7 @@ namespace VeltaDex.Image {
                 sif.TestPrint = this.testPrint;
                 layers.Add(sif);
                 // set the next location
-                firstImage = firstImage + sif.ImageSizeBytes;
+                firstImage = firstImage + (long)sif.ImageSizeBytes;
                 readFile.Seek(firstImage, SeekOrigin.Begin);
             }
             readFile.Close();

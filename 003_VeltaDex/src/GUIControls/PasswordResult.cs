@@ -1,0 +1,12 @@
+namespace VeltaDex.GUIControls
+{
+    /// <summary>
+    /// Outcome of the password dialog.
+    /// </summary>
+    public enum PasswordResult
+    {
+        Canceled,
+        Success,
+        Failure
+    }
+}
