@@ -396,7 +396,7 @@ namespace VeltaDex.Image
                 // Resize the file with zeros if necessary
                 while (velvovoStream.Position < previewBlockSize + previewOffset)
                 {
-                    fileOut.Write(0);
+                    fileOut.Write((byte)0);
                 }
 
                 fileOut.Write(lineBuff);
