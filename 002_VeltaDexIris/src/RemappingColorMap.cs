@@ -13,7 +13,7 @@ namespace VeltaDex.Iris
 
         public bool Contains(RemappingColorMap compare)
         {
-            if (compare == null) { return false; }
+            if ((object)compare == null) { return false; }
 
             // An empty compare list skips the loop and counts as contained.
             for (int i = 0; i < compare.ColorBlocks.Count; i++)
