@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Collections;
 
-using VeltaDex.Printing;
 using VeltaDex.Global;
 
 namespace VeltaDex.Image
