@@ -83,10 +83,11 @@ namespace VeltaDex.Iris {
 
         /// <summary>
         /// Places the image's top left corner at left/top from the print origin, so
-        /// SetPrintOrigins must be called first. With metric set, left and top are millimetres.
+        /// SetPrintOrigins must be called first. Unless inches is set, left and top are millimetres
+        /// (the GUI reads its boxes in metric units).
         /// </summary>
-        public void SetPositions(IrisVELVOVOFile3 layer, double left, double top, bool metric) {
-            if (metric) {
+        public void SetPositions(IrisVELVOVOFile3 layer, double left, double top, bool inches) {
+            if (!inches) {
                 left = MathUtils.MillimetersToInches(left);
                 top = MathUtils.MillimetersToInches(top);
             }
@@ -95,10 +96,10 @@ namespace VeltaDex.Iris {
         }
 
         /// <summary>
-        /// The gaps between copies; with metric set, the gaps are millimetres.
+        /// The gaps between copies; unless inches is set, the gaps are millimetres.
         /// </summary>
-        public void SetCopyGaps(double horizontalGap, double verticalGap, bool metric) {
-            if (metric) {
+        public void SetCopyGaps(double horizontalGap, double verticalGap, bool inches) {
+            if (!inches) {
                 horizontalGap = MathUtils.MillimetersToInches(horizontalGap);
                 verticalGap = MathUtils.MillimetersToInches(verticalGap);
             }
