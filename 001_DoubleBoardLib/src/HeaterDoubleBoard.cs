@@ -48,13 +48,19 @@ namespace DoubleBoardLib
         }
 
         /// <summary>
-        /// Invalid is returned only for bit positions 16 and above.
+        /// Invalid is returned only for bit positions 16 and above. Wet is ink at the float
+        /// (UNCOVERED, Ok); Dry is ink low (COVERED, Low, LOW), as the tank logic reads them.
         /// </summary>
         public enum FloatStatus
         {
             Invalid = 0x00,
             Wet = 0x01,
             Dry = 0x02,
+            UNCOVERED = Wet,
+            Ok = Wet,
+            COVERED = Dry,
+            Low = Dry,
+            LOW = Dry,
         }
 
         /// <summary>
