@@ -1,0 +1,160 @@
+// Stand-in for the heater board's firmware (DoubleBoardLib.HeaterDoubleBoard's far end), serial
+// "irisheater_0001". It keeps the heater and supply configurations, enables and outputs, moves
+// each thermistor's temperature toward its heater's target while that heater is enabled (toward
+// ambient otherwise) and reports the ink floats (InkLowStatus bit n set = float n dry; all wet at
+// power-on). Thermistors: 10 kOhm B 3435 NTC under 4700 Ohm, 10-bit ADC.
+using System;
+using System.Diagnostics;
+
+namespace VeltaDex.Hosts
+{
+    public class HeaterBoard : XpressBoard
+    {
+        public const double AmbientDegrees = 25.0;
+        /// <summary>Time constant of a heated channel, in seconds.</summary>
+        public double TimeConstantSeconds = 30.0;
+
+        /// <summary>Raw HeaterConfig payload as last set (38 bytes: cutoff, 4 PID settings).</summary>
+        private readonly byte[] heaterConfig = new byte[38];
+        /// <summary>Raw SupplyConfig payload as last set (22 bytes).</summary>
+        private readonly byte[] supplyConfig = new byte[22];
+        private byte filterCount = 4;
+
+        /// <summary>Heater enables: ink 0, ink 1, water 0, water 1.</summary>
+        public readonly bool[] HeaterEnabled = new bool[4];
+        public bool PumpOn;
+        public bool FanOn;
+
+        /// <summary>Temperature of each of the 8 thermistors; channels 2n and 2n+1 follow heater n.</summary>
+        public readonly double[] Temperatures = new double[8];
+        /// <summary>Float bits as reported in InkLowStatus (bit set = dry, ink low).</summary>
+        public ushort FloatBits;
+        /// <summary>Head temperatures (counts) that came with the last data request.</summary>
+        public readonly short[] HeadTempCounts = new short[2];
+
+        private readonly Stopwatch clock = Stopwatch.StartNew();
+        private double lastSeconds;
+
+        public HeaterBoard()
+            : base("irisheater_0001", "Iris heater board")
+        {
+            for (int i = 0; i < Temperatures.Length; i++)
+                Temperatures[i] = AmbientDegrees;
+        }
+
+        public static short DegreesToCounts(double degrees)
+        {
+            double r = 10000.0 * Math.Exp(3435.0 * (1.0 / (degrees + 273.15) - 1.0 / 298.15));
+            return (short)Math.Round(1024.0 * r / (r + 4700.0));
+        }
+
+        public static double CountsToDegrees(int counts)
+        {
+            double c = Math.Min(Math.Max(counts, 1), 1023);
+            double r = 4700.0 * c / (1024.0 - c);
+            return 1.0 / (Math.Log(r / 10000.0) / 3435.0 + 1.0 / 298.15) - 273.15;
+        }
+
+        /// <summary>Target of heater n (0..3) in counts, from the stored configuration.</summary>
+        public short TargetCounts(int heater)
+        {
+            return GetInt16(heaterConfig, 2 + 9 * heater + 2);
+        }
+
+        private bool Heating(int heater)
+        {
+            return HeaterEnabled[heater] && TargetCounts(heater) > 0;
+        }
+
+        /// <summary>Moves every channel toward its target for the time since the last call.</summary>
+        private void Advance()
+        {
+            double now = clock.Elapsed.TotalSeconds;
+            double k = 1.0 - Math.Exp(-(now - lastSeconds) / TimeConstantSeconds);
+            lastSeconds = now;
+            for (int i = 0; i < Temperatures.Length; i++)
+            {
+                int heater = i / 2;
+                double goal = Heating(heater) ? CountsToDegrees(TargetCounts(heater)) : AmbientDegrees;
+                Temperatures[i] += (goal - Temperatures[i]) * k;
+            }
+        }
+
+        public override byte[] Answer(byte[] frame)
+        {
+            byte[] reply = Reply(frame[0]);
+            switch (frame[0])
+            {
+                case 0x02: // SetFilterCount
+                    filterCount = frame[2];
+                    reply[2] = filterCount;
+                    return reply;
+                case 0x03: // SetHeaterConfig
+                    Advance();
+                    Array.Copy(frame, 2, heaterConfig, 0, heaterConfig.Length);
+                    Array.Copy(heaterConfig, 0, reply, 2, heaterConfig.Length);
+                    return reply;
+                case 0x04: // SetSupplyConfig
+                    Array.Copy(frame, 2, supplyConfig, 0, supplyConfig.Length);
+                    Array.Copy(supplyConfig, 0, reply, 2, supplyConfig.Length);
+                    return reply;
+                case 0x05: // GetFilterCount
+                    reply[2] = filterCount;
+                    return reply;
+                case 0x06: // GetHeaterConfig
+                    Array.Copy(heaterConfig, 0, reply, 2, heaterConfig.Length);
+                    return reply;
+                case 0x07: // GetSupplyConfig
+                    Array.Copy(supplyConfig, 0, reply, 2, supplyConfig.Length);
+                    return reply;
+                case 0x08: // GetData: request carries the head temperatures
+                    HeadTempCounts[0] = GetInt16(frame, 2);
+                    HeadTempCounts[1] = GetInt16(frame, 4);
+                    Advance();
+                    for (int i = 0; i < 8; i++)
+                        PutInt16(reply, 2 + 2 * i, DegreesToCounts(Temperatures[i]));
+                    PutInt16(reply, 18, 677); // 24 V through 11:1 into the 3.3 V, 10-bit ADC
+                    for (int h = 0; h < 6; h++)
+                    {
+                        double duty = 0;
+                        if (h < 4 && Heating(h))
+                            duty = Math.Min(Math.Max((CountsToDegrees(TargetCounts(h)) - Temperatures[2 * h]) * 25.0, 0.0), 255.0);
+                        reply[20 + h] = (byte)duty;
+                    }
+                    reply[26] = (byte)(PumpOn ? 1 : 0);
+                    reply[27] = (byte)(FanOn ? 1 : 0);
+                    reply[28] = 0;
+                    PutInt16(reply, 29, TargetCounts(2));
+                    PutInt16(reply, 31, TargetCounts(3));
+                    PutInt16(reply, 33, FloatBits);
+                    return reply;
+                case 0x09: // SetOutput
+                    {
+                        Advance();
+                        bool on = frame[3] != 0;
+                        int index = frame[2];
+                        if (index < 4)
+                            HeaterEnabled[index] = on;
+                        else if (index == 4)
+                            PumpOn = on;
+                        else if (index == 5)
+                            FanOn = on;
+                        else
+                            return null;
+                        reply[2] = frame[2];
+                        reply[3] = frame[3];
+                        return reply;
+                    }
+                case 0x0A: // SetEnables
+                    Advance();
+                    for (int i = 0; i < 4; i++)
+                    {
+                        HeaterEnabled[i] = frame[2 + i] != 0;
+                        reply[2 + i] = frame[2 + i];
+                    }
+                    return reply;
+            }
+            return null;
+        }
+    }
+}
