@@ -32,6 +32,7 @@ namespace VeltaDex.Hosts
                     XpressBoards.Add((XpressBoard)Activator.CreateInstance(type));
                 }
             }
+            ResetCypressBoards();
             CarriageLinearEncoderCounts = 0;
         }
 

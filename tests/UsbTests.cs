@@ -88,5 +88,35 @@ namespace VeltaDex.Tests
                 vacuum.Dispose();
             }
         }
+
+        [Fact]
+        public void FpgaRegistersWriteThenReadThroughUsbFpgaCore()
+        {
+            Machine.Reset();
+            string bitstream = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllBytes(bitstream, new byte[3000]);
+            UsbFpgaCore core = new UsbFpgaCore();
+            try
+            {
+                Assert.True(core.Init(0xFAB, 0x321D));
+                Assert.Equal("IrisCarriage0001", core.GetEepromID());
+                core.LoadFPGAImage(bitstream);
+
+                Assert.True(core.LoadFpgaRegister(24, 0x45));
+                Assert.Equal(0x45, core.ReadFpgaRegister(24));
+
+                // Position counter: set through the staging register, then follows the encoder.
+                core.LoadFpgaRegister32(4, 1000);
+                core.LoadFpgaRegister(128, 0);
+                Machine.CarriageLinearEncoderCounts += 250;
+                core.LoadFpgaRegister(8, 2);
+                Assert.Equal(1250, core.ReadFpgaRegister32(8));
+            }
+            finally
+            {
+                core.Dispose();
+                System.IO.File.Delete(bitstream);
+            }
+        }
     }
 }

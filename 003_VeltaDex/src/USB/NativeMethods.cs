@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.InteropServices;
 using VeltaDex.Hosts;
 
 namespace VeltaDex.USB
@@ -92,6 +93,145 @@ namespace VeltaDex.USB
         public static int SetupDiDestroyDeviceInfoList(void* deviceInfoSet)
         {
             return SetupApi.SetupDiDestroyDeviceInfoList(deviceInfoSet);
+        }
+        #endregion
+
+        #region CyAPI
+        /// <summary>The CyUSB driver's interface GUID, the one the device object opens by.</summary>
+        public static readonly Guid DefaultGuid = CyAPI.CYUSBDRV_GUID;
+
+        /// <summary>
+        /// C++ operator new: a zeroed block of unmanaged memory; null when it cannot be had.
+        /// </summary>
+        public static void* @new(uint size)
+        {
+            IntPtr block;
+            try
+            {
+                block = Marshal.AllocHGlobal((int)size);
+            }
+            catch (OutOfMemoryException)
+            {
+                return null;
+            }
+            byte* p = (byte*)block;
+            for (uint i = 0; i < size; i++)
+            {
+                p[i] = 0;
+            }
+            return p;
+        }
+
+        /// <summary>C++ operator delete for a block from @new.</summary>
+        public static void delete(void* p)
+        {
+            if (p != null)
+            {
+                Marshal.FreeHGlobal((IntPtr)p);
+            }
+        }
+
+        public static CCyUSBDevice* CCyUSBDevice_Construct(CCyUSBDevice* dev, int hnd, Guid guid, int open)
+        {
+            return CyAPI.CCyUSBDevice_Construct(dev, hnd, guid, open);
+        }
+
+        public static void CCyUSBDevice_Destruct(CCyUSBDevice* dev)
+        {
+            CyAPI.CCyUSBDevice_Destruct(dev);
+        }
+
+        public static bool CCyUSBDevice_Open(CCyUSBDevice* dev, byte index)
+        {
+            return CyAPI.CCyUSBDevice_Open(dev, index);
+        }
+
+        public static void CCyUSBDevice_Close(CCyUSBDevice* dev)
+        {
+            CyAPI.CCyUSBDevice_Close(dev);
+        }
+
+        public static byte CCyUSBDevice_DeviceCount(CCyUSBDevice* dev)
+        {
+            return CyAPI.CCyUSBDevice_DeviceCount(dev);
+        }
+
+        public static bool CCyUSBDevice_Reset(CCyUSBDevice* dev)
+        {
+            return CyAPI.CCyUSBDevice_Reset(dev);
+        }
+
+        public static byte CCyUSBDevice_PowerState(CCyUSBDevice* dev)
+        {
+            return CyAPI.CCyUSBDevice_PowerState(dev);
+        }
+
+        public static CCyUSBEndPoint* CCyUSBDevice_EndPointOf(CCyUSBDevice* dev, byte address)
+        {
+            return CyAPI.CCyUSBDevice_EndPointOf(dev, address);
+        }
+
+        public static bool CCyUSBEndPoint_Reset(CCyUSBEndPoint* ep)
+        {
+            return CyAPI.CCyUSBEndPoint_Reset(ep);
+        }
+
+        public static bool CCyUSBEndPoint_Abort(CCyUSBEndPoint* ep)
+        {
+            return CyAPI.CCyUSBEndPoint_Abort(ep);
+        }
+
+        public static uint CCyUSBEndPoint_GetXferSize(CCyUSBEndPoint* ep)
+        {
+            return CyAPI.CCyUSBEndPoint_GetXferSize(ep);
+        }
+
+        public static void CCyUSBEndPoint_SetXferSize(CCyUSBEndPoint* ep, uint size)
+        {
+            CyAPI.CCyUSBEndPoint_SetXferSize(ep, size);
+        }
+
+        public static bool CCyUSBEndPoint_XferData(CCyUSBEndPoint* ep, byte* buffer, int* length, CCyIsoPktInfo* pktInfos)
+        {
+            return CyAPI.CCyUSBEndPoint_XferData(ep, buffer, length, pktInfos);
+        }
+
+        public static bool CCyControlEndPoint_Read(CCyControlEndPoint* ep, byte* buffer, int* length)
+        {
+            return CyAPI.CCyControlEndPoint_Read(ep, buffer, length);
+        }
+
+        public static bool CCyControlEndPoint_Write(CCyControlEndPoint* ep, byte* buffer, int* length)
+        {
+            return CyAPI.CCyControlEndPoint_Write(ep, buffer, length);
+        }
+
+        /// <summary>
+        /// CUSBCore::Init: opens, from the device after lastDeviceID on (from 0 when it is
+        /// negative), the first device with the given vendor and product id. False when none
+        /// matches; the last device tried is then left open.
+        /// </summary>
+        public static bool CUSBCore_Init(CUSBCore* core, uint vendorID, uint productID, int lastDeviceID)
+        {
+            int count = CCyUSBDevice_DeviceCount((CCyUSBDevice*)core);
+            if (count == 0)
+            {
+                return false;
+            }
+            int index = (lastDeviceID < 0) ? 0 : (lastDeviceID + 1);
+            if (index >= count)
+            {
+                return false;
+            }
+            while (!CCyUSBDevice_Open((CCyUSBDevice*)core, (byte)index) || core->VendorID != vendorID || core->ProductID != productID)
+            {
+                index++;
+                if (index >= count)
+                {
+                    return false;
+                }
+            }
+            return true;
         }
         #endregion
     }
