@@ -70,6 +70,27 @@ namespace VeltaDex.USB
         }
 
         /// <summary>
+        /// The serial of every USBXpress device on the bus, in the driver's order.
+        /// </summary>
+        public static List<string> GetDeviceSerials()
+        {
+            List<string> serials = new List<string>();
+            uint count = 0;
+            if (NativeMethods.SI_GetNumDevices(&count) == 0)
+            {
+                for (uint i = 0; i < count; i++)
+                {
+                    string serial = GetProductString(i, 0);
+                    if (serial != null)
+                    {
+                        serials.Add(serial);
+                    }
+                }
+            }
+            return serials;
+        }
+
+        /// <summary>
         /// One of the driver's strings for device number index (0 serial, 1 description); null on
         /// failure.
         /// </summary>
