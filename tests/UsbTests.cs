@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using DoubleBoardLib;
 using VeltaDex.Hosts;
 using VeltaDex.USB;
@@ -116,6 +117,33 @@ namespace VeltaDex.Tests
             {
                 core.Dispose();
                 System.IO.File.Delete(bitstream);
+            }
+        }
+
+        [Fact]
+        public void FirmwareUpdateWritesTheHexImageInBootloaderMode()
+        {
+            Machine.Reset();
+            string hex = System.IO.Path.GetTempFileName();
+            // Two data records (the second on page 1) and EOF.
+            System.IO.File.WriteAllLines(hex, new[] { ":0400000012AB34CD3E", ":02020000BEEF4F", ":00000001FF" });
+            try
+            {
+                MUSBExpressDevice.GetDevice("irisbulkink_").JumpToBootloader();
+                MUSBExpressDevice device = MUSBExpressDevice.GetDevice("irisbulkink_0001~");
+                int lastPercent = 0;
+                Assert.True(device.UpdateFirmware(hex, p => lastPercent = p, "0042"));
+                device.Reset();
+
+                BulkInkSensorBoard board = Machine.Board<BulkInkSensorBoard>();
+                Assert.Equal(new byte[] { 0x12, 0xAB, 0x34, 0xCD }, board.Flash.Take(4).ToArray());
+                Assert.Equal(new byte[] { 0xBE, 0xEF }, board.Flash.Skip(0x200).Take(2).ToArray());
+                Assert.Equal(100, lastPercent);
+                Assert.Equal("irisbulkink_0042", MUSBExpressDevice.GetDevice("irisbulkink_").GetDeviceID());
+            }
+            finally
+            {
+                System.IO.File.Delete(hex);
             }
         }
     }
