@@ -5,6 +5,9 @@
 set -e
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
+# Stand-in for user32/kernel32 entry points (stubs/native/hostshim.c), copied beside every output by stubs/VeltaDex.Hosts.csproj.
+mkdir -p stubs/bin
+gcc -shared -fPIC -O2 -Wall -o stubs/bin/libveltahostshim.so stubs/native/hostshim.c
 dotnet build tests/VeltaDex.Tests.csproj -c Debug -nologo -v q
 if [ "$1" = "test" ]; then
     runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
