@@ -8,17 +8,9 @@ using System.Threading;
 using System.IO;
 using VeltaDex.Motion;
 using VeltaDex.Global;
-using VeltaDex.Sequence;
-using VeltaDex.Waveform;
-using VeltaDex.Carriage;
 using VeltaDex.Tending;
-using VeltaDex.Vermont2;
-using VeltaDex.IOBoards;
 using VeltaDex.GUIControls;
 using VeltaDex.Print;
-using VeltaDex.PrintAlignment;
-using VeltaDex.PrintRemapping;
-using VeltaDex.PrintQuality;
 
 namespace VeltaDex.Iris
 {

@@ -104,7 +104,7 @@ namespace VeltaDex.Iris
 			}
 			catch (DMCCommException)
 			{
-				EventExtensions.Fire(eb, this);
+				EventExtensions.Fire(MotionControllerAbsentEvent, this);
 			}
 		}
 
@@ -128,7 +128,7 @@ namespace VeltaDex.Iris
 			// stays true.
 			if (configObject.InitVoltageCalibration())
 			{
-				EventExtensions.Fire(dw, this);
+				EventExtensions.Fire(VoltageCalibrationLoadFailureEvent, this);
 				return;
 			}
 
@@ -665,7 +665,7 @@ namespace VeltaDex.Iris
             // preview or quality list is shown without quality sets.
             if (configObject.InitQualitySets())
             {
-				EventExtensions.Fire(dv, this);
+				EventExtensions.Fire(QualityDefsLoadFailureEvent, this);
 				return false;
             }
 

@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using System.Timers;
 using System.Threading;
 
-using VeltaDex.Printing;
 using VeltaDex.Global;
 
 using DoubleBoardLib;
@@ -342,7 +341,7 @@ namespace VeltaDex.Iris
                 catch (Exception)
                 {
                     //error communicating with motion io board, signal error
-                    EventExtensions.Fire(motionIOErrorEvent, this);
+                    EventExtensions.Fire(MotionIOModuleAbsentEvent, this);
                     return;
                 }
 
@@ -362,7 +361,7 @@ namespace VeltaDex.Iris
                         catch (Exception)
                         {
                             //error communicating with motion io board, signal error
-                            EventExtensions.Fire(motionIOErrorEvent, this);
+                            EventExtensions.Fire(MotionIOModuleAbsentEvent, this);
                             return;
                         }
 
@@ -391,7 +390,7 @@ namespace VeltaDex.Iris
                 catch
                 {
                     //error communicating with motion io board, signal error
-                    EventExtensions.Fire(motionIOErrorEvent, this);
+                    EventExtensions.Fire(MotionIOModuleAbsentEvent, this);
                     return;
                 }
 
@@ -585,7 +584,7 @@ namespace VeltaDex.Iris
                     {
                         if (carriage != null && carriage.CarriageController != null)
                         {
-                            carriage.CarriageController.SetShutterModes(VeltaDex.Global.ShutterMode.AllDisabled, VeltaDex.Global.ShutterMode.AllDisabled, 0, 100);
+                            carriage.CarriageController.SetShutterModes(ShutterMode.AllDisabled, ShutterMode.AllDisabled, 0, 100);
                             carriage.CarriageController.FanControl(false, false);
                              
                         }
@@ -620,13 +619,13 @@ namespace VeltaDex.Iris
             // These Init and Save calls return true on failure.
             if (configObject.InitWaveformMaps())
             {
-                EventExtensions.Fire(configFileErrorEvent, this);
+                EventExtensions.Fire(WaveformMapsLoadFailureEvent, this);
                 return;
             }
 
             if (configObject.InitPrintAlignments())
             {
-                EventExtensions.Fire(printAlignmentsErrorEvent, this);
+                EventExtensions.Fire(PrintAlignmentsLoadFailureEvent, this);
                 return;
             }
 
@@ -783,7 +782,7 @@ namespace VeltaDex.Iris
                 configObject.PrintAlignments = headAlignForm.PrintAlignments;
                 if (configObject.SavePrintAlignments())
                 {
-                    EventExtensions.Fire(configFileErrorEvent, this);
+                    EventExtensions.Fire(PrintAlignmentsLoadFailureEvent, this);
                     return;
                 }
             }

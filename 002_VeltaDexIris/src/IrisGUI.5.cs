@@ -316,7 +316,7 @@ namespace VeltaDex.Iris
             }
             catch (DMCCommException)
             {
-                EventExtensions.Fire(this.eb, this);
+                EventExtensions.Fire(this.MotionControllerAbsentEvent, this);
             }
             catch (DMCMotionException exception)
             {
@@ -357,7 +357,7 @@ namespace VeltaDex.Iris
             }
             catch (DMCCommException)
             {
-                EventExtensions.Fire(this.eb, this);
+                EventExtensions.Fire(this.MotionControllerAbsentEvent, this);
             }
             catch (DMCMotionException)
             {
@@ -380,7 +380,7 @@ namespace VeltaDex.Iris
             }
             catch (DMCCommException)
             {
-                EventExtensions.Fire(this.eb, this);
+                EventExtensions.Fire(this.MotionControllerAbsentEvent, this);
 
                 return;
             }
@@ -416,7 +416,7 @@ namespace VeltaDex.Iris
             }
             catch (DMCCommException)
             {
-                EventExtensions.Fire(this.eb, this);
+                EventExtensions.Fire(this.MotionControllerAbsentEvent, this);
             }
             catch (DMCMotionException exception)
             {
@@ -468,7 +468,7 @@ namespace VeltaDex.Iris
             }
             catch (DMCCommException)
             {
-                EventExtensions.Fire(this.eb, this);
+                EventExtensions.Fire(this.MotionControllerAbsentEvent, this);
             }
             catch (DMCMotionException exception)
             {
@@ -495,7 +495,7 @@ namespace VeltaDex.Iris
             }
             catch (DMCCommException)
             {
-                EventExtensions.Fire(this.eb, this);
+                EventExtensions.Fire(this.MotionControllerAbsentEvent, this);
             }
             catch (DMCMotionException exception)
             {
@@ -558,7 +558,7 @@ namespace VeltaDex.Iris
                                                                      }
                                                                      catch (DMCCommException)
                                                                      {
-                                                                         EventExtensions.Fire(this.eb, this);
+                                                                         EventExtensions.Fire(this.MotionControllerAbsentEvent, this);
                                                                      }
                                                                      catch (DMCMotionException)
                                                                      {
@@ -576,7 +576,7 @@ namespace VeltaDex.Iris
             }
             catch (DMCCommException)
             {
-                EventExtensions.Fire(this.eb, this);
+                EventExtensions.Fire(this.MotionControllerAbsentEvent, this);
             }
             catch (DMCMotionException)
             {
@@ -630,7 +630,7 @@ namespace VeltaDex.Iris
                 }
                 catch (DMCCommException)
                 {
-                    EventExtensions.Fire(this.eb, this);
+                    EventExtensions.Fire(this.MotionControllerAbsentEvent, this);
                 }
                 catch (DMCMotionException)
                 {
@@ -684,7 +684,7 @@ namespace VeltaDex.Iris
             }
             catch (DMCCommException)
             {
-                EventExtensions.Fire(this.eb, this);
+                EventExtensions.Fire(this.MotionControllerAbsentEvent, this);
             }
         }
 
@@ -693,13 +693,13 @@ namespace VeltaDex.Iris
             this.FinishProfile();
 
             // FinishProfile runs before the profile is loaded. A null profile is reported through
-            // dx, and printControl keeps its previous profile.
+            // ProfileLoadFailureEvent, and printControl keeps its previous profile.
             this.gantryProfile = configObject.LoadGantryProfile(IrisGlobalConfigObject.ProfilePath);
 
             // Died while profiling...
             if (this.gantryProfile == null)
             {
-                EventExtensions.Fire(this.dx, this);
+                EventExtensions.Fire(this.ProfileLoadFailureEvent, this);
 
                 return;
             }
@@ -718,7 +718,7 @@ namespace VeltaDex.Iris
 
         private void gantryProfileDialog_MotionControllerCommError(object sender, EventArgs e)
         {
-            EventExtensions.Fire(this.eb, this);
+            EventExtensions.Fire(this.MotionControllerAbsentEvent, this);
         }
 
         private void getScrewPitchData_Button_Click(object sender, EventArgs e)
@@ -756,7 +756,7 @@ namespace VeltaDex.Iris
                     }
                     catch (DMCCommException)
                     {
-                        EventExtensions.Fire(this.eb, this);
+                        EventExtensions.Fire(this.MotionControllerAbsentEvent, this);
                     }
 
                     MessageBox.Show("The motion controller program was successfully installed.", "Update Galil Firmware");

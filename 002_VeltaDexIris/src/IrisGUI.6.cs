@@ -10,7 +10,6 @@ using VeltaDex.Image;
 using VeltaDex.Iris;
 using VeltaDex.Iris.Head;
 using VeltaDex.Motion;
-using WindowsApplication_Tempcontrol;
 using System.Windows.Forms;
 using System.Drawing;
 using VeltaDex.Global;
@@ -462,20 +461,20 @@ namespace VeltaDex.Iris
             // fires its own event and cancels the print before any hardware moves.
             if (configObject.InitWaveformMaps())
             {
-                EventExtensions.Fire(dr, this);
+                EventExtensions.Fire(WaveformMapsLoadFailureEvent, this);
                 return;
             }
 
             if (configObject.InitPrintAlignments())
             {
-                EventExtensions.Fire(ds, this);
+                EventExtensions.Fire(PrintAlignmentsLoadFailureEvent, this);
                 return;
             }
 
             carriage.maps = carriage.LoadSequences();
             if (carriage.maps == null)
             {
-                EventExtensions.Fire(dt, this);
+                EventExtensions.Fire(SequenceMappingsLoadFailureEvent, this);
                 return;
             }
 
@@ -488,19 +487,19 @@ namespace VeltaDex.Iris
             }
             catch (Exception)
             {
-                EventExtensions.Fire(du, this);
+                EventExtensions.Fire(PrintRemappingsLoadFailureEvent, this);
                 return;
             }
 
             if (loader == null)
             {
-                EventExtensions.Fire(du, this);
+                EventExtensions.Fire(PrintRemappingsLoadFailureEvent, this);
                 return;
             }
 
             if (loader.remappingEntriesCount == 0)
             {
-                EventExtensions.Fire(du, this);
+                EventExtensions.Fire(PrintRemappingsLoadFailureEvent, this);
                 return;
             }
 
@@ -514,7 +513,7 @@ namespace VeltaDex.Iris
         /// <summary>
         /// Every early exit clears printStarting and turns the start button back on. Exits that
         /// happen after the idle timers are stopped also restart them, except on a comm failure,
-        /// where the eb event is left to handle recovery.
+        /// where the MotionControllerAbsentEvent is left to handle recovery.
         /// </summary>
         private void StartPrint()
         {
@@ -561,7 +560,7 @@ namespace VeltaDex.Iris
             catch (DMCCommException)
             {
                 printStarting = false;
-                EventExtensions.Fire(eb, this);
+                EventExtensions.Fire(MotionControllerAbsentEvent, this);
                 return;
             }
             catch (DMCMotionException ex)
@@ -583,7 +582,7 @@ namespace VeltaDex.Iris
             catch (DMCCommException)
             {
                 printStarting = false;
-                EventExtensions.Fire(eb, this);
+                EventExtensions.Fire(MotionControllerAbsentEvent, this);
                 return;
             }
 
@@ -743,7 +742,7 @@ namespace VeltaDex.Iris
                 {
                     // A comm failure returns early, which skips resetting pauseRestJet, restoring
                     // test settings and turning the start button back on.
-                    EventExtensions.Fire(eb, this);
+                    EventExtensions.Fire(MotionControllerAbsentEvent, this);
                     return;
                 }
                 catch (DMCMotionException ex2)
@@ -770,7 +769,7 @@ namespace VeltaDex.Iris
                     }
                     catch (DMCCommException)
                     {
-                        EventExtensions.Fire(eb, this);
+                        EventExtensions.Fire(MotionControllerAbsentEvent, this);
                         return;
                     }
                     catch (DMCMotionException)
@@ -845,13 +844,13 @@ namespace VeltaDex.Iris
         {
             try
             {
-                // This read only checks that the IO link is responding; a throw fires ea and skips
+                // This read only checks that the IO link is responding; a throw fires MotionIOModuleAbsentEvent and skips
                 // the shutdown.
                 _ = motionIO.VacuumIsEnabled;
             }
             catch
             {
-                EventExtensions.Fire(ea, this);
+                EventExtensions.Fire(MotionIOModuleAbsentEvent, this);
                 return;
             }
 
@@ -862,7 +861,7 @@ namespace VeltaDex.Iris
                 // change settle before control is handed back to the footswitch.
                 if (motionIO.TableVacuumEnable(false, false) == null)
                 {
-                    EventExtensions.Fire(ea, this);
+                    EventExtensions.Fire(MotionIOModuleAbsentEvent, this);
                 }
 				else
 				{
@@ -870,7 +869,7 @@ namespace VeltaDex.Iris
 
 					if (motionIO.VacuumFootswitchEnable(true) == null)
 					{
-						EventExtensions.Fire(ea, this);
+						EventExtensions.Fire(MotionIOModuleAbsentEvent, this);
 					}
 				}
 			}

@@ -6,13 +6,7 @@ using System.Reflection;
 using VeltaDex.Global;
 using VeltaDex.Ink;
 using VeltaDex.GUIControls;
-using VeltaDex.GUIControls.PublicDialogs;
-using VeltaDex.GUIControls.InkManagement;
-using VeltaDex.Iris.Carriage;
 using VeltaDex.Iris.Head;
-using VeltaDex.Registry;
-using VeltaDex.Mech;
-using VeltaDex.BConsumables;
 
 namespace VeltaDex.Iris
 {
@@ -226,7 +220,7 @@ namespace VeltaDex.Iris
 				}
 				catch
 				{
-					onControllerExitEvent.Fire(this);
+					MotionControllerAbsentEvent.Fire(this);
 					return;
 				}
 				if (!pauseRestJet)
@@ -263,20 +257,20 @@ namespace VeltaDex.Iris
 			//Init print settings.
 			if (configObject.InitWaveformMaps())
 			{
-				onPrintingErrorEvent.Fire(this);
+				WaveformMapsLoadFailureEvent.Fire(this);
 				return;
 			}
 
 			if (configObject.InitPrintAlignments())
 			{
-				onPrintAlignmentErrorEvent.Fire(this);
+				PrintAlignmentsLoadFailureEvent.Fire(this);
 				return;
 			}
 
 			carriage.maps = carriage.LoadSequences();
 			if (carriage.maps == null)
 			{
-				onSequenceErrorEvent.Fire(this);
+				SequenceMappingsLoadFailureEvent.Fire(this);
 				return;
 			}
 
@@ -711,7 +705,7 @@ namespace VeltaDex.Iris
 			}
 			catch
 			{
-				onControllerExitEvent.Fire(this);
+				MotionControllerAbsentEvent.Fire(this);
 				return;
 			}
 			if (homed)
@@ -736,7 +730,7 @@ namespace VeltaDex.Iris
 			}
 			catch
 			{
-				onControllerExitEvent.Fire(this);
+				MotionControllerAbsentEvent.Fire(this);
 				return;
 			}
 			if (homed)
@@ -786,7 +780,7 @@ namespace VeltaDex.Iris
 			}
 			catch
 			{
-				onControllerExitEvent.Fire(this);
+				MotionControllerAbsentEvent.Fire(this);
 				return;
 			}
 			if (homed)
@@ -811,7 +805,7 @@ namespace VeltaDex.Iris
 			}
 			catch
 			{
-				onControllerExitEvent.Fire(this);
+				MotionControllerAbsentEvent.Fire(this);
 				return;
 			}
 			if (homed)
@@ -875,7 +869,7 @@ namespace VeltaDex.Iris
 			configObject.CarriageSettings.AutoFillEnabled = enableAutoFill_CheckBox.Checked;
 			tendingManager.AutoFillEnabled = enableAutoFill_CheckBox.Checked;
 			if (configObject.Save())
-				onSaveSettingsEvent.Fire(this);
+				ConstantsSaveFailureEvent.Fire(this);
 
 			// Turning auto-fill back on clears an existing ink-out state.
 			if (inkIsOut && enableAutoFill_CheckBox.Checked)

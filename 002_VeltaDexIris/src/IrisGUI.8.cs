@@ -11,9 +11,6 @@ using DoubleBoardLib;
 
 using global = VeltaDex.Global;
 using iris = VeltaDex.Iris;
-using printergui = VeltaDex.PrinterGUI;
-using utilities = VeltaDex.PrinterGUI.Utilities;
-using printershared = VeltaDex.PrinterShared;
 
 namespace VeltaDex.Iris
 {
@@ -59,7 +56,7 @@ namespace VeltaDex.Iris
 
             // update the configuration object
             if (configObject.Save())
-                global.EventExtensions.Fire(dy, this);
+                global.EventExtensions.Fire(ConstantsSaveFailureEvent, this);
 
             // generate an error if one happened
             if (tendingError == true)
@@ -173,7 +170,7 @@ namespace VeltaDex.Iris
 
                 // save the settings
                 if (configObject.inkModuleSettingsSave() == true)
-                    global.EventExtensions.Fire(dz, this);
+                    global.EventExtensions.Fire(HeaterSaveFailureEvent, this);
                 // Runs whether or not the save succeeded; only the listener notification depends
                 // on the save.
                 ReactivateTemps();

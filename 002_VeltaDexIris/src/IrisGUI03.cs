@@ -12,7 +12,6 @@ using VeltaDex.Global;
 using VeltaDex.Motion;
 using VeltaDex.Image;
 using VeltaDex.GUIControls;
-using GValue = VeltaDex.Global.Convert;
 
 namespace VeltaDex.Iris
 {
@@ -288,7 +287,7 @@ namespace VeltaDex.Iris
             {
                 // Communication failures during the motion checks are reported as an event instead
                 // of a message box.
-                EventExtensions.Fire(ErrorCommunicatingWithMotionController, this);
+                EventExtensions.Fire(MotionControllerAbsentEvent, this);
                 return false;
             }
 
@@ -307,7 +306,7 @@ namespace VeltaDex.Iris
             }
             catch (Exception)
             {
-                EventExtensions.Fire(UnknownMotionError, this);
+                EventExtensions.Fire(MotionIOModuleAbsentEvent, this);
                 return false;
             }
             return true;

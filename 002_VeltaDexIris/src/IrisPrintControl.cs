@@ -11,7 +11,6 @@ using VeltaDex.Image;
 using VeltaDex.Global;
 using VeltaDex.Print;
 using VeltaDex.Iris.Head;
-using VeltaDex.Iris.Config;
 
 namespace VeltaDex.Iris
 {

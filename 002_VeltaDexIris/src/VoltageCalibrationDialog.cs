@@ -10,7 +10,6 @@ using System.Threading;
 
 using VeltaDex.GUIControls;
 using VeltaDex.Global;
-using VeltaDex.XMLHandling;
 
 namespace VeltaDex.Iris {
     public partial class VoltageCalibrationDialog : Form {

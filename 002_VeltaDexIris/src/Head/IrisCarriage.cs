@@ -6,11 +6,9 @@ using System.Diagnostics;
 
 using VeltaDex.Iris;
 using VeltaDex.Global;
-using VeltaDex.Exceptions;
 
 using VeltaDex.Image;
 using VeltaDex.Head;
-using VeltaDex.USBWrapper;
 using System.Xml.Serialization;
 
 namespace VeltaDex.Iris.Head {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using VeltaDex.Log;
 using System.IO;
 using VeltaDex.Head;
 

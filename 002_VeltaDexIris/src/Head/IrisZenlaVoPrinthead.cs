@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Collections.Generic;
 using VeltaDex.Head;
 using VeltaDex.Image;
-using VeltaDex.Log;
 
 namespace VeltaDex.Iris.Head
 {
