@@ -37,5 +37,15 @@ namespace DoubleBoardLib
             double resistance = PullUpOhms * counts / (FullScale - counts);
             return 1.0 / (Math.Log(resistance / NominalOhms) / Beta + 1.0 / NominalKelvin) - KelvinOffset;
         }
+
+        /// <summary>
+        /// The change in degrees that a heater offset of the given counts makes at the target
+        /// temperature.
+        /// </summary>
+        public static double GetOffsetTemperature(double targetDegrees, short offset)
+        {
+            short target = TemperatureToCount((int)Math.Round(targetDegrees));
+            return CountToTemperature((short)(target + offset)) - CountToTemperature(target);
+        }
     }
 }
