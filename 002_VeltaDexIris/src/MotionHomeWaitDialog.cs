@@ -84,7 +84,7 @@ namespace VeltaDex.Iris
                 this.pollException = exc;
             }
             this.poll_Timer.Stop();
-            this.Hide();
+            this.DialogResult = DialogResult.OK;
         }
     }
 }
