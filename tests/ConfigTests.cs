@@ -16,9 +16,9 @@ namespace VeltaDex.Tests
         /// <summary>
         /// A fresh copy of the shipped exe folder, so a test may edit or delete files.
         /// </summary>
-        static readonly string Shipped = Path.GetDirectoryName(typeof(ConfigTests).Assembly.Location);
+        internal static readonly string Shipped = Path.GetDirectoryName(typeof(ConfigTests).Assembly.Location);
 
-        static string CopyShippedFolder()
+        internal static string CopyShippedFolder()
         {
             string source = Shipped;
             string target = Path.Combine(Path.GetTempPath(), "iris-config-" + Guid.NewGuid().ToString("N"));

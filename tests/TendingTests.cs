@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using DoubleBoardLib;
@@ -66,11 +67,41 @@ namespace VeltaDex.Tests
         }
 
         /// <summary>
-        /// Built from the config files beside the test assembly, as InitIris builds it.
+        /// Runs a test in its own domain, whose application config is VeltaDexIris.exe.config as the
+        /// program's is (IrisInkModuleSettings reads its section from there), with fresh stand-ins.
+        /// </summary>
+        static void InIrisDomain(CrossAppDomainDelegate test)
+        {
+            AppDomainSetup setup = new AppDomainSetup
+            {
+                ApplicationBase = ConfigTests.Shipped,
+                ConfigurationFile = Path.Combine(ConfigTests.Shipped, "VeltaDexIris.exe.config"),
+            };
+            AppDomain domain = AppDomain.CreateDomain("iris-tending", null, setup);
+            try
+            {
+                domain.DoCallBack(test);
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        /// <summary>
+        /// Built from a copy of the shipped config files, as InitIris builds it. The exe folder must be
+        /// set first: under the test runner it is the runner's, where a missing file shows a modal box.
         /// </summary>
         static ZenlaVoTending NewTending()
         {
+            string folder = ConfigTests.CopyShippedFolder();
+            Directory.CreateDirectory(Path.Combine(folder, "fpga"));
+            foreach (string file in Directory.GetFiles(Path.Combine(ConfigTests.Shipped, "fpga")))
+                File.Copy(file, Path.Combine(folder, "fpga", Path.GetFileName(file)));
+            Directory.SetCurrentDirectory(folder);
+            IrisGlobalConfigObject.executableFolderPath = folder + Path.DirectorySeparatorChar;
             IrisGlobalConfigObject config = new IrisGlobalConfigObject();
+            Assert.False(IrisGlobalConfigObject.configError);
             IrisCarriage carriage = new IrisCarriage(config.HeadDefinitions.HeadProperties);
             return new ZenlaVoTending(config.CarriageSettings, config.HeadDefinitions, config.InkModuleSettings.Settings,
                 carriage.CarriageController.VoltageController, true, false);
@@ -95,6 +126,11 @@ namespace VeltaDex.Tests
         [Fact]
         public void HeadTargetsReachTheHeaterBoardAndComeBackInTheTendingLoop()
         {
+            InIrisDomain(HeadTargetsReachTheHeaterBoardAndComeBackInTheTendingLoopIn);
+        }
+
+        static void HeadTargetsReachTheHeaterBoardAndComeBackInTheTendingLoopIn()
+        {
             Machine.Reset();
             Spy heater = SpyOn("irisheater_");
             ZenlaVoTending tending = NewTending();
@@ -118,6 +154,11 @@ namespace VeltaDex.Tests
         [Fact]
         public void ColourPurgeRunsItsPurgeGroupAndRaisesPurgeDone()
         {
+            InIrisDomain(ColourPurgeRunsItsPurgeGroupAndRaisesPurgeDoneIn);
+        }
+
+        static void ColourPurgeRunsItsPurgeGroupAndRaisesPurgeDoneIn()
+        {
             Machine.Reset();
             Spy vacuum = SpyOn("irisvacuum_");
             T1000InkControl ink = new T1000InkControl(2.5, 7, 8, 2.5, 7, 8);
@@ -134,6 +175,11 @@ namespace VeltaDex.Tests
 
         [Fact]
         public void AutofillFillsOnlyATankWhoseFloatReadsLow()
+        {
+            InIrisDomain(AutofillFillsOnlyATankWhoseFloatReadsLowIn);
+        }
+
+        static void AutofillFillsOnlyATankWhoseFloatReadsLowIn()
         {
             Machine.Reset();
             Spy heater = SpyOn("irisheater_");
@@ -163,6 +209,11 @@ namespace VeltaDex.Tests
 
         [Fact]
         public void UnpluggedHeaterBoardRaisesHeaterModuleAbsent()
+        {
+            InIrisDomain(UnpluggedHeaterBoardRaisesHeaterModuleAbsentIn);
+        }
+
+        static void UnpluggedHeaterBoardRaisesHeaterModuleAbsentIn()
         {
             Machine.Reset();
             ZenlaVoTending tending = NewTending();
