@@ -80,11 +80,30 @@ namespace VeltaDex.Tests
             AppDomain domain = AppDomain.CreateDomain("iris-tending", null, setup);
             try
             {
-                domain.DoCallBack(test);
+                Runner runner = (Runner)domain.CreateInstanceAndUnwrap(typeof(Runner).Assembly.FullName, typeof(Runner).FullName);
+                string failure = runner.Run(test);
+                Assert.True(failure == null, failure);
             }
             finally
             {
                 AppDomain.Unload(domain);
+            }
+        }
+
+        /// <summary>Runs a test in its domain; xunit's exceptions cannot cross domains, so their text comes back.</summary>
+        class Runner : MarshalByRefObject
+        {
+            public string Run(CrossAppDomainDelegate test)
+            {
+                try
+                {
+                    test();
+                    return null;
+                }
+                catch (Exception e)
+                {
+                    return e.ToString();
+                }
             }
         }
 

@@ -1,7 +1,7 @@
 // Stand-in for the heater board's firmware (DoubleBoardLib.HeaterDoubleBoard's far end), serial
 // "irisheater_0001". It keeps the heater and supply configurations, enables and outputs, moves
 // each thermistor's temperature toward its heater's target while that heater is enabled (toward
-// ambient otherwise) and reports the ink floats (InkLowStatus bit n set = float n dry; all wet at
+// ambient otherwise; a water heater's target is its set point, see WaterSetPointCounts) and reports the ink floats (InkLowStatus bit n set = float n dry; all wet at
 // power-on). Thermistors: 10 kOhm B 3435 NTC under 4700 Ohm, 10-bit ADC.
 using System;
 using System.Diagnostics;
@@ -61,9 +61,28 @@ namespace VeltaDex.Hosts
             return GetInt16(heaterConfig, 2 + 9 * heater + 2);
         }
 
+        /// <summary>
+        /// Set point of water heater n (0, 1) in counts. Once head supply n has a target, the supply
+        /// loop sets it to that target moved by the supply's heater offset (degrees); its PID trim
+        /// on the reported head temperatures is not modelled. Before that, the heater's own target.
+        /// </summary>
+        public short WaterSetPointCounts(int n)
+        {
+            short supplyTarget = GetInt16(supplyConfig, 11 * n + 4);
+            if (supplyTarget <= 0)
+                return TargetCounts(2 + n);
+            return DegreesToCounts(CountsToDegrees(supplyTarget) + GetInt16(supplyConfig, 11 * n));
+        }
+
+        /// <summary>What heater n (0..3) drives its channels toward, in counts.</summary>
+        private short GoalCounts(int heater)
+        {
+            return heater < 2 ? TargetCounts(heater) : WaterSetPointCounts(heater - 2);
+        }
+
         private bool Heating(int heater)
         {
-            return HeaterEnabled[heater] && TargetCounts(heater) > 0;
+            return HeaterEnabled[heater] && GoalCounts(heater) > 0;
         }
 
         /// <summary>Moves every channel toward its target for the time since the last call.</summary>
@@ -75,7 +94,7 @@ namespace VeltaDex.Hosts
             for (int i = 0; i < Temperatures.Length; i++)
             {
                 int heater = i / 2;
-                double goal = Heating(heater) ? CountsToDegrees(TargetCounts(heater)) : AmbientDegrees;
+                double goal = Heating(heater) ? CountsToDegrees(GoalCounts(heater)) : AmbientDegrees;
                 Temperatures[i] += (goal - Temperatures[i]) * k;
             }
         }
@@ -118,14 +137,14 @@ namespace VeltaDex.Hosts
                     {
                         double duty = 0;
                         if (h < 4 && Heating(h))
-                            duty = Math.Min(Math.Max((CountsToDegrees(TargetCounts(h)) - Temperatures[2 * h]) * 25.0, 0.0), 255.0);
+                            duty = Math.Min(Math.Max((CountsToDegrees(GoalCounts(h)) - Temperatures[2 * h]) * 25.0, 0.0), 255.0);
                         reply[20 + h] = (byte)duty;
                     }
                     reply[26] = (byte)(PumpOn ? 1 : 0);
                     reply[27] = (byte)(FanOn ? 1 : 0);
                     reply[28] = 0;
-                    PutInt16(reply, 29, TargetCounts(2));
-                    PutInt16(reply, 31, TargetCounts(3));
+                    PutInt16(reply, 29, WaterSetPointCounts(0));
+                    PutInt16(reply, 31, WaterSetPointCounts(1));
                     PutInt16(reply, 33, FloatBits);
                     return reply;
                 case 0x09: // SetOutput
