@@ -203,9 +203,8 @@ namespace VeltaDex.Tests
             Machine.Reset();
             Spy heater = SpyOn("irisheater_");
             Spy vacuum = SpyOn("irisvacuum_");
-            // FloatData reads a set bit as Dry; the tending code treats Ok as full.
-            ushort full = (HeaterDoubleBoard.FloatStatus.Ok == HeaterDoubleBoard.FloatStatus.Dry) ? (ushort)0xFFFF : (ushort)0;
-            heater.EditReply = Floats(full);
+            // FloatData reads a clear bit as Wet, which the tending code takes as Ok (full); a set bit as Dry (low).
+            heater.EditReply = Floats(0);
             ZenlaVoTending tending = NewTending();
             tending.AutoFillEnabled = true;
             tending.StartUpdateThread();
@@ -217,7 +216,7 @@ namespace VeltaDex.Tests
                 Thread.Sleep(4000);
                 Assert.False(vacuum.Saw(cyanFill));
 
-                heater.EditReply = Floats((ushort)(full ^ 0x0001));
+                heater.EditReply = Floats(0x0001);
                 Assert.True(WaitFor(() => vacuum.Saw(cyanFill), 10));
             }
             finally
