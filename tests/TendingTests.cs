@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using DoubleBoardLib;
@@ -66,11 +67,60 @@ namespace VeltaDex.Tests
         }
 
         /// <summary>
-        /// Built from the config files beside the test assembly, as InitIris builds it.
+        /// Runs a test in its own domain, whose application config is VeltaDexIris.exe.config as the
+        /// program's is (IrisInkModuleSettings reads its section from there), with fresh stand-ins.
+        /// </summary>
+        static void InIrisDomain(CrossAppDomainDelegate test)
+        {
+            AppDomainSetup setup = new AppDomainSetup
+            {
+                ApplicationBase = ConfigTests.Shipped,
+                ConfigurationFile = Path.Combine(ConfigTests.Shipped, "VeltaDexIris.exe.config"),
+            };
+            AppDomain domain = AppDomain.CreateDomain("iris-tending", null, setup);
+            try
+            {
+                Runner runner = (Runner)domain.CreateInstanceAndUnwrap(typeof(Runner).Assembly.FullName, typeof(Runner).FullName);
+                string failure = runner.Run(test);
+                Assert.True(failure == null, failure);
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        /// <summary>Runs a test in its domain; xunit's exceptions cannot cross domains, so their text comes back.</summary>
+        class Runner : MarshalByRefObject
+        {
+            public string Run(CrossAppDomainDelegate test)
+            {
+                try
+                {
+                    test();
+                    return null;
+                }
+                catch (Exception e)
+                {
+                    return e.ToString();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Built from a copy of the shipped config files, as InitIris builds it. The exe folder must be
+        /// set first: under the test runner it is the runner's, where a missing file shows a modal box.
         /// </summary>
         static ZenlaVoTending NewTending()
         {
+            string folder = ConfigTests.CopyShippedFolder();
+            Directory.CreateDirectory(Path.Combine(folder, "fpga"));
+            foreach (string file in Directory.GetFiles(Path.Combine(ConfigTests.Shipped, "fpga")))
+                File.Copy(file, Path.Combine(folder, "fpga", Path.GetFileName(file)));
+            Directory.SetCurrentDirectory(folder);
+            IrisGlobalConfigObject.executableFolderPath = folder + Path.DirectorySeparatorChar;
             IrisGlobalConfigObject config = new IrisGlobalConfigObject();
+            Assert.False(IrisGlobalConfigObject.configError);
             IrisCarriage carriage = new IrisCarriage(config.HeadDefinitions.HeadProperties);
             return new ZenlaVoTending(config.CarriageSettings, config.HeadDefinitions, config.InkModuleSettings.Settings,
                 carriage.CarriageController.VoltageController, true, false);
@@ -95,6 +145,11 @@ namespace VeltaDex.Tests
         [Fact]
         public void HeadTargetsReachTheHeaterBoardAndComeBackInTheTendingLoop()
         {
+            InIrisDomain(HeadTargetsReachTheHeaterBoardAndComeBackInTheTendingLoopIn);
+        }
+
+        static void HeadTargetsReachTheHeaterBoardAndComeBackInTheTendingLoopIn()
+        {
             Machine.Reset();
             Spy heater = SpyOn("irisheater_");
             ZenlaVoTending tending = NewTending();
@@ -118,6 +173,11 @@ namespace VeltaDex.Tests
         [Fact]
         public void ColourPurgeRunsItsPurgeGroupAndRaisesPurgeDone()
         {
+            InIrisDomain(ColourPurgeRunsItsPurgeGroupAndRaisesPurgeDoneIn);
+        }
+
+        static void ColourPurgeRunsItsPurgeGroupAndRaisesPurgeDoneIn()
+        {
             Machine.Reset();
             Spy vacuum = SpyOn("irisvacuum_");
             T1000InkControl ink = new T1000InkControl(2.5, 7, 8, 2.5, 7, 8);
@@ -135,12 +195,16 @@ namespace VeltaDex.Tests
         [Fact]
         public void AutofillFillsOnlyATankWhoseFloatReadsLow()
         {
+            InIrisDomain(AutofillFillsOnlyATankWhoseFloatReadsLowIn);
+        }
+
+        static void AutofillFillsOnlyATankWhoseFloatReadsLowIn()
+        {
             Machine.Reset();
             Spy heater = SpyOn("irisheater_");
             Spy vacuum = SpyOn("irisvacuum_");
-            // FloatData reads a set bit as Dry; the tending code treats Ok as full.
-            ushort full = (HeaterDoubleBoard.FloatStatus.Ok == HeaterDoubleBoard.FloatStatus.Dry) ? (ushort)0xFFFF : (ushort)0;
-            heater.EditReply = Floats(full);
+            // FloatData reads a clear bit as Wet, which the tending code takes as Ok (full); a set bit as Dry (low).
+            heater.EditReply = Floats(0);
             ZenlaVoTending tending = NewTending();
             tending.AutoFillEnabled = true;
             tending.StartUpdateThread();
@@ -152,7 +216,7 @@ namespace VeltaDex.Tests
                 Thread.Sleep(4000);
                 Assert.False(vacuum.Saw(cyanFill));
 
-                heater.EditReply = Floats((ushort)(full ^ 0x0001));
+                heater.EditReply = Floats(0x0001);
                 Assert.True(WaitFor(() => vacuum.Saw(cyanFill), 10));
             }
             finally
@@ -163,6 +227,11 @@ namespace VeltaDex.Tests
 
         [Fact]
         public void UnpluggedHeaterBoardRaisesHeaterModuleAbsent()
+        {
+            InIrisDomain(UnpluggedHeaterBoardRaisesHeaterModuleAbsentIn);
+        }
+
+        static void UnpluggedHeaterBoardRaisesHeaterModuleAbsentIn()
         {
             Machine.Reset();
             ZenlaVoTending tending = NewTending();
