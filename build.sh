@@ -9,6 +9,7 @@ export MONO_IOMAP=all
 mkdir -p stubs/bin
 gcc -shared -fPIC -O2 -Wall -o stubs/bin/libveltahostshim.so stubs/native/hostshim.c
 dotnet build tests/VeltaDex.Tests.csproj -c Debug -nologo -v q
+dotnet build examples/LibraryDialogs/LibraryDialogs.csproj -c Debug -nologo -v q
 if [ "$1" = "test" ]; then
     runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
     wrap=""
