@@ -500,6 +500,10 @@ namespace VeltaDex.Iris
 
         private void PrinterGUI_FormClosing(object sender, FormClosingEventArgs e)
         {
+            // Application.Exit at the end of Shutdown raises FormClosing again.
+            if (exiting)
+                return;
+
             // Shutdown is run asynchronously so that the closing handler returns at once; Shutdown
             // itself ends with Application.Exit.
             ShutdownDelegate shutdown = new ShutdownDelegate(Shutdown);
@@ -611,7 +615,12 @@ namespace VeltaDex.Iris
             // Gives outstanding hardware commands a second to finish before the message loops end.
             System.Threading.Thread.Sleep(1000);
 
-            Application.Exit();
+            // Mono closes and disposes the forms on the thread that calls Application.Exit, so the
+            // exit runs on the UI thread.
+            if (this.InvokeRequired)
+                this.BeginInvoke(new MethodInvoker(delegate { Application.Exit(); }));
+            else
+                Application.Exit();
         }
 
         private void alignHeadsToolStripMenuItem_Click(object sender, EventArgs e)
