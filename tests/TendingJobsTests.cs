@@ -45,6 +45,9 @@ namespace VeltaDex.Tests
                 DateTime written = File.GetLastWriteTimeUtc(constants);
                 Step step = (Step)Delegate.CreateDelegate(typeof(Step), typeof(Scripts).GetMethod(script));
 
+                Machine.SetMotionTimeScale(1000);
+                if (script == "Purge")
+                    Scripts.AnswerYes.Add("Home Carriage?");
                 IrisGUI gui = new IrisGUI();
                 Application.ThreadException += delegate(object sender, System.Threading.ThreadExceptionEventArgs e) { gui.Shutdown(e.Exception); };
                 RichTextBox log = (RichTextBox)Field(gui, "status_RichTextBox");
@@ -54,11 +57,17 @@ namespace VeltaDex.Tests
                 closer.Tick += delegate {
                     List<Form> open = new List<Form>();
                     foreach (Form f in Application.OpenForms)
-                        if (f != gui) open.Add(f);
+                        if (f.GetType().Name == "MessageBoxForm") open.Add(f);
                     foreach (Form f in open)
                     {
                         outcome.Boxes.Add(f.Text);
-                        f.Close();
+                        Button yes = null;
+                        foreach (Control c in f.Controls)
+                            if (c is Button && c.Text.Replace("&", "") == "Yes") yes = (Button)c;
+                        if (yes != null && Scripts.AnswerYes.Contains(f.Text))
+                            yes.PerformClick();
+                        else
+                            f.Close();
                     }
                     if (!log.IsDisposed)
                         outcome.Log = log.Text;
@@ -81,6 +90,7 @@ namespace VeltaDex.Tests
                 closer.Stop();
 
                 outcome.Ended = DateTime.Now <= end;
+                if (outcome.Result == "") outcome.Result = "stage " + Scripts.stage;
                 outcome.ConstantsSaved = File.GetLastWriteTimeUtc(constants) > written;
                 MotionIOBoard io = Machine.Board<MotionIOBoard>();
                 outcome.TableVacuum = io.TableVacuum0 || io.TableVacuum1;
@@ -134,6 +144,52 @@ namespace VeltaDex.Tests
         /// <summary>The scripts, run on the UI thread every 100 ms after start-up.</summary>
         public static class Scripts
         {
+            /// <summary>Captions of the boxes answered Yes.</summary>
+            public static List<string> AnswerYes = new List<string>();
+            public static int stage;
+
+            /// <summary>Purge white and colour once the carriage is home, then exit.</summary>
+            public static string Purge(IrisGUI gui, int tick)
+            {
+                RichTextBox log = (RichTextBox)Field(gui, "status_RichTextBox");
+                switch (stage)
+                {
+                    case 0:
+                        // Not yet home: refused with a warning.
+                        Call(gui, "purgeColor_Button_Click", gui, EventArgs.Empty);
+                        stage++;
+                        break;
+                    case 1:
+                        if (!log.Text.Contains("Carriage homed")) break;
+                        Call(gui, "purgeWhite_Button_Click", gui, EventArgs.Empty);
+                        Call(gui, "purgeColor_Button_Click", gui, EventArgs.Empty);
+                        stage++;
+                        break;
+                    case 2:
+                        VacuumBoard board = Machine.Board<VacuumBoard>();
+                        if (board.PurgeRunning(0) && board.PurgeRunning(1)) stage++;
+                        break;
+                    case 3:
+                        if (log.Text.Split(new[] { "Finished purging" }, StringSplitOptions.None).Length < 3) break;
+                        // A dry white float blocks the white purge.
+                        Machine.Board<HeaterBoard>().FloatBits = 0xFFF0;
+                        stage++;
+                        break;
+                    case 4:
+                        ZenlaVoTending tending = (ZenlaVoTending)Field(gui, "tendingManager");
+                        if (tending.TankModules["white1"].InkLevelStatus != DoubleBoardLib.HeaterDoubleBoard.FloatStatus.LOW) break;
+                        Call(gui, "purgeWhite_Button_Click", gui, EventArgs.Empty);
+                        stage = tick;
+                        break;
+                    default:
+                        if (Machine.Board<VacuumBoard>().PurgeRunning(1)) return "white purged with a dry float";
+                        if (tick < stage + 10) break;
+                        Call(gui, "exitToolStripMenuItem1_Click", gui, EventArgs.Empty);
+                        return "purged";
+                }
+                return null;
+            }
+
             public static string PressEStop(IrisGUI gui, int tick)
             {
                 Machine.Board<MotionIOBoard>().EStopPressed = true;
@@ -181,6 +237,15 @@ namespace VeltaDex.Tests
             AssertShutDown(outcome);
             Assert.Contains("Heater module has been absent for 3 cycles", outcome.Log);
             Assert.Contains("Heater Module Absent!", outcome.Boxes);
+        }
+
+        [Fact]
+        public void PurgeRunsThePurgeGroupsOnlyWithTheCarriageHomeAndInkInTheTanks()
+        {
+            Outcome outcome = RunProgram("Purge", 60);
+
+            Assert.True(outcome.Result == "purged", outcome.Result + outcome.Log);
+            Assert.Contains("The carriage must be at home before heads can be purged.", outcome.Log);
         }
 
         [Fact]
