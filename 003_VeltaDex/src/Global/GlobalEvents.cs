@@ -32,10 +32,11 @@ namespace VeltaDex.Global
         }
 
         /// <summary>
-        /// An entry with event ID 0 and category 0 that is not shown in the status window.
+        /// An entry with event ID 0 and category 0, shown in the status window (its callers warn the
+        /// operator).
         /// </summary>
         public LogEventArgs(string eventSource, string eventMessage, EventLogEntryType eventEntryType)
-            : this(eventSource, eventMessage, eventEntryType, 0, 0, false)
+            : this(eventSource, eventMessage, eventEntryType, 0, 0, true)
         {
         }
 
