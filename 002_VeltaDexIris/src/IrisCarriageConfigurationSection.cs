@@ -94,7 +94,7 @@ namespace VeltaDex.Iris {
             get { return (double)this["printTempDelayThresholdDegrees"]; }
             set { this["printTempDelayThresholdDegrees"] = value; }
         }
-        [ConfigurationProperty("printHeaterDisableDuration", DefaultValue = "00:00:00")]
+        [ConfigurationProperty("printHeaterDisableDuration", DefaultValue = "00:00:30")]
         public TimeSpan PrintHeaterDisableDuration {
             get { return (TimeSpan)this["printHeaterDisableDuration"]; }
             set { this["printHeaterDisableDuration"] = value; }

@@ -2,7 +2,9 @@
 // PID 0x321D) as the CyAPI stand-in reaches it:
 //  EP0 vendor requests: 0xA2 EEPROM read/write (value = address); 0xB0 begin FPGA configuration
 //   (the bitstream then comes on EP 0x02), 0xB1 end it (1 status byte: 1 = configured);
-//   0xC1 head ADC (64 bytes: 16 big-endian voltage counts, then 16 big-endian temperature counts);
+//   0xC1 head ADC (64 bytes: 16 big-endian voltage counts, then 16 big-endian temperature counts;
+//   the heads sit on the water loops the heater board heats: channels 0-7 (colour) on loop 0,
+//   8-11 (white) on loop 1, so their thermistors read that loop's water temperature);
 //   0xC2 head voltage DAC (16 big-endian counts; each voltage reading follows its count);
 //   224-235 valves, fans, LEDs, beeper (value kept, 1 status byte back).
 //  EP 0x06 FPGA command stream: 1 addr value = write, 2 addr = queue a read, 3 = end of read list
@@ -48,6 +50,9 @@ namespace VeltaDex.Hosts
         public readonly int[] VoltageCounts = new int[16];
         /// <summary>Head thermistor temperatures per channel (10 kOhm B 3435 under 4700 Ohm, 12-bit).</summary>
         public readonly double[] HeadTemperatures = new double[16];
+        /// <summary>First head channel on water loop 1 (white heads); the heads before it are on loop 0.</summary>
+        public const int WhiteLoopFirstChannel = 8;
+        public const int HeadChannels = 12;
 
         private readonly Queue<byte> readReplies = new Queue<byte>();
         private readonly List<byte> pendingReads = new List<byte>();
@@ -96,6 +101,8 @@ namespace VeltaDex.Hosts
                     case GetHeadVoltage:
                         {
                             byte[] adc = new byte[64];
+                            for (int i = 0; i < HeadChannels; i++)
+                                HeadTemperatures[i] = Machine.Board<HeaterBoard>().WaterLoopDegrees(i < WhiteLoopFirstChannel ? 0 : 1);
                             for (int i = 0; i < 16; i++)
                             {
                                 int v = VoltageCounts[i] & 0xFFF;

@@ -80,6 +80,16 @@ namespace VeltaDex.Hosts
             }
         }
 
+        /// <summary>Water temperature of loop 0 (water heater 2) or loop 1 (water heater 3), brought up to now.</summary>
+        public double WaterLoopDegrees(int loop)
+        {
+            lock (this)
+            {
+                Advance();
+                return Temperatures[2 * (2 + loop)];
+            }
+        }
+
         public override byte[] Answer(byte[] frame)
         {
             byte[] reply = Reply(frame[0]);
