@@ -14,6 +14,7 @@
 //   into 8..11.
 //  EP 0x02 image data once the FPGA is configured.
 using System;
+using System.Linq;
 using System.Collections.Generic;
 using System.Text;
 
@@ -101,8 +102,11 @@ namespace VeltaDex.Hosts
                     case GetHeadVoltage:
                         {
                             byte[] adc = new byte[64];
-                            for (int i = 0; i < HeadChannels; i++)
-                                HeadTemperatures[i] = Machine.Board<HeaterBoard>().WaterLoopDegrees(i < WhiteLoopFirstChannel ? 0 : 1);
+                            HeaterBoard heater;
+                            lock (Machine.XpressBoards)
+                                heater = Machine.XpressBoards.OfType<HeaterBoard>().FirstOrDefault();
+                            for (int i = 0; heater != null && i < HeadChannels; i++)
+                                HeadTemperatures[i] = heater.WaterLoopDegrees(i < WhiteLoopFirstChannel ? 0 : 1);
                             for (int i = 0; i < 16; i++)
                             {
                                 int v = VoltageCounts[i] & 0xFFF;
