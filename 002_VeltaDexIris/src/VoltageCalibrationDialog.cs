@@ -163,8 +163,8 @@ namespace VeltaDex.Iris {
                     }
                 }
 
-                // This runs on the calibration thread, so Hide goes through Invoke.
-                this.Invoke(new MethodInvoker(this.Hide));
+                // This runs on the calibration thread, so ending the modal wait goes through Invoke.
+                this.Invoke(new MethodInvoker(() => this.DialogResult = DialogResult.OK));
             }
         }
 
@@ -175,6 +175,7 @@ namespace VeltaDex.Iris {
         }
 
         private void VoltageCalibrationDialog_Shown(object sender, EventArgs e) {
+            Init();
             // 4001 / 50 = 80.02, rounded up to 81 ticks, one per loop pass.
             int maxProgressTicks = (int)Math.Ceiling(VoltageCalibrationDialog.CalibrationStartPoint / (double)voltageCountStep);
             GUITools.ProgressBarSetMaximum(this, calibrationProgress_ProgressBar, maxProgressTicks);

@@ -3,7 +3,9 @@
 //  EP0 vendor requests: 0xA2 EEPROM read/write (value = address); 0xB0 begin FPGA configuration
 //   (the bitstream then comes on EP 0x02), 0xB1 end it (1 status byte: 1 = configured);
 //   0xC1 head ADC (64 bytes: 16 big-endian voltage counts, then 16 big-endian temperature counts);
-//   0xC2 head voltage DAC (16 big-endian counts; each voltage reading follows its count);
+//   0xC2 head voltage DAC (16 big-endian counts; each channel's supply follows its count, the
+//   higher the count the lower the voltage, and the ADC reads the supply back through the
+//   100k/4.7k divider at 2.5 V full scale);
 //   224-235 valves, fans, LEDs, beeper (value kept, 1 status byte back).
 //  EP 0x06 FPGA command stream: 1 addr value = write, 2 addr = queue a read, 3 = end of read list
 //   (replies then on EP 0x88 in request order), 0 = padding. Registers 4..7 stage a 32-bit value
@@ -44,8 +46,27 @@ namespace VeltaDex.Hosts
         /// <summary>Vendor-request outputs 224..235 (valves, fans, LEDs, beeper), last value written.</summary>
         public readonly Dictionary<byte, ushort> Outputs = new Dictionary<byte, ushort>();
 
-        /// <summary>Head voltage DAC counts per channel; the ADC reads them back.</summary>
+        /// <summary>Head voltage DAC counts per channel; the ADC reads back the supply they set.</summary>
         public readonly int[] VoltageCounts = new int[16];
+
+        /// <summary>Head supplies: 35 V at DAC count 0, falling 6.5 mV a count (9 V at 4000).</summary>
+        public const double HeadSupplyMaxVolts = 35.0, HeadSupplyVoltsPerCount = 0.0065;
+        /// <summary>The 39 V supply (channel 15): 40 V at count 0, falling 1 mV a count.</summary>
+        public const double V39SupplyMaxVolts = 40.0, V39SupplyVoltsPerCount = 0.001;
+
+        /// <summary>The voltage a channel's supply gives at its DAC count.</summary>
+        public double SupplyVolts(int channel)
+        {
+            int count = VoltageCounts[channel] & 0xFFF;
+            return channel == 15 ? V39SupplyMaxVolts - count * V39SupplyVoltsPerCount
+                                 : HeadSupplyMaxVolts - count * HeadSupplyVoltsPerCount;
+        }
+
+        /// <summary>The head ADC count of a voltage (100k over 4.7k divider, 2.5 V full scale, 12 bits).</summary>
+        public static int VoltsToAdcCounts(double volts)
+        {
+            return Math.Min(4095, (int)(volts * 4700.0 / 104700.0 * 4096.0 / 2.5));
+        }
         /// <summary>Head thermistor temperatures per channel (10 kOhm B 3435 under 4700 Ohm, 12-bit).</summary>
         public readonly double[] HeadTemperatures = new double[16];
 
@@ -98,7 +119,7 @@ namespace VeltaDex.Hosts
                             byte[] adc = new byte[64];
                             for (int i = 0; i < 16; i++)
                             {
-                                int v = VoltageCounts[i] & 0xFFF;
+                                int v = VoltsToAdcCounts(SupplyVolts(i));
                                 int t = TemperatureToCounts(HeadTemperatures[i]) & 0xFFF;
                                 adc[2 * i] = (byte)(v >> 8);
                                 adc[2 * i + 1] = (byte)v;

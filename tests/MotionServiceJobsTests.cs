@@ -1,0 +1,198 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Galil;
+using VeltaDex.Hosts;
+using VeltaDex.Iris;
+using VeltaDex.Motion;
+using Xunit;
+
+namespace VeltaDex.Tests
+{
+    /// <summary>
+    /// The Motion and Service tab jobs through IrisDMCMotion, the object InitMotion builds and the
+    /// tab handlers call.
+    /// </summary>
+    public class MotionServiceJobsTests : IDisposable
+    {
+        /// <summary>Opens the controller's variables to the tests.</summary>
+        class Motion : IrisDMCMotion
+        {
+            public Motion() : base(new IrisMotionConfigurationSection()) { }
+            public double Query(string name) { return QueryVariable(name); }
+            public void Send(string message) { SendMessage(message); }
+        }
+
+        readonly Motion motion = new Motion();
+
+        public MotionServiceJobsTests()
+        {
+            Machine.ResetMotion();
+            Machine.SetMotionTimeScale(1000);
+        }
+
+        public void Dispose()
+        {
+            Machine.GalilResponding = true;
+            motion.Dispose();
+            Machine.SetMotionTimeScale(1);
+        }
+
+        /// <summary>Home carriage (its finished event as OnHomeDone gets it), move it, park it.</summary>
+        [Fact]
+        public void CarriageHomesMovesAndParks()
+        {
+            motion.InitController();
+            Assert.False(motion.CarriageHasHomed);
+            ManualResetEvent homed = new ManualResetEvent(false);
+            motion.CarriageHomeFinishedEvent += delegate { homed.Set(); };
+
+            motion.CarriageHome();
+            Assert.True(homed.WaitOne(TimeSpan.FromSeconds(10)));
+            Assert.True(motion.CarriageIsHome);
+
+            motion.SetCarriageMotionParams(30, 80, 80);
+            motion.CarriageMoveAbsolute(30);
+            motion.WaitForCarriageMotionComplete();
+            Assert.Equal(30.0, motion.GetCarriageLocationInches(), 3);
+            Assert.Equal(30 * 25400, Machine.CarriageLinearEncoderCounts);
+            Assert.True(motion.CarriageEncoderIsOkay());
+            Assert.False(motion.CarriageIsHome);
+
+            motion.CarriageMoveHome();
+            motion.WaitForCarriageMotionComplete();
+            Assert.True(motion.CarriageIsHome);
+        }
+
+        /// <summary>Home gantry, then move (and park) it to motor counts, as parkGantry/sendGantryAbsolute do.</summary>
+        [Fact]
+        public void GantryHomesAndMovesToMotorCounts()
+        {
+            motion.InitController();
+            Assert.False(motion.GantryHasHomed);
+
+            motion.GantryHome();
+            motion.WaitForGantryMotionComplete();
+            Assert.True(motion.GantryHasHomed);
+
+            motion.SetGantrySpeed(1.5);
+            motion.GantryMoveAbsoluteMotorCounts(203200, 203210);
+            motion.WaitForGantryMotionComplete();
+            Assert.Equal(203200, motion.GetXMotorPosition());
+            Assert.Equal(203210, motion.GetYMotorPosition());
+            // 10 inches of travel on the 25400-per-inch linear encoders.
+            Assert.Equal(254000, motion.GetXEncoderPosition());
+        }
+
+        /// <summary>Calibrate carriage: carSpi is measured against the linear encoder and kept.</summary>
+        [Fact]
+        public void CarriageCalibrationMeasuresStepsPerInch()
+        {
+            motion.InitController();
+            // A wrong calibration from before: the carriage's motor really makes 5900 steps per inch.
+            motion.Send("carSpi=6000");
+            motion.InitController();
+            motion.CarriageHome();
+            Assert.True(SpinUntil(() => motion.CarriageHasHomed));
+
+            motion.CarriageCalibrate();
+
+            Assert.True(motion.CarriageIsHome);
+            Assert.Equal(5900, motion.Query("carSpi"), 0);
+        }
+
+        static bool SpinUntil(Func<bool> condition)
+        {
+            return SpinWait.SpinUntil(() => { Thread.Sleep(10); return condition(); }, TimeSpan.FromSeconds(10));
+        }
+
+        /// <summary>Update motion firmware: a .dmc file is burned and runs after the reset; other files are refused.</summary>
+        [Fact]
+        public void FirmwareUpdateBurnsADmcProgramAndRefusesOtherFiles()
+        {
+            string program = Path.GetTempFileName();
+            string factory = Path.GetTempFileName();
+            try
+            {
+                motion.InitController();
+                File.WriteAllText(program, "#AUTO\r\ntestVar=7\r\nEN\r\n");
+                Assert.True(motion.DownloadAndBurnFirmware(program));
+                motion.ResetController();
+
+                Assert.Equal(7, motion.Query("testVar"));
+                // A program without the controller contract: nothing counts as homed.
+                Assert.False(motion.CarriageHasHomed);
+
+                File.WriteAllBytes(program, new byte[] { 0x7F, 0x45, 0x4C, 0x46, 0, 1 });
+                Assert.False(motion.DownloadAndBurnFirmware(program));
+                Assert.False(motion.DownloadAndBurnFirmware(program + ".missing"));
+            }
+            finally
+            {
+                File.WriteAllText(factory, DMCController.FactoryProgram);
+                motion.DownloadAndBurnFirmware(factory);
+                motion.ResetController();
+                File.Delete(program);
+                File.Delete(factory);
+            }
+        }
+
+        /// <summary>
+        /// Calibrate voltages with the carriage board gone: the dialog stops at the first reading
+        /// with "Error Reading Voltages!", powers off and writes no calibration file.
+        /// </summary>
+        [Fact]
+        public void VoltageCalibrationStopsWhenTheCarriageBoardDoesNotAnswer()
+        {
+            Machine.Reset();
+            string exeFolder = IrisGlobalConfigObject.executableFolderPath;
+            string workingFolder = Directory.GetCurrentDirectory();
+            // The program runs from its exe folder (profile.xml is found from the working folder).
+            string shipped = Path.GetDirectoryName(typeof(MotionServiceJobsTests).Assembly.Location);
+            Directory.SetCurrentDirectory(shipped);
+            IrisGlobalConfigObject.executableFolderPath = shipped + Path.DirectorySeparatorChar;
+            string folder = Path.Combine(Path.GetTempPath(), "iris-voltage-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(folder);
+            List<string> boxes = new List<string>();
+            System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 50 };
+            try
+            {
+                IrisCarriageController carriage = new IrisCarriageController();
+                VoltageCalibrationDialog dialog = new VoltageCalibrationDialog(carriage.VoltageController);
+                IrisGlobalConfigObject.executableFolderPath = folder;
+                Machine.Carriage.Plugged = false;
+
+                DateTime end = DateTime.Now.AddSeconds(20);
+                closer.Tick += delegate {
+                    foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+                    {
+                        if (f == dialog)
+                        {
+                            if (DateTime.Now > end) f.DialogResult = DialogResult.Abort;
+                            continue;
+                        }
+                        lock (boxes) boxes.Add(f.Text);
+                        f.BeginInvoke(new MethodInvoker(f.Close));
+                    }
+                };
+                closer.Start();
+                DialogResult result = dialog.ShowDialog();
+
+                Assert.Equal(DialogResult.OK, result);
+                Assert.Contains("Error Reading Voltages!", boxes);
+                Assert.Empty(Directory.GetFiles(folder));
+            }
+            finally
+            {
+                closer.Stop();
+                IrisGlobalConfigObject.executableFolderPath = exeFolder;
+                Directory.SetCurrentDirectory(workingFolder);
+                Machine.Reset();
+                Directory.Delete(folder, true);
+            }
+        }
+    }
+}
