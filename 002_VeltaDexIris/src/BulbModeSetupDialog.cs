@@ -162,7 +162,9 @@ namespace VeltaDex.Iris
         private void done_Button_Click(object sender, EventArgs e)
         {
             // Hiding rather than closing leaves the form undisposed, so its list and control
-            // states survive until it is shown again.
+            // states survive until it is shown again. Mono's Hide does not end ShowDialog's
+            // modal loop; a DialogResult does.
+            this.DialogResult = DialogResult.OK;
             this.Hide();
         }
 

@@ -452,6 +452,8 @@ namespace VeltaDex.Iris
             colorAlignment_DataGridView.Size = new System.Drawing.Size(511, 255);
             colorAlignment_DataGridView.TabIndex = 25;
             colorAlignment_DataGridView.CellValidated += new System.Windows.Forms.DataGridViewCellEventHandler(colorAlignment_DataGridView_CellValidated);
+            // Mono raises CellValidated before it commits the edited value; CellValueChanged follows the commit.
+            colorAlignment_DataGridView.CellValueChanged += new System.Windows.Forms.DataGridViewCellEventHandler(colorAlignment_DataGridView_CellValidated);
             colorAlignment_DataGridView.CellValidating += new System.Windows.Forms.DataGridViewCellValidatingEventHandler(colorAlignment_DataGridView_CellValidating);
             colorAlignment_DataGridView.DataError += new System.Windows.Forms.DataGridViewDataErrorEventHandler(colorAlignment_DataGridView_DataError);
             colorName_DataGridViewColumn.HeaderText = "Color Name";

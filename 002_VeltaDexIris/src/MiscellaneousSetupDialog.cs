@@ -57,7 +57,6 @@ namespace VeltaDex.Iris
             ok_Button.Location = new Point(184, 110);
             ok_Button.Size = new Size(75, 23);
             ok_Button.Text = "OK";
-            ok_Button.DialogResult = DialogResult.OK;
             ok_Button.Click += new EventHandler(this.ok_Button_Click);
             Button cancel_Button = new Button();
             cancel_Button.Location = new Point(265, 110);
@@ -92,6 +91,9 @@ namespace VeltaDex.Iris
             this.config.GuiSettings.MetricMachine = this.metricMachine_CheckBox.Checked;
             this.config.MotionSettings.GantryOrthagonalityMeasurementMicrons = (int)this.gantryOrthagonality_NumericUpDown.Value;
             this.config.GuiSettings.BulbOnTimeout = TimeSpan.FromMinutes((double)this.bulbOnTimeout_NumericUpDown.Value);
+            // Closes only after the values are written: Mono closes a dialog (FormClosed) as soon
+            // as its DialogResult is set, before the button's Click handlers run.
+            this.DialogResult = DialogResult.OK;
         }
     }
 }
