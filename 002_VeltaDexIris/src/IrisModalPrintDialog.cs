@@ -150,19 +150,34 @@ namespace VeltaDex.Iris
         {
             int max = Math.Max(this.maxPasses, 1);
             int value = Math.Min(this.passesDone, max);
-            GUITools.ControlSetProperty(this, this.passes_ProgressBar, delegate
+            this.Change(delegate
             {
                 this.passes_ProgressBar.Maximum = max;
                 this.passes_ProgressBar.Value = value;
+                this.passes_Label.Text = string.Format("Pass {0} of {1}", this.passesDone, this.maxPasses);
             });
-            GUITools.ControlSetText(this, this.passes_Label, string.Format("Pass {0} of {1}", this.passesDone, this.maxPasses));
         }
 
         private void ShowElapsed()
         {
             TimeSpan elapsed = this.ticking ? DateTime.Now - this.startTime : TimeSpan.Zero;
-            GUITools.ControlSetText(this, this.elapsed_Label,
-                string.Format("Elapsed: {0:00}:{1:00}:{2:00}", (int)elapsed.TotalHours, elapsed.Minutes, elapsed.Seconds));
+            this.Change(delegate
+            {
+                this.elapsed_Label.Text = string.Format("Elapsed: {0:00}:{1:00}:{2:00}", (int)elapsed.TotalHours, elapsed.Minutes, elapsed.Seconds);
+            });
+        }
+
+        /// <summary>
+        /// Runs the change on the UI thread while the dialog has a window. Under Mono the window is
+        /// destroyed when the modal dialog is hidden, so between prints the change is made directly
+        /// and shows when the dialog is opened again.
+        /// </summary>
+        private void Change(MethodInvoker change)
+        {
+            if (this.IsHandleCreated)
+                GUITools.ControlSetProperty(this, this, change);
+            else
+                change();
         }
 
         private void elapsed_Timer_Tick(object sender, EventArgs e)
@@ -173,6 +188,11 @@ namespace VeltaDex.Iris
         private void IrisModalPrintDialog_VisibleChanged(object sender, EventArgs e)
         {
             this.elapsed_Timer.Enabled = this.Visible;
+            // The lamp and temperature wait dialogs are shown modally over this one and can leave
+            // it disabled under Mono; ShowDialog refuses a disabled form, so it is enabled again
+            // once hidden, ready for the next print.
+            if (!this.Visible)
+                this.Enabled = true;
         }
 
         private void stop_Button_Click(object sender, EventArgs e)
