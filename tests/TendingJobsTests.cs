@@ -35,7 +35,7 @@ namespace VeltaDex.Tests
 
         class Session : MarshalByRefObject
         {
-            public Outcome Run(string folder, string script, int seconds)
+            public Outcome Run(string folder, string scripts, string script, string[] answerYes, int seconds)
             {
                 Outcome outcome = new Outcome();
                 Directory.SetCurrentDirectory(folder);
@@ -43,11 +43,10 @@ namespace VeltaDex.Tests
                 IrisGlobalConfigObject.configError = false;
                 string constants = Path.Combine(folder, "constants.config");
                 DateTime written = File.GetLastWriteTimeUtc(constants);
-                Step step = (Step)Delegate.CreateDelegate(typeof(Step), typeof(Scripts).GetMethod(script));
+                Step step = (Step)Delegate.CreateDelegate(typeof(Step), Type.GetType(scripts).GetMethod(script));
 
                 Machine.SetMotionTimeScale(1000);
-                if (script == "Purge")
-                    Scripts.AnswerYes.Add("Home Carriage?");
+                Scripts.AnswerYes.AddRange(answerYes);
                 IrisGUI gui = new IrisGUI();
                 Application.ThreadException += delegate(object sender, System.Threading.ThreadExceptionEventArgs e) { gui.Shutdown(e.Exception); };
                 RichTextBox log = (RichTextBox)Field(gui, "status_RichTextBox");
@@ -111,8 +110,11 @@ namespace VeltaDex.Tests
             return target.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args);
         }
 
-        /// <summary>Runs a script of Scripts in a fresh program on a copy of the exe folder.</summary>
-        static Outcome RunProgram(string script, int seconds = 40)
+        /// <summary>
+        /// Runs a script (of Scripts unless another class is given) in a fresh program on a copy of
+        /// the exe folder, after prepare has edited the copy; boxes captioned as in answerYes get Yes.
+        /// </summary>
+        internal static Outcome RunProgram(string script, int seconds = 40, Type scripts = null, Action<string> prepare = null, params string[] answerYes)
         {
             string folder = Path.Combine(Path.GetTempPath(), "iris-jobs-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
@@ -123,6 +125,8 @@ namespace VeltaDex.Tests
             foreach (string file in Directory.GetFiles(Path.Combine(Shipped, "fpga")))
                 File.Copy(file, Path.Combine(folder, "fpga", Path.GetFileName(file)));
             Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(folder, "eventlog"));
+            if (prepare != null)
+                prepare(folder);
 
             AppDomainSetup setup = new AppDomainSetup
             {
@@ -133,7 +137,7 @@ namespace VeltaDex.Tests
             try
             {
                 Session session = (Session)domain.CreateInstanceAndUnwrap(typeof(Session).Assembly.FullName, typeof(Session).FullName);
-                return session.Run(folder, script, seconds);
+                return session.Run(folder, (scripts ?? typeof(Scripts)).AssemblyQualifiedName, script, answerYes, seconds);
             }
             finally
             {
@@ -209,7 +213,7 @@ namespace VeltaDex.Tests
             }
         }
 
-        static void AssertShutDown(Outcome outcome)
+        internal static void AssertShutDown(Outcome outcome)
         {
             string seen = string.Format("ended {0} vacuum {1} footswitch {2} heaters {3} saved {4}; {5}\n{6}", outcome.Ended, outcome.TableVacuum, outcome.FootswitchEnabled, outcome.HeaterPower, outcome.ConstantsSaved, string.Join(", ", outcome.Boxes), outcome.Log);
             Assert.True(outcome.Ended, seen);
@@ -242,7 +246,7 @@ namespace VeltaDex.Tests
         [Fact]
         public void PurgeRunsThePurgeGroupsOnlyWithTheCarriageHomeAndInkInTheTanks()
         {
-            Outcome outcome = RunProgram("Purge", 60);
+            Outcome outcome = RunProgram("Purge", 60, answerYes: "Home Carriage?");
 
             Assert.True(outcome.Result == "purged", outcome.Result + outcome.Log);
             Assert.Contains("The carriage must be at home before heads can be purged.", outcome.Log);

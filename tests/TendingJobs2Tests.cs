@@ -1,0 +1,180 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using VeltaDex.GUIControls;
+using VeltaDex.Hosts;
+using VeltaDex.Iris;
+using Xunit;
+
+namespace VeltaDex.Tests
+{
+    /// <summary>
+    /// More Tending and Maintenance jobs and automatic jobs, run through the whole program as
+    /// TendingJobsTests runs it: values are typed into the program's own boxes (text, then
+    /// Return) and the boards' stand-ins are watched.
+    /// </summary>
+    public class TendingJobs2Tests
+    {
+        /// <summary>The scripts, run on the UI thread every 100 ms after start-up.</summary>
+        public static class Scripts
+        {
+            static int stage, mark;
+
+            /// <summary>Types text into a numeric box and presses Return, as the operator does.</summary>
+            static void Enter(NumericTextBox box, string text)
+            {
+                box.Text = text;
+                Message key = Message.Create(box.Handle, 0x100, (IntPtr)Keys.Return, IntPtr.Zero);
+                object[] args = { key, Keys.Return };
+                typeof(NumericTextBox).GetMethod("ProcessCmdKey", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                    .Invoke(box, args);
+            }
+
+            static T Box<T>(IrisGUI gui, string name)
+            {
+                return (T)TendingJobsTests.Field(gui, name);
+            }
+
+            static string Exit(IrisGUI gui, string result)
+            {
+                TendingJobsTests.Call(gui, "exitToolStripMenuItem1_Click", gui, EventArgs.Empty);
+                return result;
+            }
+
+            /// <summary>Colour 5 and white 8 inches of water; then 25, beyond the box's 20, is refused.</summary>
+            public static string VacuumTargets(IrisGUI gui, int tick)
+            {
+                MetricEnglishConversionTextBox vac0 = Box<MetricEnglishConversionTextBox>(gui, "vac0Setting_MetricEnglishConversionTextBox");
+                MetricEnglishConversionTextBox vac1 = Box<MetricEnglishConversionTextBox>(gui, "vac1Setting_MetricEnglishConversionTextBox");
+                MetricEnglishConversionTextBox read0 = Box<MetricEnglishConversionTextBox>(gui, "vac0Reading_MetricEnglishConversionTextBox");
+                MetricEnglishConversionTextBox read1 = Box<MetricEnglishConversionTextBox>(gui, "vac1Reading_MetricEnglishConversionTextBox");
+                VacuumBoard board = Machine.Board<VacuumBoard>();
+                if (tick == 0)
+                {
+                    Enter(vac0, "5");
+                    Enter(vac1, "8");
+                    // 5 inches is the low calibration point (142 counts); 8 lies above it.
+                    if (board.TargetCounts(0) != 142 || board.TargetCounts(1) <= 142)
+                        return "targets " + board.TargetCounts(0) + " " + board.TargetCounts(1);
+                    return null;
+                }
+                if (Math.Abs(read0.Value - 5) > 0.2 || Math.Abs(read1.Value - 8) > 0.2)
+                    return tick < 150 ? null : "readings " + read0.Value + " " + read1.Value;
+                short white = board.TargetCounts(1);
+                Enter(vac0, "25");
+                if (vac0.Value != 5 || board.TargetCounts(0) != 142 || board.TargetCounts(1) != white)
+                    return "25 taken: " + vac0.Value + " " + board.TargetCounts(0);
+                return Exit(gui, "set");
+            }
+
+            /// <summary>Colour heads 50, white 42: the water loops and the heads on them follow.</summary>
+            public static string HeadTemperatureTargets(IrisGUI gui, int tick)
+            {
+                HeaterBoard heater = Machine.Board<HeaterBoard>();
+                if (tick == 0)
+                {
+                    heater.TimeConstantSeconds = 0.5;
+                    Enter(Box<NumericTextBox>(gui, "headTemp0Setting_NumericTextBox"), "50");
+                    Enter(Box<NumericTextBox>(gui, "headTemp1Setting_NumericTextBox"), "42");
+                    if (heater.WaterSetPointCounts(0) != HeaterBoard.DegreesToCounts(50) || heater.WaterSetPointCounts(1) != HeaterBoard.DegreesToCounts(42))
+                        return "set points " + heater.WaterSetPointCounts(0) + " " + heater.WaterSetPointCounts(1);
+                    return null;
+                }
+                ZenlaVoTending tending = Box<ZenlaVoTending>(gui, "tendingManager");
+                string seen = "";
+                bool following = true;
+                for (int address = 0; address < 16; address++)
+                {
+                    ZenlaVoHeadStats head = tending.GetHeadStatsAtAddress(address);
+                    if (head == null) continue;
+                    seen += head.Name + " " + head.HeadTemp + "; ";
+                    following &= Math.Abs(head.HeadTemp - (head.Name.ToLower().Contains("white") ? 42 : 50)) < 0.5;
+                }
+                if (!following)
+                    return tick < 150 ? null : seen;
+                return Exit(gui, "followed");
+            }
+
+            /// <summary>
+            /// Cyan's float reads low: auto-fill pulses its pump; full: no more pulses. Low for
+            /// longer than the ink-out interval: the ink-out warning, auto-fill off.
+            /// </summary>
+            public static string AutoFill(IrisGUI gui, int tick)
+            {
+                HeaterBoard heater = Machine.Board<HeaterBoard>();
+                VacuumBoard vacuum = Machine.Board<VacuumBoard>();
+                CheckBox autoFill = Box<CheckBox>(gui, "enableAutoFill_CheckBox");
+                switch (stage)
+                {
+                    case 0:
+                        if (!autoFill.Checked) return "auto-fill off at start";
+                        heater.FloatBits = 0x0001;
+                        stage++;
+                        break;
+                    case 1:
+                        if (vacuum.PumpRunning(0)) { heater.FloatBits = 0; mark = tick; stage++; }
+                        else if (tick > 100) return "no fill";
+                        break;
+                    case 2:
+                        if (vacuum.PumpRunning(0) && tick > mark + 10) return "filled a full tank";
+                        if (tick < mark + 40) break;
+                        heater.FloatBits = 0x0001;
+                        stage++;
+                        break;
+                    case 3:
+                        if (autoFill.Checked) return tick < mark + 200 ? null : "no ink-out";
+                        mark = tick;
+                        stage++;
+                        break;
+                    default:
+                        if (vacuum.PumpRunning(0) && tick > mark + 10) return "filled after ink-out";
+                        if (tick < mark + 30) break;
+                        return Exit(gui, "ink out");
+                }
+                return null;
+            }
+        }
+
+        static void Edit(string folder, string file, string from, string to)
+        {
+            string path = Path.Combine(folder, file);
+            string text = File.ReadAllText(path);
+            Assert.Contains(from, text);
+            File.WriteAllText(path, text.Replace(from, to));
+        }
+
+        [Fact]
+        public void VacuumTargetsReachTheVacuumBoardAndTheReadingsFollow()
+        {
+            string folder = null;
+            TendingJobsTests.Outcome outcome = TendingJobsTests.RunProgram("VacuumTargets", 60, typeof(Scripts), f => folder = f);
+
+            Assert.True(outcome.Result == "set", outcome.Result + outcome.Log);
+            string constants = File.ReadAllText(Path.Combine(folder, "constants.config"));
+            Assert.Contains("vacuumTargetInches=\"5\"", constants);
+            Assert.Contains("whiteVacuumTargetInches=\"8\"", constants);
+        }
+
+        [Fact]
+        public void AutoFillFollowsTheFloatAndWarnsWhenTheInkRunsOut()
+        {
+            TendingJobsTests.Outcome outcome = TendingJobsTests.RunProgram("AutoFill", 60, typeof(Scripts),
+                f => Edit(f, "constants.config", "inkOutInterval=\"00:05:00\"", "inkOutInterval=\"00:00:05\""));
+
+            Assert.True(outcome.Result == "ink out", outcome.Result + outcome.Log);
+            Assert.Contains("Ink Bottle Empty", outcome.Boxes);
+        }
+
+        [Fact]
+        public void HeadTemperatureTargetsReachTheHeaterBoardAndTheHeadsFollow()
+        {
+            string folder = null;
+            TendingJobsTests.Outcome outcome = TendingJobsTests.RunProgram("HeadTemperatureTargets", 60, typeof(Scripts), f => folder = f);
+
+            Assert.True(outcome.Result == "followed", outcome.Result + outcome.Log);
+            string heaters = File.ReadAllText(Path.Combine(folder, "heaterSettings.config"));
+            Assert.Contains("targetDegrees=\"50\"", heaters);
+            Assert.Contains("targetDegrees=\"42\"", heaters);
+        }
+    }
+}
