@@ -133,6 +133,36 @@ namespace VeltaDex.Tests
                 }
                 return null;
             }
+
+            /// <summary>Once the carriage is home and the heads warm, the rest-jet timer spits image data through the heads.</summary>
+            public static string IdleSpit(IrisGUI gui, int tick)
+            {
+                RichTextBox log = Box<RichTextBox>(gui, "status_RichTextBox");
+                if (tick == 0)
+                    Machine.Board<HeaterBoard>().TimeConstantSeconds = 0.5;
+                if (mark == 0)
+                {
+                    if (!log.Text.Contains("Carriage homed")) return null;
+                    mark = (int)Machine.Carriage.ImageBytesReceived + 1;
+                }
+                if (log.Text.Contains("error setting voltages for idle spit")) return "voltages";
+                if (Machine.Carriage.ImageBytesReceived < mark)
+                    return tick < 200 ? null : "no spit";
+                return Exit(gui, "spat");
+            }
+
+            /// <summary>Left idle: heads and tanks cool to their sleep temperatures, then the water pumps and the vacuum blower go off.</summary>
+            public static string Idle(IrisGUI gui, int tick)
+            {
+                HeaterBoard heater = Machine.Board<HeaterBoard>();
+                MotionIOBoard io = Machine.Board<MotionIOBoard>();
+                // The post-print timeout is held to at least 30 minutes at start (CheckEntries); shorten the timer itself.
+                if (tick == 0)
+                    ((System.Timers.Timer)TendingJobsTests.Field(gui, "postPrintTimeoutTimer")).Interval = 2000;
+                if (heater.PumpOn || io.TableVacuum0 || !io.FootswitchEnabled)
+                    return tick < 150 ? null : string.Format("still on: pumps {0} vacuum {1} footswitch {2}", heater.PumpOn, io.TableVacuum0, io.FootswitchEnabled);
+                return Exit(gui, "idle");
+            }
         }
 
         static void Edit(string folder, string file, string from, string to)
@@ -163,6 +193,52 @@ namespace VeltaDex.Tests
 
             Assert.True(outcome.Result == "ink out", outcome.Result + outcome.Log);
             Assert.Contains("Ink Bottle Empty", outcome.Boxes);
+        }
+
+        /// <summary>
+        /// The waveform files waveformmaps.xml names, in the install folder: three text values,
+        /// then a 36-byte record per head.
+        /// </summary>
+        static void WriteWaveforms(string exeFolder)
+        {
+            string folder = Path.Combine(Path.GetDirectoryName(exeFolder), "waveforms");
+            Directory.CreateDirectory(folder);
+            byte[] records = new byte[12 * 36];
+            for (int i = 0; i < records.Length; i++)
+                records[i] = (byte)(32 + i % 90);
+            foreach (string name in new[] { "T1000_600.wfm", "T1000_300.wfm" })
+                using (FileStream file = File.Create(Path.Combine(folder, name)))
+                {
+                    byte[] text = System.Text.Encoding.ASCII.GetBytes("1.0\n0.0\n0.0\n");
+                    file.Write(text, 0, text.Length);
+                    file.Write(records, 0, records.Length);
+                }
+        }
+
+        [Fact]
+        public void IdleSpitFiresTheHeadsAtHome()
+        {
+            TendingJobsTests.Outcome outcome = TendingJobsTests.RunProgram("IdleSpit", 60, typeof(Scripts), f =>
+            {
+                Edit(f, "constants.config", "restJetInterval=\"00:05:00\"", "restJetInterval=\"00:00:02\"");
+                WriteWaveforms(f);
+            }, "Home Carriage?");
+
+            Assert.True(outcome.Result == "spat", outcome.Result + outcome.Log);
+        }
+
+        [Fact]
+        public void IdleTimersCoolTheHeadsAndTanksAndTurnThePumpsAndBlowerOff()
+        {
+            TendingJobsTests.Outcome outcome = TendingJobsTests.RunProgram("Idle", 60, typeof(Scripts), f =>
+                Edit(f, "constants.config", "headCoolingTimeout=\"01:00:00\" headCoolingActiveTimeout=\"00:10:00\" tankCoolingTimeout=\"02:00:00\"",
+                    "headCoolingTimeout=\"00:00:02\" headCoolingActiveTimeout=\"00:00:01\" tankCoolingTimeout=\"00:00:02\""));
+
+            Assert.True(outcome.Result == "idle", outcome.Result + outcome.Log);
+            Assert.Contains("Cooling heads.", outcome.Log);
+            Assert.Contains("Cooling tanks.", outcome.Log);
+            Assert.Contains("Heads cooled.  Turning off water pumps.", outcome.Log);
+            Assert.Contains("Turning off vacuum blower.", outcome.Log);
         }
 
         [Fact]

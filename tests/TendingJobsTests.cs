@@ -116,7 +116,8 @@ namespace VeltaDex.Tests
         /// </summary>
         internal static Outcome RunProgram(string script, int seconds = 40, Type scripts = null, Action<string> prepare = null, params string[] answerYes)
         {
-            string folder = Path.Combine(Path.GetTempPath(), "iris-jobs-" + Guid.NewGuid().ToString("N"));
+            // The install folder (the parent of the exe folder) is the test's own.
+            string folder = Path.Combine(Path.GetTempPath(), "iris-jobs-" + Guid.NewGuid().ToString("N"), "exe");
             Directory.CreateDirectory(folder);
             foreach (string file in Directory.GetFiles(Shipped))
                 if (!file.EndsWith(".dll") && !file.EndsWith(".pdb"))
