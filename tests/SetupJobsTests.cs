@@ -12,7 +12,7 @@ namespace VeltaDex.Tests
     /// <summary>
     /// The Setup and Help menu jobs, run once through the program itself (IrisGUI in its own
     /// domain on a copy of the exe folder, as TendingJobsTests runs it): Align Heads, Bulb Modes,
-    /// Options, About and the print-setup copy, then Align Heads with printAlignments.xml gone.
+    /// Bulb Mode delete, Options, About and the print-setup copy, then Align Heads with printAlignments.xml gone.
     /// Each test checks one job in that session.
     /// </summary>
     public class SetupJobsTests : IClassFixture<SetupJobsTests.Session>
@@ -129,7 +129,6 @@ namespace VeltaDex.Tests
                 script.Stop();
                 outcome.Ended = DateTime.Now <= end;
                 outcome.Alignments = File.Exists(Path.Combine(folder, "printAlignments.xml.kept")) ? File.ReadAllText(Path.Combine(folder, "printAlignments.xml.kept")) : "";
-                outcome.BulbModes = File.ReadAllText(Path.Combine(folder, "bulbModes.xml"));
                 outcome.Constants = File.ReadAllText(Path.Combine(folder, "constants.config"));
                 return outcome;
             }
@@ -199,6 +198,30 @@ namespace VeltaDex.Tests
                     {
                         if (Open<BulbModeSetupDialog>() != null) return stage;
                         outcome.Seen["uniModes"] = string.Join(",", Names((ComboBox)Field(gui, "uniLampMode_ComboBox")));
+                        outcome.BulbModes = File.ReadAllText(Path.Combine(folder, "bulbModes.xml"));
+                        Post(gui, "setupBulbModesToolStripMenuItem_Click");
+                        return 20;
+                    }
+                    case 20:
+                    {
+                        // Delete, first on a shipped (read-only) mode, then on the mode saved above.
+                        BulbModeSetupDialog dialog = Open<BulbModeSetupDialog>();
+                        if (dialog == null) return stage;
+                        ComboBox modes = (ComboBox)Field(dialog, "bulbMode_ComboBox");
+                        modes.SelectedIndex = 0;
+                        Call(dialog, "deleteMode_Button_Click");
+                        modes.SelectedIndex = modes.Items.Count - 1;
+                        outcome.Seen["deleteEnabled"] = ((Button)Field(dialog, "deleteMode_Button")).Enabled.ToString();
+                        Call(dialog, "deleteMode_Button_Click");
+                        outcome.Seen["afterDelete"] = File.ReadAllText(Path.Combine(folder, "bulbModes.xml"));
+                        outcome.Seen["dialogModes"] = string.Join(",", Names(modes));
+                        ((Button)Field(dialog, "done_Button")).PerformClick();
+                        return 21;
+                    }
+                    case 21:
+                    {
+                        if (Open<BulbModeSetupDialog>() != null) return stage;
+                        outcome.Seen["uniModesAfterDelete"] = string.Join(",", Names((ComboBox)Field(gui, "uniLampMode_ComboBox")));
                         Post(gui, "optionsToolStripMenuItem_Click");
                         return 7;
                     }
@@ -292,6 +315,16 @@ namespace VeltaDex.Tests
             // The trailing lamp is the left one.
             Assert.Contains("<LeftBulb lampOn=\"true\" forwardShutter=\"Open\" forwardPower=\"70\"", outcome.BulbModes);
             Assert.Equal("Uni Lamps Off,Uni Trailing Lamp,Uni J4", Seen("uniModes"));
+        }
+
+        [Fact]
+        public void BulbModeDeleteRemovesASavedModeButNotAShippedOne()
+        {
+            Assert.Equal("True", Seen("deleteEnabled"));
+            Assert.DoesNotContain("Uni J4", Seen("afterDelete"));
+            Assert.Contains("<BulbMode name=\"Uni Lamps Off\" editable=\"false\"", Seen("afterDelete"));
+            Assert.Equal("Uni Lamps Off,Uni Trailing Lamp,Bi Both Lamps", Seen("dialogModes"));
+            Assert.Equal("Uni Lamps Off,Uni Trailing Lamp", Seen("uniModesAfterDelete"));
         }
 
         [Fact]

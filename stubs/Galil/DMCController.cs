@@ -79,6 +79,8 @@ namespace Galil
         readonly Thread[] threads = new Thread[ThreadCount];
         readonly int[] threadGenerations = new int[ThreadCount];
         readonly bool[] homing = new bool[3];
+        /// <summary>Set by BG on a homing axis: its run to the switch has started.</summary>
+        readonly bool[] homeBegun = new bool[3];
         string[] program = new string[0];
         string burnedProgram = FactoryProgram;
 
@@ -371,7 +373,7 @@ namespace Galil
                 for (int i = 0; i < Axes.Length; i++)
                 {
                     MotionAxis axis = Machine.MotionAxisByName(Axes[i]);
-                    if (homing[i] && !axis.Moving)
+                    if (homing[i] && homeBegun[i] && !axis.Moving)
                     {
                         homing[i] = false;
                         axis.MotorOffset = -axis.Inches * axis.MotorCountsPerInch;
@@ -454,6 +456,7 @@ namespace Galil
                             if (homing[i])
                             {
                                 axis.Begin(now, axis.HomeSwitchInches);
+                                homeBegun[i] = true;
                             }
                             else
                             {
@@ -465,6 +468,7 @@ namespace Galil
                         foreach (char a in AxisList(args))
                         {
                             homing[Axes.IndexOf(a)] = true;
+                            homeBegun[Axes.IndexOf(a)] = false;
                         }
                         return "";
                     case "ST":
