@@ -149,9 +149,9 @@ namespace VeltaDex.Tests
         {
             Machine.Reset();
             string exeFolder = IrisGlobalConfigObject.executableFolderPath;
-            string workingFolder = Directory.GetCurrentDirectory();
             // The program runs from its exe folder (profile.xml is found from the working folder).
             string shipped = Path.GetDirectoryName(typeof(MotionServiceJobsTests).Assembly.Location);
+            string workingFolder = shipped;
             Directory.SetCurrentDirectory(shipped);
             IrisGlobalConfigObject.executableFolderPath = shipped + Path.DirectorySeparatorChar;
             string folder = Path.Combine(Path.GetTempPath(), "iris-voltage-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;

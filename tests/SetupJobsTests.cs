@@ -64,6 +64,8 @@ namespace VeltaDex.Tests
 
             public void Dispose()
             {
+                // The session ran from that folder; leave it before it goes.
+                Directory.SetCurrentDirectory(Path.GetTempPath());
                 Directory.Delete(Outcome.Folder, true);
             }
         }
