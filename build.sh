@@ -11,15 +11,37 @@ gcc -shared -fPIC -O2 -Wall -o stubs/bin/libveltahostshim.so stubs/native/hostsh
 dotnet build tests/VeltaDex.Tests.csproj -c Debug -nologo -v q
 dotnet build examples/LibraryDialogs/LibraryDialogs.csproj -c Debug -nologo -v q
 if [ "$1" = "test" ]; then
+    # Each test class runs in a runner process of its own: the classes start the whole program in
+    # application domains and Mono does not always survive many of them in one process.
+    if [ -z "$DISPLAY" ]; then
+        exec xvfb-run -a bash "$0" run-tests
+    fi
+    exec bash "$0" run-tests
+fi
+if [ "$1" = "run-tests" ]; then
     runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
-    wrap=""
-    [ -z "$DISPLAY" ] && wrap="xvfb-run -a"
+    rm -f tests/bin/results-*.xml
     status=0
-    $wrap mono "$runner" tests/bin/Debug/VeltaDex.Tests.dll -noappdomain -parallel none -xml tests/bin/results.xml || status=$?
+    for file in tests/*Tests.cs; do
+        class=$(basename "$file" .cs)
+        timeout 900 mono "$runner" tests/bin/Debug/VeltaDex.Tests.dll -noappdomain -parallel none \
+            -class "VeltaDex.Tests.$class" -xml "tests/bin/results-$class.xml" || status=1
+    done
     python3 - <<'PY'
-import xml.etree.ElementTree as ET
-a = ET.parse("tests/bin/results.xml").getroot().find("assembly")
-print("xunit: %s passed, %s failed, %s skipped" % (a.get("passed"), int(a.get("failed")) + int(a.get("errors")), a.get("skipped")))
+import glob, xml.etree.ElementTree as ET
+passed = failed = skipped = 0
+for name in sorted(glob.glob("tests/*Tests.cs")):
+    cls = name[len("tests/"):-3]
+    try:
+        a = ET.parse("tests/bin/results-%s.xml" % cls).getroot().find("assembly")
+    except (OSError, ET.ParseError):
+        print("%s: no results (the runner died)" % cls)
+        failed += 1
+        continue
+    passed += int(a.get("passed"))
+    failed += int(a.get("failed")) + int(a.get("errors"))
+    skipped += int(a.get("skipped"))
+print("xunit: %d passed, %d failed, %d skipped" % (passed, failed, skipped))
 PY
     exit $status
 fi
