@@ -222,5 +222,23 @@ namespace VeltaDex.Tests
             Assert.Equal("", gui.Text("imagePath_TextBox"));
             Assert.DoesNotContain("ERROR", gui.Log.Substring(before.Length));
         }
+
+        [Fact]
+        public void StopDuringThePrintEndsItAsStoppedByUser()
+        {
+            string before = gui.Log;
+            gui.Call("printJetID_Button_Click", null, EventArgs.Empty);
+            long sent = gui.ImageBytesSent;
+            gui.MotionTimeScale(10);
+            gui.Click("StartPrintButton_Click");
+            Assert.True(Runner.WaitFor(() => gui.Printing && gui.ImageBytesSent > sent && gui.Enabled("modalPrintDialog"), 60), gui.Log);
+
+            gui.PressStop();
+            gui.MotionTimeScale(100);
+
+            Assert.True(Runner.WaitFor(() => gui.Log.Substring(before.Length).Contains("Print stopped by user"), 60), gui.Log);
+            Assert.True(Runner.WaitFor(() => gui.Enabled("startPrint_Button"), 20));
+            Assert.DoesNotContain("Print finished successfully", gui.Log.Substring(before.Length));
+        }
     }
 }

@@ -96,7 +96,7 @@ namespace VeltaDex.Iris
             set
             {
                 this.fileName = value;
-                GUITools.ControlSetText(this, this.fileName_Label, value);
+                this.Change(delegate { this.fileName_Label.Text = value; });
             }
         }
 
@@ -183,6 +183,19 @@ namespace VeltaDex.Iris
         private void elapsed_Timer_Tick(object sender, EventArgs e)
         {
             this.ShowElapsed();
+            // Under Mono the lamp and temperature wait dialogs shown modally over this one disable
+            // it and, being closed with Hide, never enable it again, which would leave Stop dead
+            // for the rest of the print; it is enabled again once no other dialog is shown.
+            if (!this.Enabled && !this.OtherDialogShown())
+                this.Enabled = true;
+        }
+
+        private bool OtherDialogShown()
+        {
+            foreach (Form form in Application.OpenForms)
+                if (form != this && form.Modal && form.Visible)
+                    return true;
+            return false;
         }
 
         private void IrisModalPrintDialog_VisibleChanged(object sender, EventArgs e)
