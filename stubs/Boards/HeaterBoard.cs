@@ -25,7 +25,11 @@ namespace VeltaDex.Hosts
         public bool PumpOn;
         public bool FanOn;
 
-        /// <summary>Temperature of each of the 8 thermistors; channels 2n and 2n+1 follow heater n.</summary>
+        /// <summary>
+        /// Temperature of each of the 8 thermistors, wired as the printer wires them: 0 the colour
+        /// ink tank (ink heater 0), 1 the white ink tank (ink heater 1), 2/3 water loop 0 out/in
+        /// (water heater 2), 4/5 water loop 1 out/in (water heater 3); 6 and 7 are unconnected.
+        /// </summary>
         public readonly double[] Temperatures = new double[8];
         /// <summary>Float bits as reported in InkLowStatus (bit set = dry, ink low).</summary>
         public ushort FloatBits;
@@ -85,6 +89,18 @@ namespace VeltaDex.Hosts
             return HeaterEnabled[heater] && GoalCounts(heater) > 0;
         }
 
+        /// <summary>The heater thermistor channel follows, or -1 for an unconnected channel.</summary>
+        private static int HeaterOf(int channel)
+        {
+            return channel < 2 ? channel : channel < 6 ? 2 + (channel - 2) / 2 : -1;
+        }
+
+        /// <summary>The thermistor heater n regulates on: its tank, or its loop's out channel.</summary>
+        private static int SensorOf(int heater)
+        {
+            return heater < 2 ? heater : 2 * heater - 2;
+        }
+
         /// <summary>Moves every channel toward its target for the time since the last call.</summary>
         private void Advance()
         {
@@ -93,8 +109,8 @@ namespace VeltaDex.Hosts
             lastSeconds = now;
             for (int i = 0; i < Temperatures.Length; i++)
             {
-                int heater = i / 2;
-                double goal = Heating(heater) ? CountsToDegrees(GoalCounts(heater)) : AmbientDegrees;
+                int heater = HeaterOf(i);
+                double goal = heater >= 0 && Heating(heater) ? CountsToDegrees(GoalCounts(heater)) : AmbientDegrees;
                 Temperatures[i] += (goal - Temperatures[i]) * k;
             }
         }
@@ -105,7 +121,7 @@ namespace VeltaDex.Hosts
             lock (this)
             {
                 Advance();
-                return Temperatures[2 * (2 + loop)];
+                return Temperatures[SensorOf(2 + loop)];
             }
         }
 
@@ -147,7 +163,7 @@ namespace VeltaDex.Hosts
                     {
                         double duty = 0;
                         if (h < 4 && Heating(h))
-                            duty = Math.Min(Math.Max((CountsToDegrees(GoalCounts(h)) - Temperatures[2 * h]) * 25.0, 0.0), 255.0);
+                            duty = Math.Min(Math.Max((CountsToDegrees(GoalCounts(h)) - Temperatures[SensorOf(h)]) * 25.0, 0.0), 255.0);
                         reply[20 + h] = (byte)duty;
                     }
                     reply[26] = (byte)(PumpOn ? 1 : 0);
