@@ -375,6 +375,9 @@ namespace VeltaDex.Tests
                 gui.Click("browseImage_Button_Click");
                 Assert.True(Runner.WaitFor(() => gui.OnUi(() => open.FindForm() != null && open.FindForm().Visible), 20));
                 gui.OnUi(() => { name.Text = path; open.PerformClick(); return 0; });
+                // Once the dialog is gone, a call that waits for the UI thread runs after the
+                // handler has loaded the file.
+                Assert.True(Runner.WaitFor(() => gui.OnUi(() => open.FindForm() == null || !open.FindForm().Visible), 20));
                 gui.OnUi(() => 0);
             }
 
