@@ -151,6 +151,111 @@ namespace VeltaDex.Tests
                 return Exit(gui, "spat");
             }
 
+            /// <summary>
+            /// Run Pump with white1 chosen and 1500 ms: white1's fill pump runs for that long. An
+            /// empty box, or 0, runs nothing.
+            /// </summary>
+            public static string RunPump(IrisGUI gui, int tick)
+            {
+                VacuumBoard board = Machine.Board<VacuumBoard>();
+                IntegerTextBox time = Box<IntegerTextBox>(gui, "runPump_IntegerTextBox");
+                Button run = Box<Button>(gui, "runPump_Button");
+                switch (stage)
+                {
+                    case 0:
+                        Box<ComboBox>(gui, "inkManagementTank_ComboBox").SelectedItem = "white1";
+                        time.Text = "1500";
+                        TendingJobsTests.Call(gui, "runPump_Button_Click", run, EventArgs.Empty);
+                        mark = tick;
+                        stage++;
+                        break;
+                    case 1:
+                        if (!board.PumpRunning(4))
+                            return tick < mark + 10 ? null : "no pump";
+                        for (int pump = 0; pump < 12; pump++)
+                            if (pump != 4 && board.PumpRunning(pump)) return "pump " + pump;
+                        stage++;
+                        break;
+                    case 2:
+                        if (board.PumpRunning(4))
+                            return tick < mark + 25 ? null : "pump runs on";
+                        if (tick < mark + 12) return "stopped after " + (tick - mark) + " ticks";
+                        time.Text = "";
+                        TendingJobsTests.Call(gui, "runPump_Button_Click", run, EventArgs.Empty);
+                        time.Text = "0";
+                        TendingJobsTests.Call(gui, "runPump_Button_Click", run, EventArgs.Empty);
+                        mark = tick;
+                        stage++;
+                        break;
+                    default:
+                        if (board.PumpRunning(4)) return "ran with an empty box or 0";
+                        if (tick < mark + 10) break;
+                        return Exit(gui, "pumped");
+                }
+                return null;
+            }
+
+            /// <summary>
+            /// The recirculation timer with its box off opens nothing; on, both white recirculation
+            /// valves open for the recirculation time (cut to 1 s before start-up uses it).
+            /// </summary>
+            public static string Recirculation(IrisGUI gui, int tick)
+            {
+                VacuumBoard board = Machine.Board<VacuumBoard>();
+                CheckBox enable = Box<CheckBox>(gui, "enableRecirculation_CheckBox");
+                switch (stage)
+                {
+                    case 0:
+                        typeof(IrisGUI).GetField("recirculateDuration", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                            .SetValue(gui, TimeSpan.FromSeconds(1));
+                        stage++;
+                        break;
+                    case 1:
+                        // Start-up's recirculation (after the homing questions) opens, then ends.
+                        if (board.ValveOpen(0) && board.ValveOpen(1)) stage++;
+                        else if (tick > 100) return "no start-up recirculation";
+                        break;
+                    case 2:
+                        if (board.ValveOpen(0) || board.ValveOpen(1))
+                            return tick < 150 ? null : "start-up recirculation runs on";
+                        enable.Checked = false;
+                        TendingJobsTests.Call(gui, "RecirculateTimer_Tick", gui, EventArgs.Empty);
+                        mark = tick;
+                        stage++;
+                        break;
+                    case 3:
+                        if (board.ValveOpen(0) || board.ValveOpen(1)) return "recirculated with the box off";
+                        if (tick < mark + 10) break;
+                        enable.Checked = true;
+                        TendingJobsTests.Call(gui, "RecirculateTimer_Tick", gui, EventArgs.Empty);
+                        if (!board.ValveOpen(0) || !board.ValveOpen(1)) return "valves shut";
+                        mark = tick;
+                        stage++;
+                        break;
+                    default:
+                        if (board.ValveOpen(0) || board.ValveOpen(1))
+                            return tick < mark + 40 ? null : "valves left open";
+                        if (tick < mark + 8) return "closed after " + (tick - mark) + " ticks";
+                        return Exit(gui, "recirculated");
+                }
+                return null;
+            }
+
+            /// <summary>The start-up log: the saved uni lamp mode is unknown, an error line is written.</summary>
+            public static string StatusLog(IrisGUI gui, int tick)
+            {
+                RichTextBox log = Box<RichTextBox>(gui, "status_RichTextBox");
+                string colours = "";
+                foreach (string line in new[] { "ERROR:  Could not select the saved unidirectional bulb mode.", "INFO:  Printer initialization complete." })
+                {
+                    int at = log.Text.IndexOf(line);
+                    if (at < 0) return "missing " + line;
+                    log.Select(at, line.Length);
+                    colours += (log.SelectionColor.ToArgb() == System.Drawing.Color.Red.ToArgb() ? "red" : log.SelectionColor.ToArgb() == System.Drawing.Color.Black.ToArgb() ? "black" : log.SelectionColor.ToString()) + " ";
+                }
+                return Exit(gui, colours.Trim());
+            }
+
             /// <summary>Left idle: heads and tanks cool to their sleep temperatures, then the water pumps and the vacuum blower go off.</summary>
             public static string Idle(IrisGUI gui, int tick)
             {
@@ -251,6 +356,39 @@ namespace VeltaDex.Tests
             string heaters = File.ReadAllText(Path.Combine(folder, "heaterSettings.config"));
             Assert.Contains("targetDegrees=\"50\"", heaters);
             Assert.Contains("targetDegrees=\"42\"", heaters);
+        }
+
+        [Fact]
+        public void RunPumpRunsTheChosenTanksFillPumpForTheTimeGiven()
+        {
+            TendingJobsTests.Outcome outcome = TendingJobsTests.RunProgram("RunPump", 60, typeof(Scripts));
+
+            Assert.True(outcome.Result == "pumped", outcome.Result + outcome.Log);
+        }
+
+        [Fact]
+        public void RecirculationTimerOpensTheWhiteValvesOnlyWithItsBoxOn()
+        {
+            TendingJobsTests.Outcome outcome = TendingJobsTests.RunProgram("Recirculation", 60, typeof(Scripts));
+
+            Assert.True(outcome.Result == "recirculated", outcome.Result + outcome.Log);
+        }
+
+        [Fact]
+        public void StatusLogShowsErrorsInRedAndWritesThemToTheEventLog()
+        {
+            string folder = null;
+            TendingJobsTests.Outcome outcome = TendingJobsTests.RunProgram("StatusLog", 60, typeof(Scripts), f =>
+            {
+                folder = f;
+                Edit(f, "constants.config", "uniBulbMode=\"Uni Lamps Off\"", "uniBulbMode=\"No Such Mode\"");
+            });
+
+            Assert.True(outcome.Result == "red black", outcome.Result + outcome.Log);
+            string entry = Array.Find(Directory.GetFiles(Path.Combine(folder, "eventlog"), "*.log", SearchOption.AllDirectories),
+                file => File.ReadAllText(file).Contains("ERROR:  Could not select the saved unidirectional bulb mode."));
+            Assert.NotNull(entry);
+            Assert.Contains("EntryType: 1", File.ReadAllText(entry));
         }
     }
 }
