@@ -141,6 +141,75 @@ namespace VeltaDex.Tests
         }
 
         /// <summary>
+        /// Profile gantry as profileGantry_Button_Click runs it: StartProfiling, the dialog shown until
+        /// ProfilingDone, then IrisGUI's LoadGantryProfile. The span is fixed (3.4 to 60.5 in); the
+        /// dialog's step is widened to an inch so the 50 ms settle checks per point stay short.
+        /// </summary>
+        [Fact]
+        public void GantryProfileReplacesProfileXmlAndLoadsBack()
+        {
+            // The config object needs VeltaDexIris.exe.config as the application config.
+            TendingTests.InIrisDomain(GantryProfileReplacesProfileXmlAndLoadsBackIn);
+        }
+
+        static void GantryProfileReplacesProfileXmlAndLoadsBackIn()
+        {
+            Machine.SetMotionTimeScale(1000);
+            Motion motion = new Motion();
+            string workingFolder = Directory.GetCurrentDirectory();
+            string exeFolder = IrisGlobalConfigObject.executableFolderPath;
+            long step = GantryProfilingDialog.MicronMoveDistance;
+            string folder = ConfigTests.CopyShippedFolder();
+            string oldProfile = File.ReadAllText(Path.Combine(folder, "profile.xml"));
+            System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 50 };
+            try
+            {
+                Directory.SetCurrentDirectory(folder);
+                IrisGlobalConfigObject.executableFolderPath = folder + Path.DirectorySeparatorChar;
+                IrisGlobalConfigObject config = new IrisGlobalConfigObject();
+                Assert.False(IrisGlobalConfigObject.configError);
+                motion.InitController();
+                motion.GantryHome();
+                motion.WaitForGantryMotionComplete();
+                GantryProfilingDialog.MicronMoveDistance = 25400;
+
+                GantryProfilingDialog dialog = new GantryProfilingDialog(motion, config);
+                bool done = false;
+                dialog.ProfilingDone += delegate { done = true; dialog.BeginInvoke(new MethodInvoker(dialog.Hide)); };
+                DateTime end = DateTime.Now.AddSeconds(25);
+                closer.Tick += delegate { if (DateTime.Now > end) dialog.Hide(); };
+                closer.Start();
+                dialog.StartProfiling();
+                dialog.ShowDialog();
+
+                Assert.True(done);
+                string backup = Assert.Single(Directory.GetFiles(folder, "profileBackup*.xml"));
+                Assert.Equal(oldProfile, File.ReadAllText(backup));
+                Assert.False(File.Exists(Path.Combine(folder, "tempprofile.xml")));
+                List<IrisGantryProfilePosition> profile = config.LoadGantryProfile(IrisGlobalConfigObject.ProfilePath);
+                Assert.NotNull(profile);
+                // 3.4, 4.4 ... 60.4 inches on the linear encoders (zero at home), 0.8 motor counts a micron.
+                Assert.Equal(58, profile.Count);
+                for (int i = 0; i < profile.Count; i++)
+                {
+                    Assert.Equal(86360 + i * 25400, profile[i].EncoderPositionX);
+                    Assert.Equal(profile[i].EncoderPositionX, profile[i].EncoderPositionY);
+                    Assert.Equal(profile[i].EncoderPositionX * 4 / 5, profile[i].XMotorCounts);
+                    Assert.Equal(profile[i].XMotorCounts, profile[i].YMotorCounts);
+                }
+            }
+            finally
+            {
+                closer.Stop();
+                GantryProfilingDialog.MicronMoveDistance = step;
+                motion.Dispose();
+                IrisGlobalConfigObject.executableFolderPath = exeFolder;
+                Directory.SetCurrentDirectory(workingFolder);
+                Directory.Delete(folder, true);
+            }
+        }
+
+        /// <summary>
         /// Calibrate voltages with the carriage board gone: the dialog stops at the first reading
         /// with "Error Reading Voltages!", powers off and writes no calibration file.
         /// </summary>

@@ -70,7 +70,7 @@ namespace VeltaDex.Tests
         /// Runs a test in its own domain, whose application config is VeltaDexIris.exe.config as the
         /// program's is (IrisInkModuleSettings reads its section from there), with fresh stand-ins.
         /// </summary>
-        static void InIrisDomain(CrossAppDomainDelegate test)
+        internal static void InIrisDomain(CrossAppDomainDelegate test)
         {
             AppDomainSetup setup = new AppDomainSetup
             {
