@@ -24,16 +24,8 @@ if [ "$1" = "run-tests" ]; then
     status=0
     for file in tests/*Tests.cs; do
         class=$(basename "$file" .cs)
-        run() {
-            timeout 900 mono "$runner" tests/bin/Debug/VeltaDex.Tests.dll -noappdomain -parallel none \
-                -class "VeltaDex.Tests.$class" -xml "tests/bin/results-$class.xml"
-        }
-        # A class that fails is run once more and counts by its second run; the first run's
-        # output stays above. (The print-job session under Xvfb fails now and then: see the issues.)
-        if ! run; then
-            echo "$class failed; running it once more"
-            run || status=1
-        fi
+        timeout 900 mono "$runner" tests/bin/Debug/VeltaDex.Tests.dll -noappdomain -parallel none \
+            -class "VeltaDex.Tests.$class" -xml "tests/bin/results-$class.xml" || status=1
     done
     python3 - <<'PY'
 import glob, xml.etree.ElementTree as ET

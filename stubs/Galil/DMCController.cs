@@ -78,6 +78,9 @@ namespace Galil
         readonly Dictionary<string, double> variables = new Dictionary<string, double>(StringComparer.Ordinal);
         readonly Thread[] threads = new Thread[ThreadCount];
         readonly int[] threadGenerations = new int[ThreadCount];
+        /// <summary>The AM, MF or MR each thread waits on (null when none), and whether it has been met.</summary>
+        readonly string[] waits = new string[ThreadCount];
+        readonly bool[] waitsMet = new bool[ThreadCount];
         readonly bool[] homing = new bool[3];
         /// <summary>Set by BG on a homing axis: its run to the switch has started.</summary>
         readonly bool[] homeBegun = new bool[3];
@@ -225,6 +228,7 @@ namespace Galil
                     {
                         threadGenerations[i]++;
                         threads[i] = null;
+                        waits[i] = null;
                     }
                 }
             }
@@ -250,12 +254,26 @@ namespace Galil
                 threadGenerations[n]++;
                 generation = threadGenerations[n];
                 threads[n] = null;
+                waits[n] = null;
             }
             int next = RunThread(n, line + 1, generation, true);
             if (next < 0)
             {
                 return;
             }
+            string wait = ProgramLines[next].Split(';').Select(p => p.Trim()).First(IsWait);
+            lock (sync)
+            {
+                if (threadGenerations[n] != generation)
+                {
+                    return;
+                }
+                waits[n] = wait;
+                waitsMet[n] = false;
+            }
+            // A real controller checks the wait at once; from here on every command checks it
+            // too, so a position that is passed and left again before the thread wakes still counts.
+            CheckWaits();
             lock (sync)
             {
                 if (threadGenerations[n] != generation)
@@ -317,52 +335,101 @@ namespace Galil
         /// <summary>AM, MF and MR make a thread wait; true if the thread was halted meanwhile.</summary>
         bool WaitInThread(string command, int n, int generation)
         {
-            string name = command.Length >= 2 ? command.Substring(0, 2) : command;
-            if (name != "AM" && name != "MF" && name != "MR")
+            if (!IsWait(command))
             {
                 return false;
             }
-            string args = command.Substring(2).Trim();
+            double target;
+            if (!command.StartsWith("AM") && command.Substring(2).Split(',').Any(v => v.Trim().Length > 0 && !TryEvaluate(v, out target)))
+            {
+                return true;
+            }
+            lock (sync)
+            {
+                if (waits[n] != command)
+                {
+                    waits[n] = command;
+                    waitsMet[n] = false;
+                }
+            }
             while (!ThreadHalted(n, generation))
             {
-                bool done = true;
-                lock (Machine.MotionLock)
+                CheckWaits();
+                lock (sync)
                 {
-                    Machine.UpdateMotion();
-                    if (name == "AM")
+                    if (waits[n] == null)
                     {
-                        foreach (char a in AxisList(args))
-                        {
-                            done &= !Machine.MotionAxisByName(a).Moving;
-                        }
+                        return true;
                     }
-                    else
+                    if (waitsMet[n])
                     {
-                        string[] values = args.Split(',');
-                        for (int i = 0; i < values.Length && i < Axes.Length; i++)
-                        {
-                            if (values[i].Trim().Length == 0)
-                            {
-                                continue;
-                            }
-                            double target;
-                            if (!TryEvaluate(values[i], out target))
-                            {
-                                return true;
-                            }
-                            long counts = Machine.MotionAxisByName(Axes[i]).MotorCounts;
-                            done &= name == "MF" ? counts >= target : counts <= target;
-                        }
+                        waits[n] = null;
+                        break;
                     }
-                }
-                if (done)
-                {
-                    FinishHoming();
-                    return false;
                 }
                 Thread.Sleep(2);
             }
-            return true;
+            if (ThreadHalted(n, generation))
+            {
+                return true;
+            }
+            FinishHoming();
+            return false;
+        }
+
+        /// <summary>Marks every thread's wait that the axes meet now; a wait once met stays met.</summary>
+        void CheckWaits()
+        {
+            lock (Machine.MotionLock)
+            {
+                Machine.UpdateMotion();
+                string[] pending;
+                lock (sync)
+                {
+                    pending = (string[])waits.Clone();
+                }
+                for (int n = 0; n < ThreadCount; n++)
+                {
+                    if (pending[n] != null && WaitMet(pending[n]))
+                    {
+                        lock (sync)
+                        {
+                            if (waits[n] == pending[n])
+                            {
+                                waitsMet[n] = true;
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>True when the axes meet an AM (stopped), MF (at or past forward) or MR (at or past reverse); called under MotionLock.</summary>
+        bool WaitMet(string command)
+        {
+            string name = command.Substring(0, 2);
+            string args = command.Substring(2).Trim();
+            bool done = true;
+            if (name == "AM")
+            {
+                foreach (char a in AxisList(args))
+                {
+                    done &= !Machine.MotionAxisByName(a).Moving;
+                }
+                return done;
+            }
+            string[] values = args.Split(',');
+            for (int i = 0; i < values.Length && i < Axes.Length; i++)
+            {
+                double target;
+                if (values[i].Trim().Length == 0 || !TryEvaluate(values[i], out target))
+                {
+                    continue;
+                }
+                long counts = Machine.MotionAxisByName(Axes[i]).MotorCounts;
+                done &= name == "MF" ? counts >= target : counts <= target;
+            }
+            return done;
         }
 
         /// <summary>An axis that finished a homing move (HM then BG) stands on its switch: its motor reads 0.</summary>
@@ -395,6 +462,7 @@ namespace Galil
             error = null;
             Machine.UpdateMotion();
             FinishHoming();
+            CheckWaits();
 
             int equals = command.IndexOf('=');
             if (equals > 0)
