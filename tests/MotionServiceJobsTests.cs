@@ -210,31 +210,65 @@ namespace VeltaDex.Tests
         }
 
         /// <summary>
+        /// Calibrate voltages (81 steps of half a second): each step's readings go into
+        /// voltageCalibration.xml, which loads back, and the old file is kept as a backup.
+        /// </summary>
+        [Fact]
+        public void VoltageCalibrationWritesEachStepAndBacksUpTheOldFile()
+        {
+            List<string> boxes = new List<string>();
+            Calibrate(boxes, f => File.WriteAllText(f + IrisGlobalConfigObject.VoltageCalibrationFile, "old"), f =>
+            {
+                Assert.Empty(boxes);
+                Assert.Single(Directory.GetFiles(f, "voltageCalibrationBackup*.xml"));
+                List<VoltageCalibrationElement> steps = VeltaDex.Global.XmlFileLoader.LoadFile<VoltageCalibrationElement>(f + IrisGlobalConfigObject.VoltageCalibrationFile);
+                Assert.Equal(Enumerable.Range(0, 81).Select(i => 4001 - 50 * i), steps.Select(e => e.CountValue));
+                // The supply falls 6.5 mV per count from 35 V; the 39 V channel reads 38 V or more.
+                Assert.Equal(35.0 - 4001 * 0.0065, steps[0].ChannelVoltages[0], 1);
+                Assert.Equal(35.0 - 1 * 0.0065, steps[80].ChannelVoltages[11], 1);
+                Assert.True(steps.All(e => e.ChannelVoltages[15] >= 38));
+            });
+        }
+
+        /// <summary>
         /// Calibrate voltages with the carriage board gone: the dialog stops at the first reading
         /// with "Error Reading Voltages!", powers off and writes no calibration file.
         /// </summary>
         [Fact]
         public void VoltageCalibrationStopsWhenTheCarriageBoardDoesNotAnswer()
         {
+            List<string> boxes = new List<string>();
+            Calibrate(boxes, f => Machine.Carriage.Plugged = false, f =>
+            {
+                Assert.Contains("Error Reading Voltages!", boxes);
+                Assert.Empty(Directory.GetFiles(f));
+            });
+        }
+
+        /// <summary>
+        /// Runs the dialog IrisGUI opens for Calibrate Voltages on the carriage's voltage controller,
+        /// with the program's folder in a temporary one; message boxes are closed and their
+        /// captions kept. Checks the folder after an OK ending.
+        /// </summary>
+        void Calibrate(List<string> boxes, Action<string> prepare, Action<string> check)
+        {
             Machine.Reset();
             string exeFolder = IrisGlobalConfigObject.executableFolderPath;
             // The program runs from its exe folder (profile.xml is found from the working folder).
             string shipped = Path.GetDirectoryName(typeof(MotionServiceJobsTests).Assembly.Location);
-            string workingFolder = shipped;
             Directory.SetCurrentDirectory(shipped);
             IrisGlobalConfigObject.executableFolderPath = shipped + Path.DirectorySeparatorChar;
             string folder = Path.Combine(Path.GetTempPath(), "iris-voltage-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
             Directory.CreateDirectory(folder);
-            List<string> boxes = new List<string>();
             System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 50 };
             try
             {
                 IrisCarriageController carriage = new IrisCarriageController();
                 VoltageCalibrationDialog dialog = new VoltageCalibrationDialog(carriage.VoltageController);
                 IrisGlobalConfigObject.executableFolderPath = folder;
-                Machine.Carriage.Plugged = false;
+                prepare(folder);
 
-                DateTime end = DateTime.Now.AddSeconds(20);
+                DateTime end = DateTime.Now.AddSeconds(90);
                 closer.Tick += delegate {
                     foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
                     {
@@ -248,17 +282,14 @@ namespace VeltaDex.Tests
                     }
                 };
                 closer.Start();
-                DialogResult result = dialog.ShowDialog();
-
-                Assert.Equal(DialogResult.OK, result);
-                Assert.Contains("Error Reading Voltages!", boxes);
-                Assert.Empty(Directory.GetFiles(folder));
+                Assert.Equal(DialogResult.OK, dialog.ShowDialog());
+                check(folder);
             }
             finally
             {
                 closer.Stop();
                 IrisGlobalConfigObject.executableFolderPath = exeFolder;
-                Directory.SetCurrentDirectory(workingFolder);
+                Directory.SetCurrentDirectory(shipped);
                 Machine.Reset();
                 Directory.Delete(folder, true);
             }
