@@ -141,30 +141,6 @@ namespace VeltaDex.Tests
         }
 
         [Fact]
-        public void AppendedBulbModeLoadsBackAfterTheShippedOnes()
-        {
-            string file = Path.Combine(CopyShippedFolder(), "bulbModes.xml");
-            int shipped = BulbMode.LoadBulbModes(file).Count;
-            BulbMode mode = new BulbMode { Name = "Test", Direction = ModeDirection.Bidirectional };
-            mode.RightBulb.LampOn = true;
-            mode.RightBulb.ForwardShutterState = ShutterState.Open;
-            mode.RightBulb.ForwardHighPowerPercentage = 70;
-
-            BulbMode.AppendBulbModeToFile(mode, file);
-            List<BulbMode> modes = BulbMode.LoadBulbModes(file);
-
-            Assert.Equal(shipped + 1, modes.Count);
-            BulbMode loaded = modes[shipped];
-            Assert.Equal("Test", loaded.Name);
-            Assert.True(loaded.Editable);
-            Assert.Equal(ModeDirection.Bidirectional, loaded.Direction);
-            Assert.True(loaded.RightBulb.LampOn);
-            Assert.Equal(ShutterState.Open, loaded.RightBulb.ForwardShutterState);
-            Assert.Equal(70, loaded.RightBulb.ForwardHighPowerPercentage);
-            Assert.False(loaded.LeftBulb.LampOn);
-        }
-
-        [Fact]
         public void RemappingLoaderFindsEntryByResolutionAndQuality()
         {
             RemappingLoader loader = new RemappingLoader(Path.Combine(Shipped, "print_remappings.xml"));

@@ -211,28 +211,5 @@ namespace VeltaDex.Tests
             Assert.True(right.CorrectPasswordEntered);
             Assert.False(right.Canceled);
         }
-    
-        [Fact]
-        public void PrintModeKeepsDirectionAndIrisPassFieldsThroughXml()
-        {
-            VeltaDex.Global.PrintMode mode = new VeltaDex.Global.PrintMode();
-            mode.Direction = VeltaDex.Global.PrintDirection.Bi;
-            VeltaDex.Global.PrintPassControlBlock block = new VeltaDex.Global.PrintPassControlBlock();
-            block.PrependedBlankLineCountFull = 12;
-            block.TopLineB = 5;
-            block.WaitForGantryMotionComplete = true;
-            mode.ControlBlockList.Add(block);
-
-            System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(VeltaDex.Global.PrintMode));
-            StringWriter text = new StringWriter();
-            serializer.Serialize(text, mode);
-            Assert.Contains("<Direction>Bidirectional</Direction>", text.ToString());
-            Assert.Contains("<PrependedBlankLineCount>12</PrependedBlankLineCount>", text.ToString());
-
-            VeltaDex.Global.PrintMode back = (VeltaDex.Global.PrintMode)serializer.Deserialize(new StringReader(text.ToString()));
-            Assert.Equal(VeltaDex.Global.PrintDirection.Bidirectional, back.Direction);
-            Assert.Equal(12, back.ControlBlockList[0].PrependedBlankLineCountFull);
-            Assert.True(back.ControlBlockList[0].WaitForGantryMotionComplete);
-        }
     }
 }

@@ -149,7 +149,7 @@ namespace VeltaDex.Tests
         public void GantryProfileReplacesProfileXmlAndLoadsBack()
         {
             // The config object needs VeltaDexIris.exe.config as the application config.
-            TendingTests.InIrisDomain(GantryProfileReplacesProfileXmlAndLoadsBackIn);
+            InIrisDomain(GantryProfileReplacesProfileXmlAndLoadsBackIn);
         }
 
         static void GantryProfileReplacesProfileXmlAndLoadsBackIn()
@@ -206,6 +206,47 @@ namespace VeltaDex.Tests
                 IrisGlobalConfigObject.executableFolderPath = exeFolder;
                 Directory.SetCurrentDirectory(workingFolder);
                 Directory.Delete(folder, true);
+            }
+        }
+
+        /// <summary>
+        /// Runs a test in its own domain, whose application config is VeltaDexIris.exe.config as the
+        /// program's is (IrisInkModuleSettings reads its section from there), with fresh stand-ins.
+        /// </summary>
+        internal static void InIrisDomain(CrossAppDomainDelegate test)
+        {
+            AppDomainSetup setup = new AppDomainSetup
+            {
+                ApplicationBase = ConfigTests.Shipped,
+                ConfigurationFile = Path.Combine(ConfigTests.Shipped, "VeltaDexIris.exe.config"),
+            };
+            AppDomain domain = AppDomain.CreateDomain("iris-tending", null, setup);
+            try
+            {
+                Runner runner = (Runner)domain.CreateInstanceAndUnwrap(typeof(Runner).Assembly.FullName, typeof(Runner).FullName);
+                string failure = runner.Run(test);
+                Assert.True(failure == null, failure);
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        /// <summary>Runs a test in its domain; xunit's exceptions cannot cross domains, so their text comes back.</summary>
+        class Runner : MarshalByRefObject
+        {
+            public string Run(CrossAppDomainDelegate test)
+            {
+                try
+                {
+                    test();
+                    return null;
+                }
+                catch (Exception e)
+                {
+                    return e.ToString();
+                }
             }
         }
 

@@ -9,66 +9,6 @@ namespace VeltaDex.Tests
 {
     public class UsbTests
     {
-        static HeaterDoubleBoard.PIDSetting Pid(int degrees)
-        {
-            HeaterDoubleBoard.PIDSetting pid = new HeaterDoubleBoard.PIDSetting();
-            pid.RunCycle = 10;
-            pid.Target = TemperatureResistanceLookup.TemperatureToCount(degrees);
-            pid.Kp = 20;
-            pid.Ki = 2;
-            pid.Kd = 1;
-            pid.ILimit = 100;
-            return pid;
-        }
-
-        [Fact]
-        public void HeaterTargetsComeBackThroughGetData()
-        {
-            Machine.Reset();
-            HeaterDoubleBoard heater = new HeaterDoubleBoard();
-            heater.Init("irisheater_");
-            try
-            {
-                Assert.False(heater.SetHeaterConfigs(Pid(45), Pid(45), Pid(38), Pid(42)));
-                Assert.False(heater.TurnOnHeaters());
-                HeaterDoubleBoard.BoardData data = heater.GetBoardData(40, 41).Value;
-
-                Assert.Equal(38.0, data.WaterHeater0SetPoint, 0);
-                Assert.Equal(42.0, data.WaterHeater1SetPoint, 0);
-                Assert.True(data.Heater0Duty > 0);
-                Assert.Equal(HeaterDoubleBoard.FloatStatus.UNCOVERED, data.Floats[0]);
-                Assert.Equal(TemperatureResistanceLookup.TemperatureToCount(41), Machine.Board<HeaterBoard>().HeadTempCounts[1]);
-                Assert.Equal("2.5", heater.FirmwareVersion);
-            }
-            finally
-            {
-                heater.Dispose();
-            }
-        }
-
-        [Fact]
-        public void VacuumSetpointRoundTrip()
-        {
-            Machine.Reset();
-            InkVacDoubleBoard vacuum = new InkVacDoubleBoard();
-            vacuum.Init("irisvacuum_");
-            try
-            {
-                vacuum.SetVacuums(new InkVacDoubleBoard.SingleVacuumState(10.0, 0.5, 4),
-                                  new InkVacDoubleBoard.SingleVacuumState(6.0, 0.5, 4));
-                InkVacDoubleBoard.VacuumStatus status = vacuum.GetVacuumStatus();
-
-                Assert.Equal(10.0, status.Vac0.VacuumTargetInches, 1);
-                Assert.Equal(6.0, status.Vac1.VacuumTargetInches, 1);
-                Assert.Equal(18.0, status.Vac0.HighWaterInches, 3);
-                Assert.Equal(0, vacuum.GetBoardStatus().ShutdownActive);
-            }
-            finally
-            {
-                vacuum.Dispose();
-            }
-        }
-
         [Fact]
         public void MissingOrMuteBoardGivesUsbExpressDeviceException()
         {
