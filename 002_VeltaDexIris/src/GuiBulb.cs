@@ -29,6 +29,12 @@ namespace VeltaDex.Iris
         private DateTime stateStartTime = DateTime.Now;
         private DateTime lastOnUpdateTime = DateTime.Now;
         private bool onRequested = false;
+        private TimeSpan bulbOnStateTimeout;
+        private TimeSpan bulbIgnitionStateTimeout;
+        private TimeSpan bulbWarmingStateTimeout;
+        private TimeSpan bulbFanCoolingStateTimeout;
+        private TimeSpan bulbNoIgnitionStateTimeout;
+        private TimeSpan bulbNoIgnitionFanOnStateTimeout;
 
         /// <summary>
         /// Creates the state machine of one lamp, in state Off. Nothing is sent to the lamp until
@@ -45,32 +51,92 @@ namespace VeltaDex.Iris
         /// <summary>
         /// How long an On lamp stays on without UpdateBulbOnTimeout being called.
         /// </summary>
-        public TimeSpan BulbOnStateTimeout { get; set; }
+        public TimeSpan BulbOnStateTimeout
+        {
+            get
+            {
+                return bulbOnStateTimeout;
+            }
+            set
+            {
+                bulbOnStateTimeout = value;
+            }
+        }
 
         /// <summary>
         /// How long the lamp is driven at high power to strike the arc.
         /// </summary>
-        public TimeSpan BulbIgnitionStateTimeout { get; set; }
+        public TimeSpan BulbIgnitionStateTimeout
+        {
+            get
+            {
+                return bulbIgnitionStateTimeout;
+            }
+            set
+            {
+                bulbIgnitionStateTimeout = value;
+            }
+        }
 
         /// <summary>
         /// How long a struck lamp warms at high power before it counts as On.
         /// </summary>
-        public TimeSpan BulbWarmingStateTimeout { get; set; }
+        public TimeSpan BulbWarmingStateTimeout
+        {
+            get
+            {
+                return bulbWarmingStateTimeout;
+            }
+            set
+            {
+                bulbWarmingStateTimeout = value;
+            }
+        }
 
         /// <summary>
         /// How long the fan runs after a lit lamp is switched off.
         /// </summary>
-        public TimeSpan BulbFanCoolingStateTimeout { get; set; }
+        public TimeSpan BulbFanCoolingStateTimeout
+        {
+            get
+            {
+                return bulbFanCoolingStateTimeout;
+            }
+            set
+            {
+                bulbFanCoolingStateTimeout = value;
+            }
+        }
 
         /// <summary>
         /// How long the lamp rests with the fan off after an interrupted ignition.
         /// </summary>
-        public TimeSpan BulbNoIgnitionStateTimeout { get; set; }
+        public TimeSpan BulbNoIgnitionStateTimeout
+        {
+            get
+            {
+                return bulbNoIgnitionStateTimeout;
+            }
+            set
+            {
+                bulbNoIgnitionStateTimeout = value;
+            }
+        }
 
         /// <summary>
         /// How long the fan runs after an interrupted ignition.
         /// </summary>
-        public TimeSpan BulbNoIgnitionFanOnStateTimeout { get; set; }
+        public TimeSpan BulbNoIgnitionFanOnStateTimeout
+        {
+            get
+            {
+                return bulbNoIgnitionFanOnStateTimeout;
+            }
+            set
+            {
+                bulbNoIgnitionFanOnStateTimeout = value;
+            }
+        }
         #endregion
 
         #region State

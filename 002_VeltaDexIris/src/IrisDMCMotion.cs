@@ -102,6 +102,7 @@ namespace VeltaDex.Iris
         #endregion
 
         private IrisMotionConfigurationSection settings;
+        private bool beepOnMoves;
         private double carriageMotorStepsPerInch = DefaultCarriageMotorStepsPerInch;
 
         /// <summary>
@@ -135,7 +136,17 @@ namespace VeltaDex.Iris
         /// <summary>
         /// When set, MoveStartingEvent is raised before each move.
         /// </summary>
-        public bool BeepOnMoves { get; set; }
+        public bool BeepOnMoves
+        {
+            get
+            {
+                return beepOnMoves;
+            }
+            set
+            {
+                beepOnMoves = value;
+            }
+        }
 
         /// <summary>
         /// Distance the carriage needs past the image to slow down from print speed, inches.

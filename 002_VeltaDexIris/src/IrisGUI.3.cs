@@ -510,9 +510,8 @@ namespace VeltaDex.Iris
 				if (layers != null && layers.Count > 0)
 				{
 					// The global preview is copied into a new Bitmap, so the picture box keeps a
-					// valid image after imageFile is disposed in the finally block; a file without a
-					// preview shows an empty box.
-					previewBitmap = imageFile.GlobalPreview != null ? new Bitmap(imageFile.GlobalPreview) : null;
+					// valid image after imageFile is disposed in the finally block.
+					previewBitmap = new Bitmap(imageFile.GlobalPreview);
 
 					if (previewBitmap != null)
 						preview_PictureBox.Image = previewBitmap;

@@ -310,13 +310,13 @@ namespace VeltaDex.Iris {
 			// headTemp1Setting_NumericTextBox
 			// 
 			this.headTemp1Setting_NumericTextBox.Location = new System.Drawing.Point(104, 49);
-			this.headTemp1Setting_NumericTextBox.Maximum = 65D;
-			this.headTemp1Setting_NumericTextBox.Minimum = 0D;
+			this.headTemp1Setting_NumericTextBox.Maximum = 60D;
+			this.headTemp1Setting_NumericTextBox.Minimum = 25D;
 			this.headTemp1Setting_NumericTextBox.Name = "headTemp1Setting_NumericTextBox";
 			this.headTemp1Setting_NumericTextBox.Size = new System.Drawing.Size(58, 20);
 			this.headTemp1Setting_NumericTextBox.TabIndex = 80;
 			this.headTemp1Setting_NumericTextBox.Text = "0";
-			this.headTemp1Setting_NumericTextBox.Value = 0D;
+			this.headTemp1Setting_NumericTextBox.Value = 25D;
 			this.headTemp1Setting_NumericTextBox.ValueChanged += new System.EventHandler(this.headTempSetting_NumericTextBoxes_ValueChanged);
 			// 
 			// water1Temp_NumericTextBox
@@ -549,13 +549,13 @@ namespace VeltaDex.Iris {
 			// headTemp0Setting_NumericTextBox
 			// 
 			this.headTemp0Setting_NumericTextBox.Location = new System.Drawing.Point(101, 49);
-			this.headTemp0Setting_NumericTextBox.Maximum = 65D;
-			this.headTemp0Setting_NumericTextBox.Minimum = 0D;
+			this.headTemp0Setting_NumericTextBox.Maximum = 60D;
+			this.headTemp0Setting_NumericTextBox.Minimum = 25D;
 			this.headTemp0Setting_NumericTextBox.Name = "headTemp0Setting_NumericTextBox";
 			this.headTemp0Setting_NumericTextBox.Size = new System.Drawing.Size(58, 20);
 			this.headTemp0Setting_NumericTextBox.TabIndex = 75;
 			this.headTemp0Setting_NumericTextBox.Text = "0";
-			this.headTemp0Setting_NumericTextBox.Value = 0D;
+			this.headTemp0Setting_NumericTextBox.Value = 25D;
 			this.headTemp0Setting_NumericTextBox.ValueChanged += new System.EventHandler(this.headTempSetting_NumericTextBoxes_ValueChanged);
 			// 
 			// label29
@@ -1023,7 +1023,7 @@ namespace VeltaDex.Iris {
 			// runPump_IntegerTextBox
 			// 
 			this.runPump_IntegerTextBox.Location = new System.Drawing.Point(137, 46);
-			this.runPump_IntegerTextBox.Maximum = 100D;
+			this.runPump_IntegerTextBox.Maximum = 25300D;
 			this.runPump_IntegerTextBox.Minimum = 0D;
 			this.runPump_IntegerTextBox.Name = "runPump_IntegerTextBox";
 			this.runPump_IntegerTextBox.Size = new System.Drawing.Size(141, 20);

@@ -97,6 +97,7 @@ namespace VeltaDex.Iris
 					headTemp1Setting_NumericTextBox.Value,
 					vac0Setting_MetricEnglishConversionTextBox.GetInUnits(MetricEnglishConversionTextBox.ConversionUnits.Metric),
 					vac1Setting_MetricEnglishConversionTextBox.GetInUnits(MetricEnglishConversionTextBox.ConversionUnits.Metric)));
+				printTemperatureDumpTraceListener.Flush();
 
 			}
 
@@ -222,6 +223,7 @@ namespace VeltaDex.Iris
 					MetricEnglishConversionTextBox.ConversionUnits.Metric),2);
 				printTemperatureDumpTraceListener.WriteLine(String.Format("{0} - {1} - {2} - {3} - {4} - {5}",
 					Math.Round(temps[0],2), Math.Round(temps[1],2), water0Temp, water1Temp, vac0, vac1));
+				printTemperatureDumpTraceListener.Flush();
 			}
 			modalPrintDialog.IncrementProgressBar();
 		}

@@ -8,14 +8,22 @@ namespace VeltaDex.Iris
     /// </summary>
     public class IrisMotionErrorEvent : EventArgs
     {
+        private string message;
+
         public IrisMotionErrorEvent(string message)
         {
-            Message = message;
+            this.message = message;
         }
 
         /// <summary>
         /// What went wrong.
         /// </summary>
-        public string Message { get; private set; }
+        public string Message
+        {
+            get
+            {
+                return message;
+            }
+        }
     }
 }
