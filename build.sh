@@ -7,7 +7,7 @@ cd "$(dirname "$0")"
 export MONO_IOMAP=all
 # Stand-in for user32/kernel32 entry points (stubs/native/hostshim.c), copied beside every output by stubs/VeltaDex.Hosts.csproj.
 mkdir -p stubs/bin
-gcc -shared -fPIC -O2 -Wall -o stubs/bin/libveltahostshim.so stubs/native/hostshim.c
+gcc -shared -fPIC -O2 -Wall -o stubs/bin/libveltahostshim.so stubs/native/hostshim.c -lX11
 dotnet build tests/VeltaDex.Tests.csproj -c Debug -nologo -v q
 dotnet build examples/LibraryDialogs/LibraryDialogs.csproj -c Debug -nologo -v q
 if [ "$1" = "test" ]; then
