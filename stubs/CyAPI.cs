@@ -164,11 +164,6 @@ namespace VeltaDex.Hosts
             dev->DeviceHandle = -1;
         }
 
-        public static bool CCyUSBDevice_IsOpen(CCyUSBDevice* dev)
-        {
-            return BoardOf(dev) != null;
-        }
-
         public static bool CCyUSBDevice_Reset(CCyUSBDevice* dev)
         {
             return BoardOf(dev) != null;

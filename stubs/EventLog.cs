@@ -1,7 +1,7 @@
 // Stand-in for the size policy of the Windows event log. On Mono, System.Diagnostics.EventLog
 // throws NotSupportedException from the MaximumKilobytes setter and from ModifyOverflowPolicy,
 // which the program's InitLog calls. Code in namespace VeltaDex.Iris finds this class before the
-// one imported by "using System.Diagnostics": it keeps the size policy the program asks for and
+// one imported by "using System.Diagnostics": it takes the size policy the program asks for and
 // hands everything else to Mono's event log (MONO_EVENTLOG_TYPE=local:<dir> writes one file per
 // entry under <dir>).
 using System.Diagnostics;
@@ -9,7 +9,7 @@ using System.Diagnostics;
 namespace VeltaDex.Iris
 {
     /// <summary>
-    /// The program's application log: Mono's event log, with the size policy kept here.
+    /// The program's application log: Mono's event log, with the size policy taken here.
     /// </summary>
     public class EventLog
     {
@@ -34,16 +34,8 @@ namespace VeltaDex.Iris
         /// <summary>Largest size of the log the program asked for; Mono's log does not limit its size.</summary>
         public long MaximumKilobytes { get; set; } = 512;
 
-        /// <summary>What happens when the log is full, as last set by ModifyOverflowPolicy.</summary>
-        public OverflowAction OverflowAction { get; private set; } = OverflowAction.OverwriteOlder;
-
-        /// <summary>Days an entry is kept at least, as last set by ModifyOverflowPolicy.</summary>
-        public int MinimumRetentionDays { get; private set; } = 7;
-
         public void ModifyOverflowPolicy(OverflowAction action, int retentionDays)
         {
-            OverflowAction = action;
-            MinimumRetentionDays = retentionDays;
         }
 
         public void WriteEntry(string message, EventLogEntryType type, int eventID, short category)

@@ -14,7 +14,6 @@ namespace VeltaDex.Hosts
         public const int SI_SUCCESS = 0x00;
         public const int SI_INVALID_HANDLE = 0x01;
         public const int SI_READ_ERROR = 0x02;
-        public const int SI_RX_QUEUE_NOT_READY = 0x03;
         public const int SI_WRITE_ERROR = 0x04;
         public const int SI_INVALID_PARAMETER = 0x06;
         public const int SI_INVALID_REQUEST_LENGTH = 0x07;
@@ -44,7 +43,6 @@ namespace VeltaDex.Hosts
         private static readonly Dictionary<IntPtr, OpenDevice> handles = new Dictionary<IntPtr, OpenDevice>();
         private static int nextHandle = 0x100;
         private static uint readTimeout = 1000;
-        private static uint writeTimeout = 1000;
 
         /// <summary>The boards that enumerate: plugged in, in list order.</summary>
         private static List<XpressBoard> Present()
@@ -199,19 +197,6 @@ namespace VeltaDex.Hosts
             return SI_SUCCESS;
         }
 
-        public static int SI_CheckRXQueue(void* handle, uint* bytesInQueue, uint* queueStatus)
-        {
-            OpenDevice dev = Find(handle);
-            if (dev == null)
-                return SI_INVALID_HANDLE;
-            lock (dev.Rx)
-            {
-                *bytesInQueue = (uint)dev.Rx.Count;
-                *queueStatus = dev.Rx.Count > 0 ? 2u : 0u;
-            }
-            return SI_SUCCESS;
-        }
-
         public static int SI_FlushBuffers(void* handle, byte flushTransmit, byte flushReceive)
         {
             OpenDevice dev = Find(handle);
@@ -230,14 +215,6 @@ namespace VeltaDex.Hosts
         public static int SI_SetTimeouts(uint readTimeoutMs, uint writeTimeoutMs)
         {
             readTimeout = readTimeoutMs;
-            writeTimeout = writeTimeoutMs;
-            return SI_SUCCESS;
-        }
-
-        public static int SI_GetTimeouts(uint* readTimeoutMs, uint* writeTimeoutMs)
-        {
-            *readTimeoutMs = readTimeout;
-            *writeTimeoutMs = writeTimeout;
             return SI_SUCCESS;
         }
 
@@ -250,20 +227,6 @@ namespace VeltaDex.Hosts
             if (bytesSucceeded != null)
                 *bytesSucceeded = 0;
             return SI_DEVICE_IO_FAILED;
-        }
-
-        public static int SI_GetDLLVersion(uint* high, uint* low)
-        {
-            *high = 0x00030001;
-            *low = 0x00000000;
-            return SI_SUCCESS;
-        }
-
-        public static int SI_GetDriverVersion(uint* high, uint* low)
-        {
-            *high = 0x00030001;
-            *low = 0x00000000;
-            return SI_SUCCESS;
         }
     }
 }

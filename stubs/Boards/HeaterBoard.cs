@@ -18,7 +18,6 @@ namespace VeltaDex.Hosts
         private readonly byte[] heaterConfig = new byte[38];
         /// <summary>Raw SupplyConfig payload as last set (22 bytes).</summary>
         private readonly byte[] supplyConfig = new byte[22];
-        private byte filterCount = 4;
 
         /// <summary>Heater enables: ink 0, ink 1, water 0, water 1.</summary>
         public readonly bool[] HeaterEnabled = new bool[4];
@@ -130,10 +129,6 @@ namespace VeltaDex.Hosts
             byte[] reply = Reply(frame[0]);
             switch (frame[0])
             {
-                case 0x02: // SetFilterCount
-                    filterCount = frame[2];
-                    reply[2] = filterCount;
-                    return reply;
                 case 0x03: // SetHeaterConfig
                     Advance();
                     Array.Copy(frame, 2, heaterConfig, 0, heaterConfig.Length);
@@ -141,15 +136,6 @@ namespace VeltaDex.Hosts
                     return reply;
                 case 0x04: // SetSupplyConfig
                     Array.Copy(frame, 2, supplyConfig, 0, supplyConfig.Length);
-                    Array.Copy(supplyConfig, 0, reply, 2, supplyConfig.Length);
-                    return reply;
-                case 0x05: // GetFilterCount
-                    reply[2] = filterCount;
-                    return reply;
-                case 0x06: // GetHeaterConfig
-                    Array.Copy(heaterConfig, 0, reply, 2, heaterConfig.Length);
-                    return reply;
-                case 0x07: // GetSupplyConfig
                     Array.Copy(supplyConfig, 0, reply, 2, supplyConfig.Length);
                     return reply;
                 case 0x08: // GetData: request carries the head temperatures

@@ -98,12 +98,6 @@ namespace Galil
             get { lock (sync) { return (string[])program.Clone(); } }
         }
 
-        /// <summary>The program that survives a reset (the last one burned with BP).</summary>
-        public string BurnedProgram
-        {
-            get { lock (sync) { return burnedProgram; } }
-        }
-
         /// <summary>Reset or power-on: threads halted, motion stopped, burned program reloaded, #AUTO run.</summary>
         public void PowerOn()
         {

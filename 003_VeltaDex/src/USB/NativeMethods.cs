@@ -43,11 +43,6 @@ namespace VeltaDex.USB
             return SiUSBXp.SI_Write(device, buffer, bytesToWrite, bytesWritten, overlapped);
         }
 
-        public static int SI_CheckRXQueue(void* device, uint* bytesInQueue, uint* queueStatus)
-        {
-            return SiUSBXp.SI_CheckRXQueue(device, bytesInQueue, queueStatus);
-        }
-
         public static int SI_FlushBuffers(void* device, byte rx, byte tx)
         {
             return SiUSBXp.SI_FlushBuffers(device, rx, tx);
@@ -56,11 +51,6 @@ namespace VeltaDex.USB
         public static int SI_SetTimeouts(uint readTimeout, uint writeTimeout)
         {
             return SiUSBXp.SI_SetTimeouts(readTimeout, writeTimeout);
-        }
-
-        public static int SI_GetTimeouts(uint* readTimeout, uint* writeTimeout)
-        {
-            return SiUSBXp.SI_GetTimeouts(readTimeout, writeTimeout);
         }
 
         public static int SI_DeviceIOControl(void* device, uint code, void* inBuf, uint bytesToRead, void* outBuf, uint bytesToWrite, uint* bytesSucceeded)
