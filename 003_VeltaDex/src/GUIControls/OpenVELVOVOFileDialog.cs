@@ -217,7 +217,7 @@ namespace VeltaDex.GUIControls
 			this.resolutionLabel.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
 			this.resolutionLabel.Location = new System.Drawing.Point(5, 261);
 			this.resolutionLabel.Name = "resolutionLabel";
-			this.resolutionLabel.Size = new System.Drawing.Size(62, 13);
+			this.resolutionLabel.Size = new System.Drawing.Size(62, 14);
 			this.resolutionLabel.TabIndex = 4;
 			this.resolutionLabel.Text = "Resolution:";
 			// 
@@ -226,7 +226,7 @@ namespace VeltaDex.GUIControls
 			this.sizeLabel.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
 			this.sizeLabel.Location = new System.Drawing.Point(5, 279);
 			this.sizeLabel.Name = "sizeLabel";
-			this.sizeLabel.Size = new System.Drawing.Size(60, 13);
+			this.sizeLabel.Size = new System.Drawing.Size(60, 14);
 			this.sizeLabel.TabIndex = 5;
 			this.sizeLabel.Text = "Size(inch):";
 			// 
@@ -235,7 +235,7 @@ namespace VeltaDex.GUIControls
 			this.sizeValue.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
 			this.sizeValue.Location = new System.Drawing.Point(73, 279);
 			this.sizeValue.Name = "sizeValue";
-			this.sizeValue.Size = new System.Drawing.Size(158, 13);
+			this.sizeValue.Size = new System.Drawing.Size(158, 14);
 			this.sizeValue.TabIndex = 8;
 			// 
 			// resolutionValue
@@ -243,7 +243,7 @@ namespace VeltaDex.GUIControls
 			this.resolutionValue.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
 			this.resolutionValue.Location = new System.Drawing.Point(73, 261);
 			this.resolutionValue.Name = "resolutionValue";
-			this.resolutionValue.Size = new System.Drawing.Size(158, 13);
+			this.resolutionValue.Size = new System.Drawing.Size(158, 14);
 			this.resolutionValue.TabIndex = 7;
 			// 
 			// passValue
@@ -251,7 +251,7 @@ namespace VeltaDex.GUIControls
 			this.passValue.Anchor = System.Windows.Forms.AnchorStyles.Left;
 			this.passValue.Location = new System.Drawing.Point(80, 18);
 			this.passValue.Name = "passValue";
-			this.passValue.Size = new System.Drawing.Size(136, 13);
+			this.passValue.Size = new System.Drawing.Size(136, 14);
 			this.passValue.TabIndex = 10;
 			// 
 			// passLabel
@@ -259,7 +259,7 @@ namespace VeltaDex.GUIControls
 			this.passLabel.Anchor = System.Windows.Forms.AnchorStyles.Left;
 			this.passLabel.Location = new System.Drawing.Point(23, 18);
 			this.passLabel.Name = "passLabel";
-			this.passLabel.Size = new System.Drawing.Size(38, 13);
+			this.passLabel.Size = new System.Drawing.Size(38, 14);
 			this.passLabel.TabIndex = 9;
 			this.passLabel.Text = "Pass:";
 			// 
@@ -268,7 +268,7 @@ namespace VeltaDex.GUIControls
 			this.dirValue.Anchor = System.Windows.Forms.AnchorStyles.Left;
 			this.dirValue.Location = new System.Drawing.Point(80, 32);
 			this.dirValue.Name = "dirValue";
-			this.dirValue.Size = new System.Drawing.Size(136, 13);
+			this.dirValue.Size = new System.Drawing.Size(136, 14);
 			this.dirValue.TabIndex = 12;
 			// 
 			// dirLabel
@@ -276,7 +276,7 @@ namespace VeltaDex.GUIControls
 			this.dirLabel.Anchor = System.Windows.Forms.AnchorStyles.Left;
 			this.dirLabel.Location = new System.Drawing.Point(4, 32);
 			this.dirLabel.Name = "dirLabel";
-			this.dirLabel.Size = new System.Drawing.Size(56, 13);
+			this.dirLabel.Size = new System.Drawing.Size(56, 14);
 			this.dirLabel.TabIndex = 11;
 			this.dirLabel.Text = "Direction:";
 			// 
@@ -285,7 +285,7 @@ namespace VeltaDex.GUIControls
 			this.vdpiValue.Anchor = System.Windows.Forms.AnchorStyles.Left;
 			this.vdpiValue.Location = new System.Drawing.Point(80, 49);
 			this.vdpiValue.Name = "vdpiValue";
-			this.vdpiValue.Size = new System.Drawing.Size(136, 13);
+			this.vdpiValue.Size = new System.Drawing.Size(136, 14);
 			this.vdpiValue.TabIndex = 14;
 			// 
 			// vdpiLabel
@@ -293,7 +293,7 @@ namespace VeltaDex.GUIControls
 			this.vdpiLabel.Anchor = System.Windows.Forms.AnchorStyles.Left;
 			this.vdpiLabel.Location = new System.Drawing.Point(3, 49);
 			this.vdpiLabel.Name = "vdpiLabel";
-			this.vdpiLabel.Size = new System.Drawing.Size(71, 13);
+			this.vdpiLabel.Size = new System.Drawing.Size(71, 14);
 			this.vdpiLabel.TabIndex = 13;
 			this.vdpiLabel.Text = "HDpi x VDpi:";
 			// 
@@ -302,7 +302,7 @@ namespace VeltaDex.GUIControls
 			this.layerValue.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
 			this.layerValue.Location = new System.Drawing.Point(73, 294);
 			this.layerValue.Name = "layerValue";
-			this.layerValue.Size = new System.Drawing.Size(158, 13);
+			this.layerValue.Size = new System.Drawing.Size(158, 14);
 			this.layerValue.TabIndex = 16;
 			// 
 			// layerLabel
@@ -310,7 +310,7 @@ namespace VeltaDex.GUIControls
 			this.layerLabel.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
 			this.layerLabel.Location = new System.Drawing.Point(5, 294);
 			this.layerLabel.Name = "layerLabel";
-			this.layerLabel.Size = new System.Drawing.Size(42, 13);
+			this.layerLabel.Size = new System.Drawing.Size(42, 14);
 			this.layerLabel.TabIndex = 15;
 			this.layerLabel.Text = "Layer:";
 			// 
@@ -336,7 +336,7 @@ namespace VeltaDex.GUIControls
 			this.bppValue.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
 			this.bppValue.Location = new System.Drawing.Point(47, 246);
 			this.bppValue.Name = "bppValue";
-			this.bppValue.Size = new System.Drawing.Size(49, 13);
+			this.bppValue.Size = new System.Drawing.Size(49, 14);
 			this.bppValue.TabIndex = 19;
 			// 
 			// bppLabel
@@ -344,7 +344,7 @@ namespace VeltaDex.GUIControls
 			this.bppLabel.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
 			this.bppLabel.Location = new System.Drawing.Point(5, 246);
 			this.bppLabel.Name = "bppLabel";
-			this.bppLabel.Size = new System.Drawing.Size(36, 13);
+			this.bppLabel.Size = new System.Drawing.Size(36, 14);
 			this.bppLabel.TabIndex = 18;
 			this.bppLabel.Text = "Bpp:";
 			// 
@@ -353,7 +353,7 @@ namespace VeltaDex.GUIControls
 			this.verValue.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
 			this.verValue.Location = new System.Drawing.Point(175, 246);
 			this.verValue.Name = "verValue";
-			this.verValue.Size = new System.Drawing.Size(49, 13);
+			this.verValue.Size = new System.Drawing.Size(49, 14);
 			this.verValue.TabIndex = 21;
 			// 
 			// verLabel
@@ -361,7 +361,7 @@ namespace VeltaDex.GUIControls
 			this.verLabel.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
 			this.verLabel.Location = new System.Drawing.Point(133, 246);
 			this.verLabel.Name = "verLabel";
-			this.verLabel.Size = new System.Drawing.Size(36, 13);
+			this.verLabel.Size = new System.Drawing.Size(36, 14);
 			this.verLabel.TabIndex = 20;
 			this.verLabel.Text = "Ver:";
 			// 
