@@ -14,7 +14,8 @@ if [ "$1" = "test" ]; then
     # Each test class runs in a runner process of its own: the classes start the whole program in
     # application domains and Mono does not always survive many of them in one process.
     if [ -z "$DISPLAY" ]; then
-        exec xvfb-run -a bash "$0" run-tests
+        # A screen larger than the main window, so the pointer can rest outside every window.
+        exec xvfb-run -a -s "-screen 0 1600x1200x24" bash "$0" run-tests
     fi
     exec bash "$0" run-tests
 fi

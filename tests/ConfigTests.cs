@@ -14,29 +14,12 @@ namespace VeltaDex.Tests
     public class ConfigTests
     {
         /// <summary>
-        /// A fresh copy of the shipped exe folder, so a test may edit or delete files.
-        /// </summary>
-        internal static readonly string Shipped = Path.GetDirectoryName(typeof(ConfigTests).Assembly.Location);
-
-        internal static string CopyShippedFolder()
-        {
-            string source = Shipped;
-            string target = Path.Combine(Path.GetTempPath(), "iris-config-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(target);
-            foreach (string name in new[] { "alignments.config", "bulbModes.xml", "constants.config", "headdefs.config",
-                "heaterSettings.config", "print_remappings.xml", "printAlignments.xml", "PrintModes.xml", "profile.xml",
-                "qualitydefs.xml", "sequencemappings.xml", "voltageCalibration.xml", "waveformmaps.xml", "VeltaDexIris.exe.config" })
-                File.Copy(Path.Combine(source, name), Path.Combine(target, name));
-            return target;
-        }
-
-        /// <summary>
         /// Builds IrisGlobalConfigObject in a domain whose application config is VeltaDexIris.exe.config
         /// (IrisInkModuleSettings reads the InkModuleSettings section from there), closing every
         /// message box it shows and returning their captions.
         /// </summary>
         [Serializable]
-        class Loaded
+        public class Loaded
         {
             public List<string> Boxes = new List<string>();
             public bool ConfigError;
@@ -46,7 +29,7 @@ namespace VeltaDex.Tests
             public bool AllSections;
         }
 
-        class Loader : MarshalByRefObject
+        public class Loader : MarshalByRefObject
         {
             public Loaded Load(string folder)
             {
@@ -84,15 +67,10 @@ namespace VeltaDex.Tests
 
         static Loaded LoadIn(string folder)
         {
-            AppDomainSetup setup = new AppDomainSetup
-            {
-                ApplicationBase = Shipped,
-                ConfigurationFile = Path.Combine(folder, "VeltaDexIris.exe.config"),
-            };
-            AppDomain domain = AppDomain.CreateDomain("iris-config", null, setup);
+            AppDomain domain;
+            Loader loader = IrisProgram.InDomain<Loader>(folder, out domain);
             try
             {
-                Loader loader = (Loader)domain.CreateInstanceAndUnwrap(typeof(Loader).Assembly.FullName, typeof(Loader).FullName);
                 return loader.Load(folder);
             }
             finally
@@ -104,7 +82,7 @@ namespace VeltaDex.Tests
         [Fact]
         public void ShippedFilesLoadAndCheckEntriesForcesItsValues()
         {
-            string folder = CopyShippedFolder();
+            string folder = IrisProgram.CopyExeFolder();
             // Values CheckEntries must correct: a short post-print timeout, no head cooling
             // active timeout, other vacuum and sleep values.
             string constants = File.ReadAllText(Path.Combine(folder, "constants.config"))
@@ -131,7 +109,7 @@ namespace VeltaDex.Tests
         [Fact]
         public void MissingFileIsReportedAndStopsLoading()
         {
-            string folder = CopyShippedFolder();
+            string folder = IrisProgram.CopyExeFolder();
             File.Delete(Path.Combine(folder, "qualitydefs.xml"));
 
             Loaded loaded = LoadIn(folder);
@@ -143,7 +121,7 @@ namespace VeltaDex.Tests
         [Fact]
         public void RemappingLoaderFindsEntryByResolutionAndQuality()
         {
-            RemappingLoader loader = new RemappingLoader(Path.Combine(Shipped, "print_remappings.xml"));
+            RemappingLoader loader = new RemappingLoader(Path.Combine(IrisProgram.Shipped, "print_remappings.xml"));
 
             RemappingEntry entry = loader.GetRemappingEntry(604.7619049, 601.183432, 1);
 

@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Windows.Forms;
 using Galil;
+using VeltaDex.GUIControls;
 using VeltaDex.Hosts;
 using VeltaDex.Iris;
 using VeltaDex.Motion;
@@ -13,16 +13,16 @@ using Xunit;
 namespace VeltaDex.Tests
 {
     /// <summary>
-    /// The Motion and Service tab jobs through IrisDMCMotion, the object InitMotion builds and the
-    /// tab handlers call.
+    /// The Motion and Service tab jobs: the Motion tab's buttons, Update Galil Firmware and Profile
+    /// Gantry run through the program itself (IrisProgram); the controller without an answer and
+    /// Calibrate Voltages through the objects IrisGUI builds for them.
     /// </summary>
     public class MotionServiceJobsTests : IDisposable
     {
-        /// <summary>Opens the controller's variables to the tests.</summary>
+        /// <summary>Opens the controller's commands to the tests.</summary>
         class Motion : IrisDMCMotion
         {
             public Motion() : base(new IrisMotionConfigurationSection()) { }
-            public double Query(string name) { return QueryVariable(name); }
             public void Send(string message) { SendMessage(message); }
         }
 
@@ -41,213 +41,222 @@ namespace VeltaDex.Tests
             Machine.SetMotionTimeScale(1);
         }
 
-        /// <summary>Home carriage (its finished event as OnHomeDone gets it), move it, park it.</summary>
         [Fact]
-        public void CarriageHomesMovesAndParks()
+        public void ControllerThatDoesNotAnswerGivesDMCCommException()
         {
+            Machine.GalilResponding = false;
+            Assert.Throws<DMCCommException>(() => motion.InitController());
+
+            Machine.GalilResponding = true;
             motion.InitController();
-            Assert.False(motion.CarriageHasHomed);
-            ManualResetEvent homed = new ManualResetEvent(false);
-            motion.CarriageHomeFinishedEvent += delegate { homed.Set(); };
-
-            motion.CarriageHome();
-            Assert.True(homed.WaitOne(TimeSpan.FromSeconds(10)));
-            Assert.True(motion.CarriageIsHome);
-
-            motion.SetCarriageMotionParams(30, 80, 80);
-            motion.CarriageMoveAbsolute(30);
-            motion.WaitForCarriageMotionComplete();
-            Assert.Equal(30.0, motion.GetCarriageLocationInches(), 3);
-            Assert.Equal(30 * 25400, Machine.CarriageLinearEncoderCounts);
-            Assert.True(motion.CarriageEncoderIsOkay());
-            Assert.False(motion.CarriageIsHome);
-
-            motion.CarriageMoveHome();
-            motion.WaitForCarriageMotionComplete();
-            Assert.True(motion.CarriageIsHome);
+            Machine.GalilResponding = false;
+            Assert.Throws<DMCCommException>(() => motion.Send("MG _TPZ"));
+            Assert.Throws<DMCCommException>(() => motion.ResetController());
         }
 
-        /// <summary>Home gantry, then move (and park) it to motor counts, as parkGantry/sendGantryAbsolute do.</summary>
-        [Fact]
-        public void GantryHomesAndMovesToMotorCounts()
+        /// <summary>The scripts, run on the UI thread every 100 ms after start-up while no box is open.</summary>
+        public static class Scripts
         {
-            motion.InitController();
-            Assert.False(motion.GantryHasHomed);
+            static int stage, mark;
+            static string log;
 
-            motion.GantryHome();
-            motion.WaitForGantryMotionComplete();
-            Assert.True(motion.GantryHasHomed);
-
-            motion.SetGantrySpeed(1.5);
-            motion.GantryMoveAbsoluteMotorCounts(203200, 203210);
-            motion.WaitForGantryMotionComplete();
-            Assert.Equal(203200, motion.GetXMotorPosition());
-            Assert.Equal(203210, motion.GetYMotorPosition());
-            // 10 inches of travel on the 25400-per-inch linear encoders.
-            Assert.Equal(254000, motion.GetXEncoderPosition());
-        }
-
-        /// <summary>Calibrate carriage: carSpi is measured against the linear encoder and kept.</summary>
-        [Fact]
-        public void CarriageCalibrationMeasuresStepsPerInch()
-        {
-            motion.InitController();
-            // A wrong calibration from before: the carriage's motor really makes 5900 steps per inch.
-            motion.Send("carSpi=6000");
-            motion.InitController();
-            motion.CarriageHome();
-            Assert.True(SpinUntil(() => motion.CarriageHasHomed));
-
-            motion.CarriageCalibrate();
-
-            Assert.True(motion.CarriageIsHome);
-            Assert.Equal(5900, motion.Query("carSpi"), 0);
-        }
-
-        static bool SpinUntil(Func<bool> condition)
-        {
-            return SpinWait.SpinUntil(() => { Thread.Sleep(10); return condition(); }, TimeSpan.FromSeconds(10));
-        }
-
-        /// <summary>Update motion firmware: a .dmc file is burned and runs after the reset; other files are refused.</summary>
-        [Fact]
-        public void FirmwareUpdateBurnsADmcProgramAndRefusesOtherFiles()
-        {
-            string program = Path.GetTempFileName();
-            string factory = Path.GetTempFileName();
-            try
+            static bool Logged(IrisGUI gui, string text)
             {
-                motion.InitController();
-                File.WriteAllText(program, "#AUTO\r\ntestVar=7\r\nEN\r\n");
-                Assert.True(motion.DownloadAndBurnFirmware(program));
-                motion.ResetController();
-
-                Assert.Equal(7, motion.Query("testVar"));
-                // A program without the controller contract: nothing counts as homed.
-                Assert.False(motion.CarriageHasHomed);
-
-                File.WriteAllBytes(program, new byte[] { 0x7F, 0x45, 0x4C, 0x46, 0, 1 });
-                Assert.False(motion.DownloadAndBurnFirmware(program));
-                Assert.False(motion.DownloadAndBurnFirmware(program + ".missing"));
+                log = ((RichTextBox)IrisProgram.Field(gui, "status_RichTextBox")).Text;
+                return log.Contains(text);
             }
-            finally
+
+            static int Count(string text)
             {
-                File.WriteAllText(factory, DMCController.FactoryProgram);
-                motion.DownloadAndBurnFirmware(factory);
-                motion.ResetController();
-                File.Delete(program);
-                File.Delete(factory);
+                return log.Split(new[] { text }, StringSplitOptions.None).Length - 1;
+            }
+
+            /// <summary>Waits for the wait dialogs and for every axis to stop.</summary>
+            static bool Still(IrisGUI gui)
+            {
+                foreach (Form f in Application.OpenForms)
+                    if (f != gui && f.Visible) return false;
+                return !Machine.CarriageAxis.Moving && !Machine.GantryXAxis.Moving && !Machine.GantryYAxis.Moving
+                    && ((Control)IrisProgram.Field(gui, "sendCarriageAbsolute_Button")).Enabled && ((Control)IrisProgram.Field(gui, "sendGantryAbsolute_Button")).Enabled;
+            }
+
+            static string Exit(IrisGUI gui, string result)
+            {
+                IrisProgram.Call(gui, "exitToolStripMenuItem1_Click", gui, EventArgs.Empty);
+                return result;
+            }
+
+            /// <summary>
+            /// The carriage motor makes 6100 steps an inch, not the 5900 the controller starts
+            /// with. Park before homing is refused; Home Carriage, Calibrate Carriage, Move
+            /// Carriage to 30 in, Park Carriage; Home Gantry, Move Gantry to 12.5 in, Park Gantry.
+            /// </summary>
+            public static string MotionTab(IrisGUI gui, int tick)
+            {
+                if (tick > 550) return "stage " + stage + "\n" + log;
+                if (stage > 0 && !Still(gui)) return null;
+                switch (stage)
+                {
+                    case 0:
+                        // As if the carriage's motor had been changed while the machine was off.
+                        Machine.CarriageAxis.MotorCountsPerInch = 6100;
+                        Machine.CarriageAxis.MotorOffset = -Machine.CarriageAxis.Inches * 6100;
+                        IrisProgram.Post(gui, "parkCarriage_Button_Click");
+                        break;
+                    case 1:
+                        IrisProgram.Post(gui, "homeCarriage_Button_Click");
+                        break;
+                    case 2:
+                        if (!Logged(gui, "Carriage homed")) return null;
+                        IrisProgram.Post(gui, "calibrateCarriage_Button_Click");
+                        break;
+                    case 3:
+                        if (!Logged(gui, "Carriage calibrated:  6100.00 motor steps per inch.")) return null;
+                        IrisProgram.Enter((NumericTextBox)IrisProgram.Field(gui, "sendCarriageAbsolute_MetricEnglishConversionTextBox"), "30");
+                        IrisProgram.Post(gui, "sendCarriageAbsolute_Button_Click");
+                        mark = tick;
+                        break;
+                    case 4:
+                        if (tick < mark + 5) return null;
+                        IrisProgram.Running.Seen["carriage"] = Machine.CarriageLinearEncoderCounts.ToString();
+                        IrisProgram.Post(gui, "parkCarriage_Button_Click");
+                        mark = tick;
+                        break;
+                    case 5:
+                        if (tick < mark + 5) return null;
+                        IrisProgram.Running.Seen["parked"] = ((IrisDMCMotion)IrisProgram.Field(gui, "motionControl")).CarriageIsHome.ToString();
+                        IrisProgram.Post(gui, "homeGantry_Button_Click");
+                        break;
+                    case 6:
+                        if (!((IrisDMCMotion)IrisProgram.Field(gui, "motionControl")).GantryHasHomed) return null;
+                        IrisProgram.Enter((NumericTextBox)IrisProgram.Field(gui, "sendGantryAbsolute_MetricEnglishConversionTextBox"), "12.5");
+                        IrisProgram.Post(gui, "sendGantryAbsolute_Button_Click");
+                        mark = tick;
+                        break;
+                    case 7:
+                        if (tick < mark + 5) return null;
+                        IrisProgram.Running.Seen["gantry"] = Machine.GantryXAxis.LinearCounts + " " + Machine.GantryYAxis.LinearCounts;
+                        IrisProgram.Post(gui, "parkGantry_Button_Click");
+                        mark = tick;
+                        break;
+                    default:
+                        if (tick < mark + 5) return null;
+                        IrisProgram.Running.Seen["gantryParked"] = Machine.GantryXAxis.LinearCounts + " " + Machine.GantryYAxis.LinearCounts;
+                        return Exit(gui, "moved");
+                }
+                stage++;
+                return null;
+            }
+
+            /// <summary>
+            /// Update Galil Firmware with a file that is no DMC program (refused), then with the
+            /// printer's program: the controller restarts it, so the carriage must be homed again,
+            /// which the new program does.
+            /// </summary>
+            public static string FirmwareUpdate(IrisGUI gui, int tick)
+            {
+                if (tick > 400) return "stage " + stage + "\n" + log;
+                string folder = IrisGlobalConfigObject.executableFolderPath;
+                switch (stage)
+                {
+                    case 0:
+                        if (!Logged(gui, "Carriage homed") || !Still(gui)) return null;
+                        File.WriteAllBytes(folder + "other.dmc", new byte[] { 0x7F, 0x45, 0x4C, 0x46, 0, 1 });
+                        File.WriteAllText(folder + "printer.dmc", DMCController.FactoryProgram);
+                        IrisProgram.Post(gui, "updateGalilFirmware_Button_Click");
+                        break;
+                    case 1:
+                        if (!IrisProgram.ChooseFile(folder + "other.dmc")) return null;
+                        break;
+                    case 2:
+                        if (!Still(gui)) return null;
+                        IrisProgram.Post(gui, "updateGalilFirmware_Button_Click");
+                        break;
+                    case 3:
+                        if (!IrisProgram.ChooseFile(folder + "printer.dmc")) return null;
+                        break;
+                    case 4:
+                        if (!Still(gui)) return null;
+                        IrisProgram.Post(gui, "parkCarriage_Button_Click");
+                        break;
+                    case 5:
+                        if (!Still(gui)) return null;
+                        IrisProgram.Post(gui, "homeCarriage_Button_Click");
+                        break;
+                    default:
+                        if (!Logged(gui, "Carriage homed") || Count("Carriage homed") < 2 || !Still(gui)) return null;
+                        return Exit(gui, "updated");
+                }
+                stage++;
+                return null;
+            }
+
+            /// <summary>
+            /// Profile Gantry once the gantry is home, with the dialog's step widened to an inch so
+            /// the 50 ms settle checks per point stay short: profile.xml is replaced (the old one
+            /// kept as a backup) and loads back.
+            /// </summary>
+            public static string ProfileGantry(IrisGUI gui, int tick)
+            {
+                if (tick > 500) return "stage " + stage + "\n" + log;
+                string folder = IrisGlobalConfigObject.executableFolderPath;
+                switch (stage)
+                {
+                    case 0:
+                        if (!((IrisDMCMotion)IrisProgram.Field(gui, "motionControl")).GantryHasHomed || !Still(gui)) return null;
+                        IrisProgram.Running.Seen["old"] = File.ReadAllText(folder + "profile.xml");
+                        GantryProfilingDialog.MicronMoveDistance = 25400;
+                        IrisProgram.Post(gui, "profileGantry_Button_Click");
+                        mark = tick;
+                        break;
+                    default:
+                        if (tick < mark + 10 || !Still(gui) || !gui.Enabled) return null;
+                        List<IrisGantryProfilePosition> profile = ((IrisGlobalConfigObject)IrisProgram.Field(gui, "configObject")).LoadGantryProfile(IrisGlobalConfigObject.ProfilePath);
+                        IrisProgram.Running.Seen["profile"] = string.Join(";", profile.Select(p => p.EncoderPositionX + "," + p.EncoderPositionY + "," + p.XMotorCounts + "," + p.YMotorCounts));
+                        return Exit(gui, "profiled");
+                }
+                stage++;
+                return null;
             }
         }
 
-        /// <summary>
-        /// Profile gantry as profileGantry_Button_Click runs it: StartProfiling, the dialog shown until
-        /// ProfilingDone, then IrisGUI's LoadGantryProfile. The span is fixed (3.4 to 60.5 in); the
-        /// dialog's step is widened to an inch so the 50 ms settle checks per point stay short.
-        /// </summary>
+        [Fact]
+        public void MotionTabHomesCalibratesMovesAndParksCarriageAndGantry()
+        {
+            IrisProgram.Outcome outcome = IrisProgram.Run(typeof(Scripts), "MotionTab", 90,
+                f => IrisProgram.Edit(f, "constants.config", "gantryHomePositionInches=\"0.0\"", "gantryHomePositionInches=\"2.0\""), "Clear Table");
+
+            Assert.True(outcome.Result == "moved", outcome.Result + outcome.Log);
+            Assert.Equal("Park Carriage", outcome.Boxes.Except(new[] { "Home Carriage?", "Home Gantry?", "Clear Table" }).Single());
+            Assert.Equal((30 * 25400).ToString(), outcome.Seen["carriage"]);
+            Assert.Equal("True", outcome.Seen["parked"]);
+            Assert.Equal("317500 317500", outcome.Seen["gantry"]);
+            Assert.Equal("50800 50800", outcome.Seen["gantryParked"]);
+        }
+
+        [Fact]
+        public void FirmwareUpdateInstallsADmcProgramThatTheControllerRestartsAndRefusesOtherFiles()
+        {
+            IrisProgram.Outcome outcome = IrisProgram.Run(typeof(Scripts), "FirmwareUpdate", 60, null, "Home Carriage?", "Clear Table");
+
+            Assert.True(outcome.Result == "updated", outcome.Result + outcome.Log);
+            Assert.Contains("ERROR:  Downloading for Galil motion controller firmware failed", outcome.Log);
+            Assert.Equal(new[] { "Home Carriage?", "Home Gantry?", "Downloading Firmware Error!", "Update Galil Firmware", "Park Carriage", "Clear Table" }, outcome.Boxes);
+        }
+
         [Fact]
         public void GantryProfileReplacesProfileXmlAndLoadsBack()
         {
-            // The config object needs VeltaDexIris.exe.config as the application config.
-            InIrisDomain(GantryProfileReplacesProfileXmlAndLoadsBackIn);
-        }
+            string folder = null;
+            IrisProgram.Outcome outcome = IrisProgram.Run(typeof(Scripts), "ProfileGantry", 60, f => folder = f, "Home Gantry?");
 
-        static void GantryProfileReplacesProfileXmlAndLoadsBackIn()
-        {
-            Machine.SetMotionTimeScale(1000);
-            Motion motion = new Motion();
-            string workingFolder = Directory.GetCurrentDirectory();
-            string exeFolder = IrisGlobalConfigObject.executableFolderPath;
-            long step = GantryProfilingDialog.MicronMoveDistance;
-            string folder = ConfigTests.CopyShippedFolder();
-            string oldProfile = File.ReadAllText(Path.Combine(folder, "profile.xml"));
-            System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 50 };
-            try
-            {
-                Directory.SetCurrentDirectory(folder);
-                IrisGlobalConfigObject.executableFolderPath = folder + Path.DirectorySeparatorChar;
-                IrisGlobalConfigObject config = new IrisGlobalConfigObject();
-                Assert.False(IrisGlobalConfigObject.configError);
-                motion.InitController();
-                motion.GantryHome();
-                motion.WaitForGantryMotionComplete();
-                GantryProfilingDialog.MicronMoveDistance = 25400;
-
-                GantryProfilingDialog dialog = new GantryProfilingDialog(motion, config);
-                bool done = false;
-                dialog.ProfilingDone += delegate { done = true; dialog.BeginInvoke(new MethodInvoker(dialog.Hide)); };
-                DateTime end = DateTime.Now.AddSeconds(25);
-                closer.Tick += delegate { if (DateTime.Now > end) dialog.Hide(); };
-                closer.Start();
-                dialog.StartProfiling();
-                dialog.ShowDialog();
-
-                Assert.True(done);
-                string backup = Assert.Single(Directory.GetFiles(folder, "profileBackup*.xml"));
-                Assert.Equal(oldProfile, File.ReadAllText(backup));
-                Assert.False(File.Exists(Path.Combine(folder, "tempprofile.xml")));
-                List<IrisGantryProfilePosition> profile = config.LoadGantryProfile(IrisGlobalConfigObject.ProfilePath);
-                Assert.NotNull(profile);
-                // 3.4, 4.4 ... 60.4 inches on the linear encoders (zero at home), 0.8 motor counts a micron.
-                Assert.Equal(58, profile.Count);
-                for (int i = 0; i < profile.Count; i++)
-                {
-                    Assert.Equal(86360 + i * 25400, profile[i].EncoderPositionX);
-                    Assert.Equal(profile[i].EncoderPositionX, profile[i].EncoderPositionY);
-                    Assert.Equal(profile[i].EncoderPositionX * 4 / 5, profile[i].XMotorCounts);
-                    Assert.Equal(profile[i].XMotorCounts, profile[i].YMotorCounts);
-                }
-            }
-            finally
-            {
-                closer.Stop();
-                GantryProfilingDialog.MicronMoveDistance = step;
-                motion.Dispose();
-                IrisGlobalConfigObject.executableFolderPath = exeFolder;
-                Directory.SetCurrentDirectory(workingFolder);
-                Directory.Delete(folder, true);
-            }
-        }
-
-        /// <summary>
-        /// Runs a test in its own domain, whose application config is VeltaDexIris.exe.config as the
-        /// program's is (IrisInkModuleSettings reads its section from there), with fresh stand-ins.
-        /// </summary>
-        internal static void InIrisDomain(CrossAppDomainDelegate test)
-        {
-            AppDomainSetup setup = new AppDomainSetup
-            {
-                ApplicationBase = ConfigTests.Shipped,
-                ConfigurationFile = Path.Combine(ConfigTests.Shipped, "VeltaDexIris.exe.config"),
-            };
-            AppDomain domain = AppDomain.CreateDomain("iris-tending", null, setup);
-            try
-            {
-                Runner runner = (Runner)domain.CreateInstanceAndUnwrap(typeof(Runner).Assembly.FullName, typeof(Runner).FullName);
-                string failure = runner.Run(test);
-                Assert.True(failure == null, failure);
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-            }
-        }
-
-        /// <summary>Runs a test in its domain; xunit's exceptions cannot cross domains, so their text comes back.</summary>
-        class Runner : MarshalByRefObject
-        {
-            public string Run(CrossAppDomainDelegate test)
-            {
-                try
-                {
-                    test();
-                    return null;
-                }
-                catch (Exception e)
-                {
-                    return e.ToString();
-                }
-            }
+            Assert.True(outcome.Result == "profiled", outcome.Result + outcome.Log);
+            string backup = Assert.Single(Directory.GetFiles(folder, "profileBackup*.xml"));
+            Assert.Equal(outcome.Seen["old"], File.ReadAllText(backup));
+            Assert.False(File.Exists(Path.Combine(folder, "tempprofile.xml")));
+            // 3.4, 4.4 ... 60.4 inches on the linear encoders (zero at home), 0.8 motor counts a micron.
+            Assert.Equal(string.Join(";", Enumerable.Range(0, 58).Select(i => 86360 + i * 25400).Select(e => e + "," + e + "," + e * 4 / 5 + "," + e * 4 / 5)),
+                outcome.Seen["profile"]);
         }
 
         /// <summary>

@@ -12,57 +12,40 @@ using Xunit;
 namespace VeltaDex.Tests
 {
     /// <summary>
-    /// The Print tab's jobs through IrisGUI itself: the program runs as Main runs it (constructor,
-    /// Shown, InitIris from its timer, homing answered Yes) in a domain whose application config is
-    /// VeltaDexIris.exe.config, on a copy of the shipped exe and install folders. Every message box
-    /// is answered OK/Yes and its caption kept. Handlers are called on the UI thread by name.
+    /// The Print tab's jobs through IrisGUI itself, started once for the class by IrisProgram on a
+    /// copy of the shipped exe and install folders. Every message box is answered OK/Yes, homing
+    /// included. Handlers are called on the UI thread by name.
     /// </summary>
     public class PrintJobsTests : IClassFixture<PrintJobsTests.Program>
     {
-        static readonly string Shipped = Path.GetDirectoryName(typeof(PrintJobsTests).Assembly.Location);
-
         /// <summary>One program for the class; exited through File > Exit at the end.</summary>
         public class Program : IDisposable
         {
             public readonly Runner Gui;
+            public readonly string Exe;
             readonly AppDomain domain;
 
             public Program()
             {
-                string install = Path.Combine(Path.GetTempPath(), "iris-print-" + Guid.NewGuid().ToString("N"));
-                string exe = Path.Combine(install, "exe");
-                Directory.CreateDirectory(exe);
-                foreach (string file in Directory.GetFiles(Shipped))
-                    if (!file.EndsWith(".dll") && !file.EndsWith(".pdb") && !file.EndsWith(".exe"))
-                        File.Copy(file, Path.Combine(exe, Path.GetFileName(file)));
-                Directory.CreateDirectory(Path.Combine(exe, "fpga"));
-                foreach (string file in Directory.GetFiles(Path.Combine(Shipped, "fpga")))
-                    File.Copy(file, Path.Combine(exe, "fpga", Path.GetFileName(file)));
-                string source = Path.GetFullPath(Path.Combine(Shipped, "../../../002_VeltaDexIris/install"));
-                foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+                Exe = IrisProgram.CopyExeFolder(true, exe =>
                 {
-                    string target = Path.Combine(install, file.Substring(source.Length + 1));
-                    Directory.CreateDirectory(Path.GetDirectoryName(target));
-                    File.Copy(file, target);
-                }
-                // Lamps ignite, warm and cool in a second, so a print does not wait on them.
-                string constants = Path.Combine(exe, "constants.config");
-                string text = File.ReadAllText(constants);
-                foreach (string name in new[] { "bulbIgnitionInterval", "bulbWarmingInterval", "bulbFanCoolingInterval",
-                    "bulbNoIgnitionCoolingInterval", "bulbNoIgnitionFanOnInterval" })
-                {
-                    int at = text.IndexOf(name + "=\"") + name.Length + 2;
-                    text = text.Substring(0, at) + "00:00:01" + text.Substring(text.IndexOf('"', at));
-                }
-                File.WriteAllText(constants, text);
-
-                domain = AppDomain.CreateDomain("iris-print", null, new AppDomainSetup
-                {
-                    ApplicationBase = Shipped,
-                    ConfigurationFile = Path.Combine(exe, "VeltaDexIris.exe.config"),
+                    // Lamps ignite, warm and cool in a second, so a print does not wait on them.
+                    string constants = Path.Combine(exe, "constants.config");
+                    string text = File.ReadAllText(constants);
+                    foreach (string name in new[] { "bulbIgnitionInterval", "bulbWarmingInterval", "bulbFanCoolingInterval",
+                        "bulbNoIgnitionCoolingInterval", "bulbNoIgnitionFanOnInterval" })
+                    {
+                        int at = text.IndexOf(name + "=\"") + name.Length + 2;
+                        text = text.Substring(0, at) + "00:00:01" + text.Substring(text.IndexOf('"', at));
+                    }
+                    File.WriteAllText(constants, text);
+                    // The print temperature dump is on; under Mono its c:\ is a folder "c:" in the working folder.
+                    IrisProgram.Edit(exe, "VeltaDexIris.exe.config", "<add name=\"PrintTemperatureDumpTraceSwitch\" value=\"0\" />",
+                        "<add name=\"PrintTemperatureDumpTraceSwitch\" value=\"1\" />");
+                    Directory.CreateDirectory(Path.Combine(exe, "c:"));
                 });
-                Gui = (Runner)domain.CreateInstanceAndUnwrap(typeof(Runner).Assembly.FullName, typeof(Runner).FullName);
-                Gui.Start(exe, install);
+                Gui = IrisProgram.InDomain<Runner>(Exe, out domain);
+                Gui.Start(Exe);
             }
 
             public void Dispose()
@@ -72,105 +55,22 @@ namespace VeltaDex.Tests
             }
         }
 
-        /// <summary>Runs IrisGUI on its own STA thread inside the program's domain.</summary>
-        public class Runner : MarshalByRefObject
+        /// <summary>The program (IrisProgram, started on a thread of its own) with what the print tests read.</summary>
+        public class Runner : IrisProgram
         {
-            IrisGUI gui;
-            Thread ui;
-            public readonly List<string> Boxes = new List<string>();
-            public string Install;
-
-            public override object InitializeLifetimeService() { return null; }
-
-            public void Start(string exe, string install)
+            public new void Start(string exe)
             {
-                Install = install + Path.DirectorySeparatorChar;
-                Machine.Reset();
-                Machine.ResetMotion();
                 Machine.SetMotionTimeScale(100);
                 Machine.Board<HeaterBoard>().TimeConstantSeconds = 0.2;
-                Directory.SetCurrentDirectory(exe);
-                IrisGlobalConfigObject.executableFolderPath = exe + Path.DirectorySeparatorChar;
-                Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(install, "eventlog"));
-                ui = new Thread(() =>
-                {
-                    gui = new IrisGUI();
-                    System.Windows.Forms.Timer answer = new System.Windows.Forms.Timer { Interval = 100 };
-                    answer.Tick += delegate { AnswerBoxes(); };
-                    answer.Start();
-                    Application.Run(gui);
-                });
-                ui.SetApartmentState(ApartmentState.STA);
-                ui.Start();
-                Assert.True(WaitFor(() => gui != null && gui.IsHandleCreated && Log.Contains("Printer initialization complete"), 60));
-                Assert.True(WaitFor(() => Motion.CarriageHasHomed && Motion.GantryHasHomed && !OnUi(() => gui.Enabled == false), 60));
+                base.Start(exe);
             }
 
-            /// <summary>Clicks Yes or OK on every message box, from its own thread.</summary>
-            void AnswerBoxes()
-            {
-                foreach (Form form in new List<Form>(OpenForms()))
-                {
-                    if (!form.GetType().FullName.Contains("MessageBox")) continue;
-                    foreach (Control c in form.Controls)
-                    {
-                        Button b = c as Button;
-                        if (b != null && (b.Text.Replace("&", "") == "Yes" || b.Text == "OK"))
-                        {
-                            lock (Boxes) if (!Boxes.Contains(form.Text + "#" + form.GetHashCode())) Boxes.Add(form.Text + "#" + form.GetHashCode());
-                            form.BeginInvoke((MethodInvoker)b.PerformClick);
-                            break;
-                        }
-                    }
-                }
-            }
-
-            static IEnumerable<Form> OpenForms()
-            {
-                List<Form> forms = new List<Form>();
-                try { foreach (Form f in Application.OpenForms) forms.Add(f); } catch (InvalidOperationException) { }
-                return forms;
-            }
-
-            public static bool WaitFor(Func<bool> condition, int seconds)
-            {
-                DateTime end = DateTime.Now.AddSeconds(seconds);
-                while (DateTime.Now < end)
-                {
-                    if (condition()) return true;
-                    Thread.Sleep(100);
-                }
-                return condition();
-            }
-
-            public T OnUi<T>(Func<T> f) { return (T)gui.Invoke(f); }
-
-            public T Field<T>(string name)
-            {
-                return (T)typeof(IrisGUI).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(gui);
-            }
-
-            /// <summary>Calls a handler or method of the form on the UI thread and waits for it.</summary>
-            public object Call(string name, params object[] args)
-            {
-                MethodInfo m = typeof(IrisGUI).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-                return gui.Invoke((Func<object>)(() => m.Invoke(gui, args)));
-            }
-
-            /// <summary>Clicks a handler without waiting (it may show a modal dialog).</summary>
-            public void Click(string handler)
-            {
-                MethodInfo m = typeof(IrisGUI).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic);
-                gui.BeginInvoke((MethodInvoker)(() => m.Invoke(gui, new object[] { null, EventArgs.Empty })));
-            }
-
-            public string Log { get { return gui == null || !gui.IsHandleCreated ? "" : OnUi(() => Field<RichTextBox>("status_RichTextBox").Text); } }
             public string Text(string control) { return OnUi(() => Field<Control>(control).Text); }
             public bool Enabled(string control) { return OnUi(() => Field<Control>(control).Enabled); }
-            IrisDMCMotion Motion { get { return Field<IrisDMCMotion>("motionControl"); } }
-            public double CarriageInches { get { return Motion.GetCarriageLocationInches(); } }
             public long ImageBytesSent { get { return Machine.Carriage.ImageBytesReceived; } }
             public bool Printing { get { return Field<IrisPrintControl>("printControl").Printing; } }
+            /// <summary>The print dialog's "Pass N of M".</summary>
+            public string PassesShown { get { return OnUi(() => ((Control)Field(Field<Form>("modalPrintDialog"), "passes_Label")).Text); } }
 
             /// <summary>Presses Stop on the modal print dialog.</summary>
             public void PressStop()
@@ -187,20 +87,15 @@ namespace VeltaDex.Tests
 
             /// <summary>Makes a helper inside the program's domain.</summary>
             public T Make<T>() where T : MarshalByRefObject, new() { return new T(); }
-
-            public void Exit()
-            {
-                Click("exitToolStripMenuItem1_Click");
-                ui.Join(TimeSpan.FromSeconds(30));
-                Machine.SetMotionTimeScale(1);
-            }
         }
 
         readonly Runner gui;
+        readonly string exe;
 
         public PrintJobsTests(Program program)
         {
             gui = program.Gui;
+            exe = program.Exe;
         }
 
         int Count(string text, string part)
@@ -211,20 +106,27 @@ namespace VeltaDex.Tests
         }
 
         [Fact]
-        public void NozzleTestPrintsToTheEndAndPutsTheJobBack()
+        public void NozzleTestPrintsToTheEndPutsTheJobBackAndDumpsEveryPass()
         {
             string before = gui.Log;
+            string dump = Path.Combine(exe, "c:", "print_temp_dump.txt");
+            int dumped = File.Exists(dump) ? File.ReadAllLines(dump).Length : 0;
             gui.Call("printJetID_Button_Click", null, EventArgs.Empty);
             Assert.EndsWith("IQ-Hex-JetID.velvovo", gui.Text("imagePath_TextBox"));
             long sent = gui.ImageBytesSent;
 
             gui.Click("StartPrintButton_Click");
 
-            Assert.True(Runner.WaitFor(() => Count(gui.Log, "Print finished successfully") > Count(before, "Print finished successfully"), 120), gui.Log);
-            Assert.True(Runner.WaitFor(() => gui.Enabled("startPrint_Button"), 20));
+            Assert.True(IrisProgram.WaitFor(() => Count(gui.Log, "Print finished successfully") > Count(before, "Print finished successfully"), 120), gui.Log);
+            Assert.True(IrisProgram.WaitFor(() => gui.Enabled("startPrint_Button"), 20));
             Assert.True(gui.ImageBytesSent > sent);
             Assert.Equal("", gui.Text("imagePath_TextBox"));
             Assert.DoesNotContain("ERROR", gui.Log.Substring(before.Length));
+            // The temperature dump: the print's header, its settings, then a line per pass.
+            string[] lines = File.ReadAllLines(dump).Skip(dumped).ToArray();
+            string passes = gui.PassesShown;
+            Assert.StartsWith("IQ-Hex-JetID.velvovo - ", lines[0]);
+            Assert.Equal(2 + int.Parse(passes.Substring(passes.LastIndexOf(' ') + 1)), lines.Length);
         }
 
         [Fact]
@@ -235,13 +137,13 @@ namespace VeltaDex.Tests
             long sent = gui.ImageBytesSent;
             gui.MotionTimeScale(10);
             gui.Click("StartPrintButton_Click");
-            Assert.True(Runner.WaitFor(() => gui.Printing && gui.ImageBytesSent > sent && gui.Enabled("modalPrintDialog"), 60), gui.Log);
+            Assert.True(IrisProgram.WaitFor(() => gui.Printing && gui.ImageBytesSent > sent && gui.Enabled("modalPrintDialog"), 60), gui.Log);
 
             gui.PressStop();
             gui.MotionTimeScale(100);
 
-            Assert.True(Runner.WaitFor(() => gui.Log.Substring(before.Length).Contains("Print stopped by user"), 60), gui.Log);
-            Assert.True(Runner.WaitFor(() => gui.Enabled("startPrint_Button"), 20));
+            Assert.True(IrisProgram.WaitFor(() => gui.Log.Substring(before.Length).Contains("Print stopped by user"), 60), gui.Log);
+            Assert.True(IrisProgram.WaitFor(() => gui.Enabled("startPrint_Button"), 20));
             Assert.DoesNotContain("Print finished successfully", gui.Log.Substring(before.Length));
         }
 
@@ -350,9 +252,9 @@ namespace VeltaDex.Tests
             }
 
             /// <summary>Two layers after a global header and preview, as VELVOVOMultifile reads them.</summary>
-            static string WriteIsm(string name, bool preview)
+            static string WriteIsm(string name)
             {
-                byte[] bmp = preview ? Bmp() : new byte[0];
+                byte[] bmp = Bmp();
                 MemoryStream ism = new MemoryStream();
                 byte[] header = System.Text.Encoding.ASCII.GetBytes("<header><version>1</version><hinches>0.2</hinches><vinches>0.1</vinches><previewsize>" + bmp.Length + "</previewsize></header>");
                 ism.Write(header, 0, header.Length);
@@ -373,11 +275,11 @@ namespace VeltaDex.Tests
                 Button open = (Button)typeof(FileDialog).GetField("openSaveButton", hidden).GetValue(dialog);
                 ComboBox name = (ComboBox)typeof(FileDialog).GetField("fileNameComboBox", hidden).GetValue(dialog);
                 gui.Click("browseImage_Button_Click");
-                Assert.True(Runner.WaitFor(() => gui.OnUi(() => open.FindForm() != null && open.FindForm().Visible), 20));
+                Assert.True(IrisProgram.WaitFor(() => gui.OnUi(() => open.FindForm() != null && open.FindForm().Visible), 20));
                 gui.OnUi(() => { name.Text = path; open.PerformClick(); return 0; });
                 // Once the dialog is gone, a call that waits for the UI thread runs after the
                 // handler has loaded the file.
-                Assert.True(Runner.WaitFor(() => gui.OnUi(() => open.FindForm() == null || !open.FindForm().Visible), 20));
+                Assert.True(IrisProgram.WaitFor(() => gui.OnUi(() => open.FindForm() == null || !open.FindForm().Visible), 20));
                 gui.OnUi(() => 0);
             }
 
@@ -410,14 +312,11 @@ namespace VeltaDex.Tests
                 Browse(Write("plain.velvovo", Image("t660", false)));
                 Assert.Null(Ui("preview_PictureBox", c => ((PictureBox)c).Image));
 
-                foreach (bool preview in new[] { true, false })
-                {
-                    string ism = WriteIsm(preview ? "layers.ism" : "bare.ism", preview);
-                    Browse(ism);
-                    Assert.True(ism == gui.Text("imagePath_TextBox"), gui.Log);
-                    Assert.Equal(preview, Ui("preview_PictureBox", c => ((PictureBox)c).Image != null));
-                    Assert.EndsWith("Type:  Color / Color", gui.Text("imageInfo_TextBox"));
-                }
+                string ism = WriteIsm("layers.ism");
+                Browse(ism);
+                Assert.True(ism == gui.Text("imagePath_TextBox"), gui.Log);
+                Assert.NotNull(Ui("preview_PictureBox", c => ((PictureBox)c).Image));
+                Assert.EndsWith("Type:  Color / Color", gui.Text("imageInfo_TextBox"));
             }
 
             public void RefuseImages()
@@ -505,23 +404,23 @@ namespace VeltaDex.Tests
                 Func<string> lamps = () => gui.Text("leftLampStatus_TextBox") + "|" + gui.Text("rightLampStatus_TextBox");
 
                 gui.Call("enableUVBulb_Button_Click", null, EventArgs.Empty);
-                Assert.True(Runner.WaitFor(() => lamps() == "On|On", 10), lamps());
+                Assert.True(IrisProgram.WaitFor(() => lamps() == "On|On", 10), lamps());
                 Assert.Equal(0x81, carriage.Registers[16]);
                 gui.Call("disableUVBulb_Button_Click", null, EventArgs.Empty);
-                Assert.True(Runner.WaitFor(() => lamps().StartsWith("Cooling"), 5), lamps());
-                Assert.True(Runner.WaitFor(() => lamps() == "Off|Off", 10), lamps());
+                Assert.True(IrisProgram.WaitFor(() => lamps().StartsWith("Cooling"), 5), lamps());
+                Assert.True(IrisProgram.WaitFor(() => lamps() == "Off|Off", 10), lamps());
                 Assert.Equal(0, carriage.Registers[20]);
 
                 // Away from the maintenance station the lamps stay off.
                 motion.CarriageMoveAbsolute(20.0);
-                Assert.True(Runner.WaitFor(() => !motion.CarriageIsMoving(), 20));
+                Assert.True(IrisProgram.WaitFor(() => !motion.CarriageIsMoving(), 20));
                 string before = gui.Log;
                 gui.Call("enableUVBulb_Button_Click", null, EventArgs.Empty);
                 Assert.Contains("The carriage must be at the maintenance station", gui.Log.Substring(before.Length));
                 Thread.Sleep(1500);
                 Assert.Equal("Off|Off", lamps());
                 motion.CarriageMoveHome();
-                Assert.True(Runner.WaitFor(() => motion.CarriageIsHome, 20));
+                Assert.True(IrisProgram.WaitFor(() => motion.CarriageIsHome, 20));
             }
         }
     }

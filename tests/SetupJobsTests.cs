@@ -10,81 +10,34 @@ using Xunit;
 namespace VeltaDex.Tests
 {
     /// <summary>
-    /// The Setup and Help menu jobs, run once through the program itself (IrisGUI in its own
-    /// domain on a copy of the exe folder, as TendingJobsTests runs it): Align Heads, Bulb Modes,
+    /// The Setup and Help menu jobs, run once through the program itself (IrisProgram): Align Heads, Bulb Modes,
     /// Bulb Mode delete, Options, About and the print-setup copy, then Align Heads with printAlignments.xml gone.
     /// Each test checks one job in that session.
     /// </summary>
     public class SetupJobsTests : IClassFixture<SetupJobsTests.Session>
     {
-        static readonly string Shipped = Path.GetDirectoryName(typeof(SetupJobsTests).Assembly.Location);
-
-        [Serializable]
-        public class Outcome
-        {
-            public List<string> Boxes = new List<string>();
-            public Dictionary<string, string> Seen = new Dictionary<string, string>();
-            public string Log = "", Alignments = "", BulbModes = "", Constants = "", Folder = "";
-            public bool Ended;
-        }
-
         /// <summary>Runs the session once for all tests of the class.</summary>
         public class Session : IDisposable
         {
-            public readonly Outcome Outcome;
+            public readonly IrisProgram.Outcome Outcome;
+            public readonly string Folder, Alignments, Constants;
 
             public Session()
             {
-                string folder = Path.Combine(Path.GetTempPath(), "iris-setup-" + Guid.NewGuid().ToString("N"));
-                Directory.CreateDirectory(folder);
-                foreach (string file in Directory.GetFiles(Shipped))
-                    if (!file.EndsWith(".dll") && !file.EndsWith(".pdb"))
-                        File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
-                Directory.CreateDirectory(Path.Combine(folder, "fpga"));
-                foreach (string file in Directory.GetFiles(Path.Combine(Shipped, "fpga")))
-                    File.Copy(file, Path.Combine(folder, "fpga", Path.GetFileName(file)));
-                Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(folder, "eventlog"));
-                AppDomainSetup setup = new AppDomainSetup
-                {
-                    ApplicationBase = Shipped,
-                    ConfigurationFile = Path.Combine(folder, "VeltaDexIris.exe.config"),
-                };
-                AppDomain domain = AppDomain.CreateDomain("iris-setup", null, setup);
-                try
-                {
-                    Driver driver = (Driver)domain.CreateInstanceAndUnwrap(typeof(Driver).Assembly.FullName, typeof(Driver).FullName);
-                    Outcome = driver.Run(folder);
-                }
-                finally
-                {
-                    AppDomain.Unload(domain);
-                }
-                Outcome.Folder = folder;
+                string folder = null;
+                Outcome = IrisProgram.Run(typeof(Scripts), "Setup", 60, f => folder = f);
+                Folder = folder;
+                string kept = Path.Combine(folder, "printAlignments.xml.kept");
+                Alignments = File.Exists(kept) ? File.ReadAllText(kept) : "";
+                Constants = File.ReadAllText(Path.Combine(folder, "constants.config"));
             }
 
             public void Dispose()
             {
                 // The session ran from that folder; leave it before it goes.
                 Directory.SetCurrentDirectory(Path.GetTempPath());
-                Directory.Delete(Outcome.Folder, true);
+                Directory.Delete(Path.GetDirectoryName(Folder), true);
             }
-        }
-
-        static object Field(object o, string name)
-        {
-            return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-        }
-
-        /// <summary>Calls a handler later on the UI thread, so a modal dialog it opens does not block the script.</summary>
-        static void Post(Control c, string handler)
-        {
-            MethodInfo m = c.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance);
-            c.BeginInvoke(new MethodInvoker(() => m.Invoke(c, new object[] { c, EventArgs.Empty })));
-        }
-
-        static void Call(object o, string handler)
-        {
-            o.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(o, new object[] { o, EventArgs.Empty });
         }
 
         static T Open<T>() where T : Form
@@ -94,114 +47,84 @@ namespace VeltaDex.Tests
             return null;
         }
 
-        class Driver : MarshalByRefObject
+        /// <summary>The script, run on the UI thread every 100 ms after start-up while no box is open.</summary>
+        public static class Scripts
         {
-            public Outcome Run(string folder)
+            static int stage;
+
+            public static string Setup(IrisGUI gui, int tick)
             {
-                Outcome outcome = new Outcome();
-                Directory.SetCurrentDirectory(folder);
-                IrisGlobalConfigObject.executableFolderPath = folder + Path.DirectorySeparatorChar;
-                IrisGlobalConfigObject.configError = false;
-                Machine.SetMotionTimeScale(1000);
-                IrisGUI gui = new IrisGUI();
-                RichTextBox log = (RichTextBox)Field(gui, "status_RichTextBox");
-                DateTime end = DateTime.Now.AddSeconds(60);
-                int stage = -1;
-                Timer script = new Timer { Interval = 100 };
-                script.Tick += delegate {
-                    List<Form> boxes = new List<Form>();
-                    foreach (Form f in Application.OpenForms)
-                        if (f.GetType().Name == "MessageBoxForm") boxes.Add(f);
-                    foreach (Form f in boxes)
-                    {
-                        outcome.Boxes.Add(f.Text);
-                        f.Close();
-                    }
-                    if (!log.IsDisposed) outcome.Log = log.Text;
-                    if (stage < 0 && outcome.Log.Contains("Printer initialization complete")) stage = 0;
-                    if (stage >= 0 && boxes.Count == 0) stage = Step(gui, stage, folder, outcome);
-                    if (DateTime.Now > end)
-                    {
-                        script.Stop();
-                        gui.Shutdown(null);
-                    }
-                };
-                script.Start();
-                Application.Run(gui);
-                script.Stop();
-                outcome.Ended = DateTime.Now <= end;
-                outcome.Alignments = File.Exists(Path.Combine(folder, "printAlignments.xml.kept")) ? File.ReadAllText(Path.Combine(folder, "printAlignments.xml.kept")) : "";
-                outcome.Constants = File.ReadAllText(Path.Combine(folder, "constants.config"));
-                return outcome;
+                stage = Step(gui, stage, Path.GetDirectoryName(IrisGlobalConfigObject.executableFolderPath), IrisProgram.Running.Seen);
+                return null;
             }
 
             /// <summary>One step of the script on the UI thread; returns the next stage.</summary>
-            static int Step(IrisGUI gui, int stage, string folder, Outcome outcome)
+            static int Step(IrisGUI gui, int stage, string folder, Dictionary<string, string> seen)
             {
                 switch (stage)
                 {
                     case 0:
-                        Post(gui, "alignHeadsToolStripMenuItem_Click");
+                        IrisProgram.Post(gui, "alignHeadsToolStripMenuItem_Click");
                         return 1;
                     case 1:
                     {
                         IrisHeadAlignmentForm form = Open<IrisHeadAlignmentForm>();
                         if (form == null) return stage;
-                        ComboBox resolution = (ComboBox)Field(form, "resolutionSelect_ComboBox");
+                        ComboBox resolution = (ComboBox)IrisProgram.Field(form, "resolutionSelect_ComboBox");
                         foreach (object item in resolution.Items)
                             if (item.ToString() == "302.381 x 601.183") resolution.SelectedItem = item;
                         // Half head forward of the first colour: 1.5 dots, as typed into the grid.
-                        DataGridView grid = (DataGridView)Field(form, "colorAlignment_DataGridView");
+                        DataGridView grid = (DataGridView)IrisProgram.Field(form, "colorAlignment_DataGridView");
                         grid.CurrentCell = grid.Rows[0].Cells[1];
                         grid.BeginEdit(true);
                         grid.EditingControl.Text = "1.5";
                         grid.EndEdit();
-                        outcome.Seen["color"] = (string)grid.Rows[0].Cells[0].Value;
-                        ((VeltaDex.GUIControls.NumericTextBox)Field(form, "leftRightAdjustment_NumericTextBox")).Value = 3;
-                        ((Button)Field(form, "okay_Button")).PerformClick();
+                        seen["color"] = (string)grid.Rows[0].Cells[0].Value;
+                        ((VeltaDex.GUIControls.NumericTextBox)IrisProgram.Field(form, "leftRightAdjustment_NumericTextBox")).Value = 3;
+                        ((Button)IrisProgram.Field(form, "okay_Button")).PerformClick();
                         return 2;
                     }
                     case 2:
                         if (Open<IrisHeadAlignmentForm>() != null) return stage;
                         File.Copy(Path.Combine(folder, "printAlignments.xml"), Path.Combine(folder, "printAlignments.xml.kept"));
-                        Post(gui, "setupBulbModesToolStripMenuItem_Click");
+                        IrisProgram.Post(gui, "setupBulbModesToolStripMenuItem_Click");
                         return 3;
                     case 3:
                     {
                         BulbModeSetupDialog dialog = Open<BulbModeSetupDialog>();
                         if (dialog == null) return stage;
-                        Post(dialog, "createNewBulbMode_Button_Click");
+                        IrisProgram.Post(dialog, "createNewBulbMode_Button_Click");
                         return 4;
                     }
                     case 4:
                     {
                         NewBulbModeNameDialog name = Open<NewBulbModeNameDialog>();
                         if (name == null) return stage;
-                        TextBox text = (TextBox)Field(name, "modeName_TextBox");
+                        TextBox text = (TextBox)IrisProgram.Field(name, "modeName_TextBox");
                         // A name already in the file (in other case) is refused; the dialog stays.
                         text.Text = "uni lamps off";
-                        Call(name, "done_Button_Click");
-                        outcome.Seen["refused"] = (name.Visible && name.DialogResult == DialogResult.None).ToString();
+                        IrisProgram.Call(name, "done_Button_Click", name, EventArgs.Empty);
+                        seen["refused"] = (name.Visible && name.DialogResult == DialogResult.None).ToString();
                         text.Text = "Uni J4";
-                        Call(name, "done_Button_Click");
+                        IrisProgram.Call(name, "done_Button_Click", name, EventArgs.Empty);
                         return 5;
                     }
                     case 5:
                     {
                         if (Open<NewBulbModeNameDialog>() != null) return stage;
                         BulbModeSetupDialog dialog = Open<BulbModeSetupDialog>();
-                        ((CheckBox)Field(dialog, "trailingOn_CheckBox")).Checked = true;
-                        ((ComboBox)Field(dialog, "trailingForwardPower_ComboBox")).SelectedItem = "70";
-                        Call(dialog, "save_Button_Click");
-                        ((Button)Field(dialog, "done_Button")).PerformClick();
+                        ((CheckBox)IrisProgram.Field(dialog, "trailingOn_CheckBox")).Checked = true;
+                        ((ComboBox)IrisProgram.Field(dialog, "trailingForwardPower_ComboBox")).SelectedItem = "70";
+                        IrisProgram.Call(dialog, "save_Button_Click", dialog, EventArgs.Empty);
+                        ((Button)IrisProgram.Field(dialog, "done_Button")).PerformClick();
                         return 6;
                     }
                     case 6:
                     {
                         if (Open<BulbModeSetupDialog>() != null) return stage;
-                        outcome.Seen["uniModes"] = string.Join(",", Names((ComboBox)Field(gui, "uniLampMode_ComboBox")));
-                        outcome.BulbModes = File.ReadAllText(Path.Combine(folder, "bulbModes.xml"));
-                        Post(gui, "setupBulbModesToolStripMenuItem_Click");
+                        seen["uniModes"] = string.Join(",", Names((ComboBox)IrisProgram.Field(gui, "uniLampMode_ComboBox")));
+                        seen["bulbModes"] = File.ReadAllText(Path.Combine(folder, "bulbModes.xml"));
+                        IrisProgram.Post(gui, "setupBulbModesToolStripMenuItem_Click");
                         return 20;
                     }
                     case 20:
@@ -209,22 +132,22 @@ namespace VeltaDex.Tests
                         // Delete, first on a shipped (read-only) mode, then on the mode saved above.
                         BulbModeSetupDialog dialog = Open<BulbModeSetupDialog>();
                         if (dialog == null) return stage;
-                        ComboBox modes = (ComboBox)Field(dialog, "bulbMode_ComboBox");
+                        ComboBox modes = (ComboBox)IrisProgram.Field(dialog, "bulbMode_ComboBox");
                         modes.SelectedIndex = 0;
-                        Call(dialog, "deleteMode_Button_Click");
+                        IrisProgram.Call(dialog, "deleteMode_Button_Click", dialog, EventArgs.Empty);
                         modes.SelectedIndex = modes.Items.Count - 1;
-                        outcome.Seen["deleteEnabled"] = ((Button)Field(dialog, "deleteMode_Button")).Enabled.ToString();
-                        Call(dialog, "deleteMode_Button_Click");
-                        outcome.Seen["afterDelete"] = File.ReadAllText(Path.Combine(folder, "bulbModes.xml"));
-                        outcome.Seen["dialogModes"] = string.Join(",", Names(modes));
-                        ((Button)Field(dialog, "done_Button")).PerformClick();
+                        seen["deleteEnabled"] = ((Button)IrisProgram.Field(dialog, "deleteMode_Button")).Enabled.ToString();
+                        IrisProgram.Call(dialog, "deleteMode_Button_Click", dialog, EventArgs.Empty);
+                        seen["afterDelete"] = File.ReadAllText(Path.Combine(folder, "bulbModes.xml"));
+                        seen["dialogModes"] = string.Join(",", Names(modes));
+                        ((Button)IrisProgram.Field(dialog, "done_Button")).PerformClick();
                         return 21;
                     }
                     case 21:
                     {
                         if (Open<BulbModeSetupDialog>() != null) return stage;
-                        outcome.Seen["uniModesAfterDelete"] = string.Join(",", Names((ComboBox)Field(gui, "uniLampMode_ComboBox")));
-                        Post(gui, "optionsToolStripMenuItem_Click");
+                        seen["uniModesAfterDelete"] = string.Join(",", Names((ComboBox)IrisProgram.Field(gui, "uniLampMode_ComboBox")));
+                        IrisProgram.Post(gui, "optionsToolStripMenuItem_Click");
                         return 7;
                     }
                     case 7:
@@ -242,18 +165,18 @@ namespace VeltaDex.Tests
                     case 8:
                     {
                         if (Open<MiscellaneousSetupDialog>() != null) return stage;
-                        outcome.Seen["orthogonality"] = ((IrisPrintControl)Field(gui, "printControl")).GantryOrthagonalityMicronAdjustment.ToString();
-                        outcome.Seen["bulbOnTimeout"] = ((GuiBulb)Field(gui, "leftBulb")).BulbOnStateTimeout.ToString() + " " + ((GuiBulb)Field(gui, "rightBulb")).BulbOnStateTimeout.ToString();
-                        outcome.Seen["units"] = ((VeltaDex.GUIControls.MetricEnglishConversionTextBox)Field(gui, "leftMediaEdge_MetricEnglishConversionTextBox")).Units.ToString();
-                        Post(gui, "aboutToolStripMenuItem_Click");
+                        seen["orthogonality"] = ((IrisPrintControl)IrisProgram.Field(gui, "printControl")).GantryOrthagonalityMicronAdjustment.ToString();
+                        seen["bulbOnTimeout"] = ((GuiBulb)IrisProgram.Field(gui, "leftBulb")).BulbOnStateTimeout.ToString() + " " + ((GuiBulb)IrisProgram.Field(gui, "rightBulb")).BulbOnStateTimeout.ToString();
+                        seen["units"] = ((VeltaDex.GUIControls.MetricEnglishConversionTextBox)IrisProgram.Field(gui, "leftMediaEdge_MetricEnglishConversionTextBox")).Units.ToString();
+                        IrisProgram.Post(gui, "aboutToolStripMenuItem_Click");
                         return 9;
                     }
                     case 9:
                     {
                         VeltaDex.Iris.Dialogs.AboutDialog about = Open<VeltaDex.Iris.Dialogs.AboutDialog>();
                         if (about == null) return stage;
-                        DataGridView rows = (DataGridView)Field(about, "about_DataGridView");
-                        outcome.Seen["about"] = (string)rows.Rows[0].Cells[0].Value + " " + (string)rows.Rows[0].Cells[1].Value;
+                        DataGridView rows = (DataGridView)IrisProgram.Field(about, "about_DataGridView");
+                        seen["about"] = (string)rows.Rows[0].Cells[0].Value + " " + (string)rows.Rows[0].Cells[1].Value;
                         // What the window's close box does.
                         about.Close();
                         return 10;
@@ -261,14 +184,14 @@ namespace VeltaDex.Tests
                     case 10:
                     {
                         if (Open<VeltaDex.Iris.Dialogs.AboutDialog>() != null) return stage;
-                        outcome.Seen["aboutClosed"] = gui.Enabled.ToString();
+                        seen["aboutClosed"] = gui.Enabled.ToString();
                         // Save print setup: the handler's SaveFileDialog returns this name.
                         string copy = Path.Combine(folder, "setup copy.config");
-                        ((IrisGlobalConfigObject)Field(gui, "configObject")).SavePrintConfig(copy);
-                        outcome.Seen["setupCopy"] = (File.ReadAllText(copy) == File.ReadAllText(Path.Combine(folder, "headdefs.config"))).ToString();
+                        ((IrisGlobalConfigObject)IrisProgram.Field(gui, "configObject")).SavePrintConfig(copy);
+                        seen["setupCopy"] = (File.ReadAllText(copy) == File.ReadAllText(Path.Combine(folder, "headdefs.config"))).ToString();
                         // Align heads with the alignments file gone.
                         File.Delete(Path.Combine(folder, "printAlignments.xml"));
-                        Post(gui, "alignHeadsToolStripMenuItem_Click");
+                        IrisProgram.Post(gui, "alignHeadsToolStripMenuItem_Click");
                         return 11;
                     }
                 }
@@ -283,10 +206,12 @@ namespace VeltaDex.Tests
             }
         }
 
-        readonly Outcome outcome;
+        readonly IrisProgram.Outcome outcome;
+        readonly Session session;
 
         public SetupJobsTests(Session session)
         {
+            this.session = session;
             outcome = session.Outcome;
         }
 
@@ -300,9 +225,9 @@ namespace VeltaDex.Tests
         public void AlignHeadsSavesTheEditedAlignmentsForTheResolution()
         {
             Assert.Equal("cyan", Seen("color"));
-            int at = outcome.Alignments.IndexOf("HResolution=\"302.380952\"");
-            Assert.True(at >= 0, outcome.Alignments);
-            string entry = outcome.Alignments.Substring(at);
+            int at = session.Alignments.IndexOf("HResolution=\"302.380952\"");
+            Assert.True(at >= 0, session.Alignments);
+            string entry = session.Alignments.Substring(at);
             string cyan = entry.Substring(entry.IndexOf("ColorName=\"cyan\""));
             // Shown values are dots; stored values are inches (dots / horizontal resolution).
             Assert.Contains("<HalfheadAlignmentAdjustment>" + (1.5 / 302.380952).ToString("R"), cyan);
@@ -313,9 +238,9 @@ namespace VeltaDex.Tests
         public void BulbModesRefuseAKnownNameSaveANewOneAndRefillThePrintTab()
         {
             Assert.Equal("True", Seen("refused"));
-            Assert.Contains("<BulbMode name=\"Uni J4\" editable=\"true\" direction=\"Unidirectional\">", outcome.BulbModes);
+            Assert.Contains("<BulbMode name=\"Uni J4\" editable=\"true\" direction=\"Unidirectional\">", Seen("bulbModes"));
             // The trailing lamp is the left one.
-            Assert.Contains("<LeftBulb lampOn=\"true\" forwardShutter=\"Open\" forwardPower=\"70\"", outcome.BulbModes);
+            Assert.Contains("<LeftBulb lampOn=\"true\" forwardShutter=\"Open\" forwardPower=\"70\"", Seen("bulbModes"));
             Assert.Equal("Uni Lamps Off,Uni Trailing Lamp,Uni J4", Seen("uniModes"));
         }
 
@@ -335,8 +260,8 @@ namespace VeltaDex.Tests
             Assert.Equal("123", Seen("orthogonality"));
             Assert.Equal("00:07:30 00:07:30", Seen("bulbOnTimeout"));
             Assert.Equal("Millimeters", Seen("units"));
-            Assert.Contains("metricmachine=\"true\"", outcome.Constants.ToLower());
-            Assert.Contains("00:07:30", outcome.Constants);
+            Assert.Contains("metricmachine=\"true\"", session.Constants.ToLower());
+            Assert.Contains("00:07:30", session.Constants);
         }
 
         [Fact]

@@ -1,107 +1,61 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
-using System.Reflection;
 using System.Windows.Forms;
-using VeltaDex.Hosts;
 using VeltaDex.Iris;
 using Xunit;
 
 namespace VeltaDex.Tests
 {
     /// <summary>
-    /// Starts the program as Main does, IrisGUI in an application message loop, in a domain whose
-    /// configuration is the exe's own, against the stand-ins; answers the home prompts with No, waits
-    /// for the start to complete, and leaves through File > Exit.
+    /// The program's start against the stand-ins and File > Exit, run through the program itself
+    /// (IrisProgram).
     /// </summary>
     public class StartTests
     {
-        static readonly string ExeFolder = Path.GetFullPath(Path.Combine(
-            Path.GetDirectoryName(typeof(StartTests).Assembly.Location), "..", "..", "..", "002_VeltaDexIris", "bin", "Debug"));
-
-        [Serializable]
-        class Outcome
+        /// <summary>The scripts, run on the UI thread every 100 ms after start-up.</summary>
+        public static class Scripts
         {
-            public string Status;
-            public List<string> Boxes = new List<string>();
-            public bool HeaterPowerOff, VacuumOff, Exited;
-        }
+            static int stage;
 
-        class Starter : MarshalByRefObject
-        {
-            public Outcome Run(string folder)
+            /// <summary>
+            /// Once the carriage is home, Bulbs On; once both lamps are on, File > Exit. The
+            /// "Cooling Lamps..." box is left for the program to close.
+            /// </summary>
+            public static string ExitWithTheLampsOn(IrisGUI gui, int tick)
             {
-                Outcome outcome = new Outcome();
-                Directory.SetCurrentDirectory(folder);
-                IrisGlobalConfigObject.executableFolderPath = folder + Path.DirectorySeparatorChar;
-                IrisGUI gui = new IrisGUI();
-                RichTextBox status = (RichTextBox)typeof(IrisGUI).GetField("status_RichTextBox",
-                    BindingFlags.NonPublic | BindingFlags.Instance).GetValue(gui);
-                ToolStripMenuItem exit = (ToolStripMenuItem)typeof(IrisGUI).GetField("exitToolStripMenuItem1",
-                    BindingFlags.NonPublic | BindingFlags.Instance).GetValue(gui);
-                DateTime giveUp = DateTime.Now.AddSeconds(60);
-                Timer driver = new Timer { Interval = 100 };
-                driver.Tick += delegate {
-                    bool prompts = false;
-                    List<Form> open = new List<Form>();
-                    foreach (Form f in Application.OpenForms) open.Add(f);
-                    foreach (Form f in open)
-                    {
-                        if (f == gui || !f.Visible) continue;
-                        // Closing a Yes/No box answers No.
-                        outcome.Boxes.Add(f.Text);
-                        f.Close();
-                        prompts = true;
-                    }
-                    if (!prompts && outcome.Status == null && status.Text.Contains("Printer initialization complete"))
-                    {
-                        outcome.Status = status.Text;
-                        exit.PerformClick();
-                    }
-                    else if (DateTime.Now > giveUp)
-                    {
-                        driver.Stop();
-                        Application.ExitThread();
-                    }
-                };
-                driver.Start();
-                Application.Run(gui);
-                driver.Stop();
-                outcome.Exited = outcome.Status != null && DateTime.Now < giveUp;
-                MotionIOBoard board = Machine.Board<MotionIOBoard>();
-                outcome.HeaterPowerOff = !board.LeftHeaterPower && !board.RightHeaterPower;
-                outcome.VacuumOff = !board.TableVacuum0 && !board.TableVacuum1;
-                return outcome;
+                RichTextBox log = (RichTextBox)IrisProgram.Field(gui, "status_RichTextBox");
+                switch (stage)
+                {
+                    case 0:
+                        if (!log.Text.Contains("Carriage homed")) break;
+                        IrisProgram.Call(gui, "enableUVBulb_Button_Click", gui, EventArgs.Empty);
+                        stage++;
+                        break;
+                    default:
+                        string lamps = ((TextBox)IrisProgram.Field(gui, "leftLampStatus_TextBox")).Text + "|" + ((TextBox)IrisProgram.Field(gui, "rightLampStatus_TextBox")).Text;
+                        if (lamps != "On|On")
+                            return tick < 150 ? null : "lamps " + lamps;
+                        IrisProgram.LeaveOpen.Add("Cooling Lamps...");
+                        gui.BeginInvoke((MethodInvoker)(() => IrisProgram.Call(gui, "exitToolStripMenuItem1_Click", gui, EventArgs.Empty)));
+                        return "exit";
+                }
+                return null;
             }
         }
 
         [Fact]
-        public void ProgramStartsAgainstTheStandInsAndExitsThroughFileExit()
+        public void ProgramStartsAgainstTheStandInsAndExitsThroughFileExitOnceTheLampsHaveCooled()
         {
-            AppDomainSetup setup = new AppDomainSetup
-            {
-                ApplicationBase = Path.GetDirectoryName(typeof(StartTests).Assembly.Location),
-                ConfigurationFile = Path.Combine(ExeFolder, "VeltaDexIris.exe.config"),
-            };
-            AppDomain domain = AppDomain.CreateDomain("iris-start", null, setup);
-            Outcome outcome;
-            try
-            {
-                Starter starter = (Starter)domain.CreateInstanceAndUnwrap(typeof(Starter).Assembly.FullName, typeof(Starter).FullName);
-                outcome = starter.Run(ExeFolder);
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-            }
+            // Lamps ignite and warm in a second and cool for five; the no-ignition interval stays long.
+            IrisProgram.Outcome outcome = IrisProgram.Run(typeof(Scripts), "ExitWithTheLampsOn", 60, f =>
+                IrisProgram.Edit(f, "constants.config", "bulbIgnitionInterval=\"00:00:10\" bulbWarmingInterval=\"00:01:00\" bulbFanCoolingInterval=\"00:02:00\"",
+                    "bulbIgnitionInterval=\"00:00:01\" bulbWarmingInterval=\"00:00:01\" bulbFanCoolingInterval=\"00:00:05\""), "Home Carriage?");
 
-            Assert.NotNull(outcome.Status);
-            Assert.Contains("Motion subsystem started", outcome.Status);
-            Assert.Contains("Tending subsystem started", outcome.Status);
-            Assert.Equal(new[] { "Home Carriage?", "Home Gantry?" }, outcome.Boxes);
-            Assert.True(outcome.Exited);
-            Assert.True(outcome.HeaterPowerOff);
-            Assert.True(outcome.VacuumOff);
+            Assert.True(outcome.Result == "exit", outcome.Result + outcome.Log);
+            Assert.Contains("Motion subsystem started", outcome.Log);
+            Assert.Contains("Tending subsystem started", outcome.Log);
+            Assert.Equal(new[] { "Home Carriage?", "Home Gantry?", "Cooling Lamps..." }, outcome.Boxes);
+            TendingJobsTests.AssertShutDown(outcome);
+            Assert.False(outcome.HeatersOn);
         }
     }
 }

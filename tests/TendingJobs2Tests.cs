@@ -9,9 +9,9 @@ using Xunit;
 namespace VeltaDex.Tests
 {
     /// <summary>
-    /// More Tending and Maintenance jobs and automatic jobs, run through the whole program as
-    /// TendingJobsTests runs it: values are typed into the program's own boxes (text, then
-    /// Return) and the boards' stand-ins are watched.
+    /// Tending and Maintenance jobs and automatic jobs, run through the program itself
+    /// (IrisProgram): values are typed into the program's own boxes (text, then Return) and the
+    /// boards' stand-ins are watched.
     /// </summary>
     public class TendingJobs2Tests
     {
@@ -20,24 +20,14 @@ namespace VeltaDex.Tests
         {
             static int stage, mark;
 
-            /// <summary>Types text into a numeric box and presses Return, as the operator does.</summary>
-            static void Enter(NumericTextBox box, string text)
-            {
-                box.Text = text;
-                Message key = Message.Create(box.Handle, 0x100, (IntPtr)Keys.Return, IntPtr.Zero);
-                object[] args = { key, Keys.Return };
-                typeof(NumericTextBox).GetMethod("ProcessCmdKey", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                    .Invoke(box, args);
-            }
-
             static T Box<T>(IrisGUI gui, string name)
             {
-                return (T)TendingJobsTests.Field(gui, name);
+                return (T)IrisProgram.Field(gui, name);
             }
 
             static string Exit(IrisGUI gui, string result)
             {
-                TendingJobsTests.Call(gui, "exitToolStripMenuItem1_Click", gui, EventArgs.Empty);
+                IrisProgram.Call(gui, "exitToolStripMenuItem1_Click", gui, EventArgs.Empty);
                 return result;
             }
 
@@ -51,8 +41,8 @@ namespace VeltaDex.Tests
                 VacuumBoard board = Machine.Board<VacuumBoard>();
                 if (tick == 0)
                 {
-                    Enter(vac0, "5");
-                    Enter(vac1, "8");
+                    IrisProgram.Enter(vac0, "5");
+                    IrisProgram.Enter(vac1, "8");
                     // 5 inches is the low calibration point (142 counts); 8 lies above it.
                     if (board.TargetCounts(0) != 142 || board.TargetCounts(1) <= 142)
                         return "targets " + board.TargetCounts(0) + " " + board.TargetCounts(1);
@@ -61,23 +51,27 @@ namespace VeltaDex.Tests
                 if (Math.Abs(read0.Value - 5) > 0.2 || Math.Abs(read1.Value - 8) > 0.2)
                     return tick < 150 ? null : "readings " + read0.Value + " " + read1.Value;
                 short white = board.TargetCounts(1);
-                Enter(vac0, "25");
+                IrisProgram.Enter(vac0, "25");
                 if (vac0.Value != 5 || board.TargetCounts(0) != 142 || board.TargetCounts(1) != white)
                     return "25 taken: " + vac0.Value + " " + board.TargetCounts(0);
                 return Exit(gui, "set");
             }
 
-            /// <summary>Colour heads 50, white 42: the water loops and the heads on them follow.</summary>
+            /// <summary>Colour heads 50, white 42: the water loops and the heads on them follow; 62 and 20 are refused.</summary>
             public static string HeadTemperatureTargets(IrisGUI gui, int tick)
             {
                 HeaterBoard heater = Machine.Board<HeaterBoard>();
                 if (tick == 0)
                 {
                     heater.TimeConstantSeconds = 0.5;
-                    Enter(Box<NumericTextBox>(gui, "headTemp0Setting_NumericTextBox"), "50");
-                    Enter(Box<NumericTextBox>(gui, "headTemp1Setting_NumericTextBox"), "42");
-                    if (heater.WaterSetPointCounts(0) != HeaterBoard.DegreesToCounts(50) || heater.WaterSetPointCounts(1) != HeaterBoard.DegreesToCounts(42))
-                        return "set points " + heater.WaterSetPointCounts(0) + " " + heater.WaterSetPointCounts(1);
+                    IrisProgram.Enter(Box<NumericTextBox>(gui, "headTemp0Setting_NumericTextBox"), "50");
+                    IrisProgram.Enter(Box<NumericTextBox>(gui, "headTemp1Setting_NumericTextBox"), "42");
+                    // Tending takes 25 to 60 degrees; the box refuses the rest and keeps 50.
+                    NumericTextBox colour = Box<NumericTextBox>(gui, "headTemp0Setting_NumericTextBox");
+                    IrisProgram.Enter(colour, "62");
+                    IrisProgram.Enter(colour, "20");
+                    if (colour.Value != 50 || heater.WaterSetPointCounts(0) != HeaterBoard.DegreesToCounts(50) || heater.WaterSetPointCounts(1) != HeaterBoard.DegreesToCounts(42))
+                        return "set points " + colour.Value + " " + heater.WaterSetPointCounts(0) + " " + heater.WaterSetPointCounts(1);
                     return null;
                 }
                 ZenlaVoTending tending = Box<ZenlaVoTending>(gui, "tendingManager");
@@ -164,8 +158,8 @@ namespace VeltaDex.Tests
                 {
                     case 0:
                         Box<ComboBox>(gui, "inkManagementTank_ComboBox").SelectedItem = "white1";
-                        time.Text = "1500";
-                        TendingJobsTests.Call(gui, "runPump_Button_Click", run, EventArgs.Empty);
+                        IrisProgram.Enter(time, "1500");
+                        IrisProgram.Call(gui, "runPump_Button_Click", run, EventArgs.Empty);
                         mark = tick;
                         stage++;
                         break;
@@ -181,9 +175,9 @@ namespace VeltaDex.Tests
                             return tick < mark + 25 ? null : "pump runs on";
                         if (tick < mark + 12) return "stopped after " + (tick - mark) + " ticks";
                         time.Text = "";
-                        TendingJobsTests.Call(gui, "runPump_Button_Click", run, EventArgs.Empty);
+                        IrisProgram.Call(gui, "runPump_Button_Click", run, EventArgs.Empty);
                         time.Text = "0";
-                        TendingJobsTests.Call(gui, "runPump_Button_Click", run, EventArgs.Empty);
+                        IrisProgram.Call(gui, "runPump_Button_Click", run, EventArgs.Empty);
                         mark = tick;
                         stage++;
                         break;
@@ -219,7 +213,7 @@ namespace VeltaDex.Tests
                         if (board.ValveOpen(0) || board.ValveOpen(1))
                             return tick < 150 ? null : "start-up recirculation runs on";
                         enable.Checked = false;
-                        TendingJobsTests.Call(gui, "RecirculateTimer_Tick", gui, EventArgs.Empty);
+                        IrisProgram.Call(gui, "RecirculateTimer_Tick", gui, EventArgs.Empty);
                         mark = tick;
                         stage++;
                         break;
@@ -227,7 +221,7 @@ namespace VeltaDex.Tests
                         if (board.ValveOpen(0) || board.ValveOpen(1)) return "recirculated with the box off";
                         if (tick < mark + 10) break;
                         enable.Checked = true;
-                        TendingJobsTests.Call(gui, "RecirculateTimer_Tick", gui, EventArgs.Empty);
+                        IrisProgram.Call(gui, "RecirculateTimer_Tick", gui, EventArgs.Empty);
                         if (!board.ValveOpen(0) || !board.ValveOpen(1)) return "valves shut";
                         mark = tick;
                         stage++;
@@ -263,26 +257,18 @@ namespace VeltaDex.Tests
                 MotionIOBoard io = Machine.Board<MotionIOBoard>();
                 // The post-print timeout is held to at least 30 minutes at start (CheckEntries); shorten the timer itself.
                 if (tick == 0)
-                    ((System.Timers.Timer)TendingJobsTests.Field(gui, "postPrintTimeoutTimer")).Interval = 2000;
+                    ((System.Timers.Timer)IrisProgram.Field(gui, "postPrintTimeoutTimer")).Interval = 2000;
                 if (heater.PumpOn || io.TableVacuum0 || !io.FootswitchEnabled)
                     return tick < 150 ? null : string.Format("still on: pumps {0} vacuum {1} footswitch {2}", heater.PumpOn, io.TableVacuum0, io.FootswitchEnabled);
                 return Exit(gui, "idle");
             }
         }
 
-        static void Edit(string folder, string file, string from, string to)
-        {
-            string path = Path.Combine(folder, file);
-            string text = File.ReadAllText(path);
-            Assert.Contains(from, text);
-            File.WriteAllText(path, text.Replace(from, to));
-        }
-
         [Fact]
         public void VacuumTargetsReachTheVacuumBoardAndTheReadingsFollow()
         {
             string folder = null;
-            TendingJobsTests.Outcome outcome = TendingJobsTests.RunProgram("VacuumTargets", 60, typeof(Scripts), f => folder = f);
+            IrisProgram.Outcome outcome = IrisProgram.Run(typeof(Scripts), "VacuumTargets", 60, f => folder = f);
 
             Assert.True(outcome.Result == "set", outcome.Result + outcome.Log);
             string constants = File.ReadAllText(Path.Combine(folder, "constants.config"));
@@ -293,8 +279,8 @@ namespace VeltaDex.Tests
         [Fact]
         public void AutoFillFollowsTheFloatAndWarnsWhenTheInkRunsOut()
         {
-            TendingJobsTests.Outcome outcome = TendingJobsTests.RunProgram("AutoFill", 60, typeof(Scripts),
-                f => Edit(f, "constants.config", "inkOutInterval=\"00:05:00\"", "inkOutInterval=\"00:00:05\""));
+            IrisProgram.Outcome outcome = IrisProgram.Run(typeof(Scripts), "AutoFill", 60,
+                f => IrisProgram.Edit(f, "constants.config", "inkOutInterval=\"00:05:00\"", "inkOutInterval=\"00:00:05\""));
 
             Assert.True(outcome.Result == "ink out", outcome.Result + outcome.Log);
             Assert.Contains("Ink Bottle Empty", outcome.Boxes);
@@ -323,9 +309,9 @@ namespace VeltaDex.Tests
         [Fact]
         public void IdleSpitFiresTheHeadsAtHome()
         {
-            TendingJobsTests.Outcome outcome = TendingJobsTests.RunProgram("IdleSpit", 60, typeof(Scripts), f =>
+            IrisProgram.Outcome outcome = IrisProgram.Run(typeof(Scripts), "IdleSpit", 60, f =>
             {
-                Edit(f, "constants.config", "restJetInterval=\"00:05:00\"", "restJetInterval=\"00:00:02\"");
+                IrisProgram.Edit(f, "constants.config", "restJetInterval=\"00:05:00\"", "restJetInterval=\"00:00:02\"");
                 WriteWaveforms(f);
             }, "Home Carriage?");
 
@@ -335,8 +321,8 @@ namespace VeltaDex.Tests
         [Fact]
         public void IdleTimersCoolTheHeadsAndTanksAndTurnThePumpsAndBlowerOff()
         {
-            TendingJobsTests.Outcome outcome = TendingJobsTests.RunProgram("Idle", 60, typeof(Scripts), f =>
-                Edit(f, "constants.config", "headCoolingTimeout=\"01:00:00\" headCoolingActiveTimeout=\"00:10:00\" tankCoolingTimeout=\"02:00:00\"",
+            IrisProgram.Outcome outcome = IrisProgram.Run(typeof(Scripts), "Idle", 60, f =>
+                IrisProgram.Edit(f, "constants.config", "headCoolingTimeout=\"01:00:00\" headCoolingActiveTimeout=\"00:10:00\" tankCoolingTimeout=\"02:00:00\"",
                     "headCoolingTimeout=\"00:00:02\" headCoolingActiveTimeout=\"00:00:01\" tankCoolingTimeout=\"00:00:02\""));
 
             Assert.True(outcome.Result == "idle", outcome.Result + outcome.Log);
@@ -350,7 +336,7 @@ namespace VeltaDex.Tests
         public void HeadTemperatureTargetsReachTheHeaterBoardAndTheHeadsFollow()
         {
             string folder = null;
-            TendingJobsTests.Outcome outcome = TendingJobsTests.RunProgram("HeadTemperatureTargets", 60, typeof(Scripts), f => folder = f);
+            IrisProgram.Outcome outcome = IrisProgram.Run(typeof(Scripts), "HeadTemperatureTargets", 60, f => folder = f);
 
             Assert.True(outcome.Result == "followed", outcome.Result + outcome.Log);
             string heaters = File.ReadAllText(Path.Combine(folder, "heaterSettings.config"));
@@ -361,7 +347,7 @@ namespace VeltaDex.Tests
         [Fact]
         public void RunPumpRunsTheChosenTanksFillPumpForTheTimeGiven()
         {
-            TendingJobsTests.Outcome outcome = TendingJobsTests.RunProgram("RunPump", 60, typeof(Scripts));
+            IrisProgram.Outcome outcome = IrisProgram.Run(typeof(Scripts), "RunPump", 60);
 
             Assert.True(outcome.Result == "pumped", outcome.Result + outcome.Log);
         }
@@ -369,7 +355,7 @@ namespace VeltaDex.Tests
         [Fact]
         public void RecirculationTimerOpensTheWhiteValvesOnlyWithItsBoxOn()
         {
-            TendingJobsTests.Outcome outcome = TendingJobsTests.RunProgram("Recirculation", 60, typeof(Scripts));
+            IrisProgram.Outcome outcome = IrisProgram.Run(typeof(Scripts), "Recirculation", 60);
 
             Assert.True(outcome.Result == "recirculated", outcome.Result + outcome.Log);
         }
@@ -378,10 +364,10 @@ namespace VeltaDex.Tests
         public void StatusLogShowsErrorsInRedAndWritesThemToTheEventLog()
         {
             string folder = null;
-            TendingJobsTests.Outcome outcome = TendingJobsTests.RunProgram("StatusLog", 60, typeof(Scripts), f =>
+            IrisProgram.Outcome outcome = IrisProgram.Run(typeof(Scripts), "StatusLog", 60, f =>
             {
                 folder = f;
-                Edit(f, "constants.config", "uniBulbMode=\"Uni Lamps Off\"", "uniBulbMode=\"No Such Mode\"");
+                IrisProgram.Edit(f, "constants.config", "uniBulbMode=\"Uni Lamps Off\"", "uniBulbMode=\"No Such Mode\"");
             });
 
             Assert.True(outcome.Result == "red black", outcome.Result + outcome.Log);
