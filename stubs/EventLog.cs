@@ -34,6 +34,10 @@ namespace VeltaDex.Iris
         /// <summary>Largest size of the log the program asked for; Mono's log does not limit its size.</summary>
         public long MaximumKilobytes { get; set; } = 512;
 
+        /// <summary>
+        /// Mono's local event log keeps every entry and never fills, so there is no overflow for
+        /// the policy to act on.
+        /// </summary>
         public void ModifyOverflowPolicy(OverflowAction action, int retentionDays)
         {
         }

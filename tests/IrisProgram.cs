@@ -264,18 +264,31 @@ namespace VeltaDex.Tests
             c.BeginInvoke(new MethodInvoker(() => Call(c, handler, c, EventArgs.Empty)));
         }
 
-        /// <summary>Types the path into the open file dialog and presses Open; false while none is open.</summary>
-        internal static bool ChooseFile(string path)
+        /// <summary>The file dialog now shown, or null.</summary>
+        internal static FileDialog ShownFileDialog()
         {
             foreach (Form f in OpenForms())
-            {
-                if (f.GetType().Name != "DialogForm" || !f.Visible) continue;
-                FileDialog dialog = (FileDialog)Field(f, "owner");
-                ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog)).Text = path;
-                ((Button)typeof(FileDialog).GetField("openSaveButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog)).PerformClick();
-                return true;
-            }
-            return false;
+                if (f.GetType().Name == "DialogForm" && f.Visible && Field(f, "owner") is FileDialog)
+                    return (FileDialog)Field(f, "owner");
+            return null;
+        }
+
+        /// <summary>Types the path into the file dialog and presses Open; false while none is shown.</summary>
+        internal static bool ChooseFile(string path)
+        {
+            FileDialog dialog = ShownFileDialog();
+            if (dialog == null)
+                return false;
+            ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog)).Text = path;
+            ((Button)typeof(FileDialog).GetField("openSaveButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog)).PerformClick();
+            return true;
+        }
+
+        /// <summary>File > Exit from a script, which then ends with result.</summary>
+        internal static string FileExit(IrisGUI gui, string result)
+        {
+            Call(gui, "exitToolStripMenuItem1_Click", gui, EventArgs.Empty);
+            return result;
         }
 
         public T OnUi<T>(Func<T> f) { return (T)gui.Invoke(f); }

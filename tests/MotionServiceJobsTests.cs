@@ -80,12 +80,6 @@ namespace VeltaDex.Tests
                     && ((Control)IrisProgram.Field(gui, "sendCarriageAbsolute_Button")).Enabled && ((Control)IrisProgram.Field(gui, "sendGantryAbsolute_Button")).Enabled;
             }
 
-            static string Exit(IrisGUI gui, string result)
-            {
-                IrisProgram.Call(gui, "exitToolStripMenuItem1_Click", gui, EventArgs.Empty);
-                return result;
-            }
-
             /// <summary>
             /// The carriage motor makes 6100 steps an inch, not the 5900 the controller starts
             /// with. Park before homing is refused; Home Carriage, Calibrate Carriage, Move
@@ -142,7 +136,7 @@ namespace VeltaDex.Tests
                     default:
                         if (tick < mark + 5) return null;
                         IrisProgram.Running.Seen["gantryParked"] = Machine.GantryXAxis.LinearCounts + " " + Machine.GantryYAxis.LinearCounts;
-                        return Exit(gui, "moved");
+                        return IrisProgram.FileExit(gui, "moved");
                 }
                 stage++;
                 return null;
@@ -185,7 +179,7 @@ namespace VeltaDex.Tests
                         break;
                     default:
                         if (!Logged(gui, "Carriage homed") || Count("Carriage homed") < 2 || !Still(gui)) return null;
-                        return Exit(gui, "updated");
+                        return IrisProgram.FileExit(gui, "updated");
                 }
                 stage++;
                 return null;
@@ -213,7 +207,7 @@ namespace VeltaDex.Tests
                         if (tick < mark + 10 || !Still(gui) || !gui.Enabled) return null;
                         List<IrisGantryProfilePosition> profile = ((IrisGlobalConfigObject)IrisProgram.Field(gui, "configObject")).LoadGantryProfile(IrisGlobalConfigObject.ProfilePath);
                         IrisProgram.Running.Seen["profile"] = string.Join(";", profile.Select(p => p.EncoderPositionX + "," + p.EncoderPositionY + "," + p.XMotorCounts + "," + p.YMotorCounts));
-                        return Exit(gui, "profiled");
+                        return IrisProgram.FileExit(gui, "profiled");
                 }
                 stage++;
                 return null;

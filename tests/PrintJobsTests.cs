@@ -270,16 +270,11 @@ namespace VeltaDex.Tests
             /// <summary>Browse: types the path into the open-file dialog and presses Open.</summary>
             void Browse(string path)
             {
-                OpenFileDialog dialog = gui.Field<OpenFileDialog>("velvovoFile_OpenFileDialog");
-                BindingFlags hidden = BindingFlags.Instance | BindingFlags.NonPublic;
-                Button open = (Button)typeof(FileDialog).GetField("openSaveButton", hidden).GetValue(dialog);
-                ComboBox name = (ComboBox)typeof(FileDialog).GetField("fileNameComboBox", hidden).GetValue(dialog);
                 gui.Click("browseImage_Button_Click");
-                Assert.True(IrisProgram.WaitFor(() => gui.OnUi(() => open.FindForm() != null && open.FindForm().Visible), 20));
-                gui.OnUi(() => { name.Text = path; open.PerformClick(); return 0; });
+                Assert.True(IrisProgram.WaitFor(() => gui.OnUi(() => IrisProgram.ChooseFile(path)), 20));
                 // Once the dialog is gone, a call that waits for the UI thread runs after the
                 // handler has loaded the file.
-                Assert.True(IrisProgram.WaitFor(() => gui.OnUi(() => open.FindForm() == null || !open.FindForm().Visible), 20));
+                Assert.True(IrisProgram.WaitFor(() => gui.OnUi(() => IrisProgram.ShownFileDialog() == null), 20));
                 gui.OnUi(() => 0);
             }
 

@@ -25,12 +25,6 @@ namespace VeltaDex.Tests
                 return (T)IrisProgram.Field(gui, name);
             }
 
-            static string Exit(IrisGUI gui, string result)
-            {
-                IrisProgram.Call(gui, "exitToolStripMenuItem1_Click", gui, EventArgs.Empty);
-                return result;
-            }
-
             /// <summary>Colour 5 and white 8 inches of water; then 25, beyond the box's 20, is refused.</summary>
             public static string VacuumTargets(IrisGUI gui, int tick)
             {
@@ -54,7 +48,7 @@ namespace VeltaDex.Tests
                 IrisProgram.Enter(vac0, "25");
                 if (vac0.Value != 5 || board.TargetCounts(0) != 142 || board.TargetCounts(1) != white)
                     return "25 taken: " + vac0.Value + " " + board.TargetCounts(0);
-                return Exit(gui, "set");
+                return IrisProgram.FileExit(gui, "set");
             }
 
             /// <summary>Colour heads 50, white 42: the water loops and the heads on them follow; 62 and 20 are refused.</summary>
@@ -86,7 +80,7 @@ namespace VeltaDex.Tests
                 }
                 if (!following)
                     return tick < 150 ? null : seen;
-                return Exit(gui, "followed");
+                return IrisProgram.FileExit(gui, "followed");
             }
 
             /// <summary>
@@ -123,7 +117,7 @@ namespace VeltaDex.Tests
                     default:
                         if (vacuum.PumpRunning(0) && tick > mark + 10) return "filled after ink-out";
                         if (tick < mark + 30) break;
-                        return Exit(gui, "ink out");
+                        return IrisProgram.FileExit(gui, "ink out");
                 }
                 return null;
             }
@@ -142,7 +136,7 @@ namespace VeltaDex.Tests
                 if (log.Text.Contains("error setting voltages for idle spit")) return "voltages";
                 if (Machine.Carriage.ImageBytesReceived < mark)
                     return tick < 200 ? null : "no spit";
-                return Exit(gui, "spat");
+                return IrisProgram.FileExit(gui, "spat");
             }
 
             /// <summary>
@@ -184,7 +178,7 @@ namespace VeltaDex.Tests
                     default:
                         if (board.PumpRunning(4)) return "ran with an empty box or 0";
                         if (tick < mark + 10) break;
-                        return Exit(gui, "pumped");
+                        return IrisProgram.FileExit(gui, "pumped");
                 }
                 return null;
             }
@@ -230,7 +224,7 @@ namespace VeltaDex.Tests
                         if (board.ValveOpen(0) || board.ValveOpen(1))
                             return tick < mark + 40 ? null : "valves left open";
                         if (tick < mark + 8) return "closed after " + (tick - mark) + " ticks";
-                        return Exit(gui, "recirculated");
+                        return IrisProgram.FileExit(gui, "recirculated");
                 }
                 return null;
             }
@@ -247,7 +241,7 @@ namespace VeltaDex.Tests
                     log.Select(at, line.Length);
                     colours += (log.SelectionColor.ToArgb() == System.Drawing.Color.Red.ToArgb() ? "red" : log.SelectionColor.ToArgb() == System.Drawing.Color.Black.ToArgb() ? "black" : log.SelectionColor.ToString()) + " ";
                 }
-                return Exit(gui, colours.Trim());
+                return IrisProgram.FileExit(gui, colours.Trim());
             }
 
             /// <summary>Left idle: heads and tanks cool to their sleep temperatures, then the water pumps and the vacuum blower go off.</summary>
@@ -260,7 +254,7 @@ namespace VeltaDex.Tests
                     ((System.Timers.Timer)IrisProgram.Field(gui, "postPrintTimeoutTimer")).Interval = 2000;
                 if (heater.PumpOn || io.TableVacuum0 || !io.FootswitchEnabled)
                     return tick < 150 ? null : string.Format("still on: pumps {0} vacuum {1} footswitch {2}", heater.PumpOn, io.TableVacuum0, io.FootswitchEnabled);
-                return Exit(gui, "idle");
+                return IrisProgram.FileExit(gui, "idle");
             }
         }
 

@@ -52,8 +52,7 @@ namespace VeltaDex.Tests
                     default:
                         if (Machine.Board<VacuumBoard>().PurgeRunning(1)) return "white purged with a dry float";
                         if (tick < stage + 10) break;
-                        IrisProgram.Call(gui, "exitToolStripMenuItem1_Click", gui, EventArgs.Empty);
-                        return "purged";
+                        return IrisProgram.FileExit(gui, "purged");
                 }
                 return null;
             }
