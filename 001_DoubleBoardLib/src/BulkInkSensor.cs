@@ -42,6 +42,9 @@ namespace DoubleBoardLib
         {
             byte FilterCount;
             Int16 CutoffCount;
+
+            public byte Filter { get { return FilterCount; } set { FilterCount = value; } }
+            public Int16 Cutoff { get { return CutoffCount; } set { CutoffCount = value; } }
         }
 
         #endregion
