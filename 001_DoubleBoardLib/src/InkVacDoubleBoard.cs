@@ -124,11 +124,15 @@ namespace DoubleBoardLib
 
         /// <summary>
         /// A count of zero is treated as "no calibration stored". Counts above 16383 fall outside
-        /// the accepted range. Equal high and low counts pass this test.
+        /// the accepted range. Equal high and low counts are rejected.
         /// </summary>
         protected bool CalibrationIsValid(VacuumSetting vacSetting)
         {
             if ( vacSetting.HighWaterCounts == 0 || vacSetting.LowWaterCounts == 0 )
+            {
+                return false;
+            }
+            if (vacSetting.HighWaterCounts == vacSetting.LowWaterCounts)
             {
                 return false;
             }
@@ -273,7 +277,10 @@ namespace DoubleBoardLib
             StatusMessage boardStatus;
             VacuumStatusMessage status;
             VacuumStatus results = new VacuumStatus();
-            status = (VacuumStatusMessage)SendReceiveMessage(msg, typeof(VacuumStatusMessage));
+            lock (inkVacSyncLock)
+            {
+                status = (VacuumStatusMessage)SendReceiveMessage(msg, typeof(VacuumStatusMessage));
+            }
             if (null == status)
             {
                 throw new USBExpressDeviceException("Error when getting vacuum status from vacuum board.");
