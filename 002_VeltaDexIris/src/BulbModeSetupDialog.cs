@@ -286,25 +286,25 @@ namespace VeltaDex.Iris
                         // Select the leading/right reverse power and shutter state
                         if (this.leadingReversePower_ComboBox.SelectedIndex != 0)
                         {
-                            saveMode.LeftBulb.ReverseShutterState = ShutterState.Open;
-                            saveMode.LeftBulb.ReverseHighPowerPercentage = int.Parse(this.leadingReversePower_ComboBox.SelectedItem.ToString());
-                        }
-                        else
-                        {
-                            saveMode.LeftBulb.ReverseShutterState = ShutterState.Closed;
-                            saveMode.LeftBulb.ReverseHighPowerPercentage = 0;
-                        }
-
-                        // Select the trailing/left reverse power and shutter state
-                        if (this.trailingReversePower_ComboBox.SelectedIndex != 0)
-                        {
                             saveMode.RightBulb.ReverseShutterState = ShutterState.Open;
-                            saveMode.RightBulb.ReverseHighPowerPercentage = int.Parse(this.trailingReversePower_ComboBox.SelectedItem.ToString());
+                            saveMode.RightBulb.ReverseHighPowerPercentage = int.Parse(this.leadingReversePower_ComboBox.SelectedItem.ToString());
                         }
                         else
                         {
                             saveMode.RightBulb.ReverseShutterState = ShutterState.Closed;
                             saveMode.RightBulb.ReverseHighPowerPercentage = 0;
+                        }
+
+                        // Select the trailing/left reverse power and shutter state
+                        if (this.trailingReversePower_ComboBox.SelectedIndex != 0)
+                        {
+                            saveMode.LeftBulb.ReverseShutterState = ShutterState.Open;
+                            saveMode.LeftBulb.ReverseHighPowerPercentage = int.Parse(this.trailingReversePower_ComboBox.SelectedItem.ToString());
+                        }
+                        else
+                        {
+                            saveMode.LeftBulb.ReverseShutterState = ShutterState.Closed;
+                            saveMode.LeftBulb.ReverseHighPowerPercentage = 0;
                         }
                         #endregion
                     }
