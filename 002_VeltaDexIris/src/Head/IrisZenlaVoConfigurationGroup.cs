@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Globalization;
 using VeltaDex.Head;
 
 
@@ -38,7 +39,7 @@ namespace VeltaDex.Iris.Head
 
             try
             {
-                readConfigFile = new BinaryReader(new FileStream(configFile, FileMode.Open));
+                readConfigFile = new BinaryReader(new FileStream(configFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
 
                 //Firing parameters here
                 int fileLength = (int)readConfigFile.BaseStream.Length;
@@ -69,13 +70,13 @@ namespace VeltaDex.Iris.Head
                     switch (valueCount)
                         {
                             case 0:
-                                xFactor = Double.Parse(readChars);
+                                xFactor = Double.Parse(readChars, CultureInfo.InvariantCulture);
                                 break;
                             case 1:
-                                xOffset = Double.Parse(readChars);
+                                xOffset = Double.Parse(readChars, CultureInfo.InvariantCulture);
                                 break;
                             case 2:
-                                thermalCompensation = Double.Parse(readChars);
+                                thermalCompensation = Double.Parse(readChars, CultureInfo.InvariantCulture);
                                 break;
                         }
 
