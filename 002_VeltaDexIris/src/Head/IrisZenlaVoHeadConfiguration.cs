@@ -39,10 +39,11 @@ namespace VeltaDex.Iris.Head {
             configData.CopyTo( retData, 0 );
             // Byte 14 carries the firing sequence, so it is set before the checksum is summed.
             retData[ 14 ] = ( byte )( int )firingSequence;
+            retData[ 34 ] = 0;
  			for ( int i = 0;i < retData.Length;i++ ) {
  				configDataSum += retData[ i ];   
 			}
-            // The sum covers every byte, including byte 34's old value. Byte 34 then becomes the
+            // The sum covers every byte, with byte 34 cleared first. Byte 34 then becomes the
             // two's-complement negation of the sum's low byte. For example, a sum of 0x1234 gives
             // 0xCC.
             lastByte = ( byte ) ~configDataSum;
