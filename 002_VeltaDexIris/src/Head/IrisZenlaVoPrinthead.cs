@@ -98,6 +98,7 @@ namespace VeltaDex.Iris.Head
             : base(address, name, color, headDatum, angle, bpp)
         {
             this.RowIndex = rowIndex;
+            ColorList.Add(color);
             this.translationTable = new byte[4];
             this.configData = new List<byte[]>();
             this.alNumber = alNumber;
