@@ -114,11 +114,10 @@ namespace VeltaDex.Iris
                     if (this.IsCellValidNumeric(e.FormattedValue.ToString()))
                     {
                         double dblValue = Convert.ToDouble(e.FormattedValue);
-                        // The row index is used directly on HeadModules, while the display uses
-                        // headModuleOrderInDataGrid; the two orders must match for the edit to
-                        // reach the head shown in that row.
-                        int moduleAddress = tendingManager.HeadModules[e.RowIndex].Address;
-                        string headName = tendingManager.HeadModules[e.RowIndex].Name;
+                        // The row index maps to a module address through headModuleOrderInDataGrid,
+                        // as in the display, so the edit reaches the head shown in that row.
+                        int moduleAddress = headModuleOrderInDataGrid[e.RowIndex];
+                        string headName = tendingManager.GetHeadStatsAtAddress(moduleAddress).Name;
 
                         switch (headData_DataGridView.Columns[e.ColumnIndex].Name)
                         {
