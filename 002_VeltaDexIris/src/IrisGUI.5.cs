@@ -392,10 +392,12 @@ namespace VeltaDex.Iris
 
                 LogEvent(logEvent);
                 MessageBox.Show("The gantry could not be moved because of a motion controller error.", "Gantry Motion Error!", MessageBoxButtons.OK);
+
+                return;
             }
 
-            // This is reached even after a DMCMotionException, so the wait dialog still opens
-            // after a failed gantry home. Only the comm-error path returns before it.
+            // This is reached only when the gantry home call succeeds. Both error paths return
+            // before it.
             this.homeWaitDialog.Wait(true);
         }
 
