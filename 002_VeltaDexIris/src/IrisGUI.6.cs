@@ -29,10 +29,15 @@ namespace VeltaDex.Iris
 			VeltaDex.QualityMapping qualityMapping = null;
 			Mask mask = null;
 			// The quality combo box may be empty or have nothing selected, leaving qualityMapping
-			// null, and the lookup below dereferences it regardless.
+			// null, in which case no entry can match.
 			if (printQuality_ComboBox.Items.Count > 0 && printQuality_ComboBox.SelectedIndex >= 0)
 			{
 				qualityMapping = (VeltaDex.QualityMapping)printQuality_ComboBox.SelectedItem;
+			}
+
+			if (qualityMapping == null)
+			{
+				return printInfo;
 			}
 
 			remappingEntry = loader.GetRemappingEntry(printInfo.HorizontalDPI, layer.VerticalDotsPerInch, qualityMapping.Index);
@@ -276,8 +281,8 @@ namespace VeltaDex.Iris
 		}
 
 		/// <summary>
-		/// On the first layer that fails to read, the loop stops and returns the layers gathered
-		/// before it. An error partway through still produces a non-null, partial list.
+		/// On the first layer that fails to read, the loop stops and null is returned, so an error
+		/// partway through never produces a partial list.
 		/// </summary>
 		private List<SinglePrintInfo> Get3PlusLayerSetup(List<IrisVELVOVOFile3> layers, string printFile)
 		{
@@ -289,7 +294,7 @@ namespace VeltaDex.Iris
 				if (list2 == null)
 				{
 					LogEvent(new LogEventArgs("VELVOVO", $"ERROR:  There was an error reading the layer {i + 1} of the image.", EventLogEntryType.Error, 0, 0, true));
-					break;
+					return null;
 				}
 
 				list.AddRange(list2);
