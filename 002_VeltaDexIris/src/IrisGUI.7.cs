@@ -665,12 +665,15 @@ namespace VeltaDex.Iris
 				GUITools.ControlRefresh(this, tankData_DataGridView);
 				GUITools.ControlSetBackColor(this, v39Reading_NumericTextBox, SystemColors.ControlLight);
 				GUITools.ControlSetText(this, v39Reading_NumericTextBox, String.Format("{0:f2}", tendingManager.V39Voltage));
-			    water0Temp_NumericTextBox.Value = Math.Round(tendingManager.Water0Temp, 2);
-			    water0InTemp_NumericTextBox.Value = Math.Round(tendingManager.Water0InTemp, 2);
-                water0OutTemp_NumericTextBox.Value = Math.Round(tendingManager.Water0OutTemp, 2);
-                water1Temp_NumericTextBox.Value = Math.Round(tendingManager.Water1Temp, 2);
-                water1InTemp_NumericTextBox.Value = Math.Round(tendingManager.Water1InTemp, 2);
-                water1OutTemp_NumericTextBox.Value = Math.Round(tendingManager.Water1OutTemp, 2);
+                BeginInvoke((MethodInvoker)delegate()
+                {
+			        water0Temp_NumericTextBox.Value = Math.Round(tendingManager.Water0Temp, 2);
+			        water0InTemp_NumericTextBox.Value = Math.Round(tendingManager.Water0InTemp, 2);
+                    water0OutTemp_NumericTextBox.Value = Math.Round(tendingManager.Water0OutTemp, 2);
+                    water1Temp_NumericTextBox.Value = Math.Round(tendingManager.Water1Temp, 2);
+                    water1InTemp_NumericTextBox.Value = Math.Round(tendingManager.Water1InTemp, 2);
+                    water1OutTemp_NumericTextBox.Value = Math.Round(tendingManager.Water1OutTemp, 2);
+                });
             }
         }
 
@@ -678,8 +681,11 @@ namespace VeltaDex.Iris
 
         void tendingManager_InkValuesUpdatedEvent(object sender, InkValuesUpdatedEventArgs args)
         {
-            vac0Reading_MetricEnglishConversionTextBox.SetFromUnits(MetricEnglishConversionTextBox.ConversionUnits.English, args.VacuumInInchesOfWaterBoard1);
-            vac1Reading_MetricEnglishConversionTextBox.SetFromUnits(MetricEnglishConversionTextBox.ConversionUnits.English, args.VacuumInInchesOfWaterBoard2);
+            BeginInvoke((MethodInvoker)delegate()
+            {
+                vac0Reading_MetricEnglishConversionTextBox.SetFromUnits(MetricEnglishConversionTextBox.ConversionUnits.English, args.VacuumInInchesOfWaterBoard1);
+                vac1Reading_MetricEnglishConversionTextBox.SetFromUnits(MetricEnglishConversionTextBox.ConversionUnits.English, args.VacuumInInchesOfWaterBoard2);
+            });
         }
 
 
