@@ -27,6 +27,8 @@ namespace VeltaDex.Iris
 
 		private void printControl_PrintHeadSetupEvent(object sender, PrintInitEventArgs e)
 		{
+			try
+			{
 			// Set Up Waveform Mapping
 			AdjustHeadPositionsByWaveform(e.CurrentPrint.WaveformMap, e.CurrentPrint.PrintAlignment, e.CurrentPrint.PrintMode, e.CurrentPrint.PrintBackwards);
 			// Head positions are adjusted from the waveform map before the waveforms are loaded
@@ -102,9 +104,13 @@ namespace VeltaDex.Iris
 			}
 
 
-			// The print control waits on this signal, so it must be set on every path through this
-			// handler.
-			printControl.PrePrintInitFinished.Set();
+			}
+			finally
+			{
+				// The print control waits on this signal, so it must be set on every path through this
+				// handler.
+				printControl.PrePrintInitFinished.Set();
+			}
 		}
 
 		private void printControl_PrintStartedEvent(object sender, PrintEventArgs e)
@@ -393,14 +399,16 @@ namespace VeltaDex.Iris
 						// timeouts, and closes the dialog once every requested lamp is on. The
 						// modal dialog must be shown on the UI thread.
 						System.Threading.Thread.Sleep(500);
-						while((mode.LeftBulb.LampOn && leftBulb.State != BulbState.On) 
+						while(((mode.LeftBulb.LampOn && leftBulb.State != BulbState.On) 
 							|| (mode.RightBulb.LampOn && rightBulb.State != BulbState.On))
+							&& !waitDialog.Cancelled)
 						{
 							leftBulb.UpdateBulbOnTimeout();
 							rightBulb.UpdateBulbOnTimeout();
 							Thread.Sleep(1000);
 						}
-						waitDialog.BulbsAreOn();
+						if(!waitDialog.Cancelled)
+							waitDialog.BulbsAreOn();
 					};
 					ThreadPool.QueueUserWorkItem(waitForBulbs);
 					if (this.InvokeRequired)
