@@ -293,9 +293,10 @@ namespace VeltaDex.Iris {
 
             XmlNode GuiConfigurationSection = doc.SelectSingleNode("//configuration/GuiConfigurationSection");
             tempEntry = (GuiConfigurationSection as XmlElement).GetAttribute("postPrintTimeout");
-            // A missing or malformed postPrintTimeout makes TimeSpan.Parse throw, and that
-            // exception leaves the constructor uncaught.
-            TimeSpan current = TimeSpan.Parse(tempEntry);
+            // A missing or malformed postPrintTimeout is treated as zero, so the minimum below
+            // writes the default.
+            TimeSpan current;
+            if (!TimeSpan.TryParse(tempEntry, out current)) current = TimeSpan.Zero;
             TimeSpan min = TimeSpan.Parse("00:30:00");
             // Enforces a minimum of 30 minutes. For example, "00:15:00" gives 15 < 30 and is
             // rewritten as "00:30:00", while "01:00:00" is kept.
