@@ -272,6 +272,10 @@ namespace VeltaDex.Iris
 
         private void clearAlignments_Button_Click(object sender, EventArgs e)
         {
+            if (activeEntry == null)
+            {
+                return;
+            }
             if (MessageBox.Show("This will clear all alignment values for this resolution.  Are you sure you want to do this?", "Are You Sure?", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
             {
                 // Clearing also zeroes the left/right offset, then rebuilds the grid from the
@@ -303,6 +307,10 @@ namespace VeltaDex.Iris
 
         private void copyAlignments_Button_Click(object sender, EventArgs e)
         {
+            if (activeEntry == null)
+            {
+                return;
+            }
             Res res;
             // Anything outside the first two bands is handled as the 12x3 source.
             if (activeEntry.Horizontal >= 301.0 && activeEntry.Horizontal <= 303.0 && activeEntry.Vertical >= 299.0 && activeEntry.Vertical <= 302.0)
