@@ -29,42 +29,27 @@ namespace VeltaDex.Iris
         /// </summary>
         public void PurgeWhite(TimeSpan duration)
         {
-            if (!Object.Equals(this.whitePurgeCount, 0))
+            if (Interlocked.Increment(ref this.whitePurgeCount) != 1)
             {
-                Interlocked.Increment(ref this.whitePurgeCount);
                 return;
-            }
-            else
-            {
-                Interlocked.Exchange(ref this.whitePurgeCount, 1);
             }
             ThreadPool.QueueUserWorkItem((object b) => ThreadPurgeWhite(duration));
         }
 
         public void PurgeColor(TimeSpan duration)
         {
-            if (!Object.Equals(this.colorPurgeCount, 0))
+            if (Interlocked.Increment(ref this.colorPurgeCount) != 1)
             {
-                Interlocked.Increment(ref this.colorPurgeCount);
                 return;
-            }
-            else
-            {
-                Interlocked.Exchange(ref this.colorPurgeCount, 1);
             }
             ThreadPool.QueueUserWorkItem((object b) => ThreadPurgeSingle(duration, colorPurgePump));
         }
 
         public void PurgeAll(TimeSpan duration)
         {
-            if (!Object.Equals(this.allPurgeCount, 0))
+            if (Interlocked.Increment(ref this.allPurgeCount) != 1)
             {
-                Interlocked.Increment(ref this.allPurgeCount);
                 return;
-            }
-            else
-            {
-                Interlocked.Exchange(ref this.allPurgeCount, 1);
             }
             ThreadPool.QueueUserWorkItem((object b) => ThreadPurgeAll(duration));
         }
