@@ -291,6 +291,7 @@ namespace VeltaDex.Iris
             {
                 stopFlag = true;
                 threadStopFlag = true;
+                PrePrintInitFinished.Set();
                 printControlThread.Join();
             }
 
@@ -1652,11 +1653,11 @@ namespace VeltaDex.Iris
                                         this.motion.WaitForCarriageMotionComplete();
 
                                     #region Start the next print pass!
-                                    // When exactly one swath is built and one is on the carriage,
-                                    // the gantry is not advanced. The first pass uses the starting
+                                    // On the first pass of a layer the gantry is not advanced.
+                                    // The first pass uses the starting
                                     // line accumulator and later passes add PostPrintMediaAdvance
                                     // before moving.
-                                    if (swathsOnCarriage == 1 && swathsBuilt == 1)
+                                    if (pass == 0)
                                         StartPrintPass(ref resultBlock, false, false);
                                     else
                                         StartPrintPass(ref resultBlock, false, true);
