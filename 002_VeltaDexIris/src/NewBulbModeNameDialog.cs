@@ -69,12 +69,8 @@ namespace VeltaDex.Iris {
                     done_Button.Enabled = false;
                 }
             };
-            if(this.InvokeRequired) {
-                this.Invoke(handleKeyPress);
-            }
-            else {
-                handleKeyPress();
-            }
+            // Posted, so the check runs after the key has changed the text.
+            this.BeginInvoke(handleKeyPress);
         }
 
         public string ModeName {
