@@ -36,6 +36,7 @@ namespace VeltaDex.Iris {
         public PrintAlignment( PrintAlignment copy ) : this() {
             HResolution = copy.HResolution;
             VResolution = copy.VResolution;
+            LeftRightAdjustment = copy.LeftRightAdjustment;
             HeadAdjustments = new List<HeadWaveformAdjustments>( copy.HeadAdjustments );
             ColorAdjustments = new List<ColorAdjustment>( copy.ColorAdjustments );
         }
