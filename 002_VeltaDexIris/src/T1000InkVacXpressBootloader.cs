@@ -354,11 +354,11 @@ namespace VeltaDex.Iris
                 // Only the chosen pump gets a real opcode. Every other channel is left at no-op so
                 // it keeps its current state.
                 ClearPumps();
-                if (milliseconds > 25400)
+                if (milliseconds > 25300)
                 {
-                    // A cap of 254 ticks keeps the byte below the on and no-op codes, 254 and 255.
-                    // For example, 30000 ms becomes 25400, which is sent as 254.
-                    milliseconds = 25400;  // Maximum operating time is 254 ticks or 254 * 100 millisecs.
+                    // A cap of 253 ticks keeps the byte below the on and no-op codes, 254 and 255.
+                    // For example, 30000 ms becomes 25300, which is sent as 253.
+                    milliseconds = 25300;  // Maximum operating time is 253 ticks or 253 * 100 millisecs.
                 }
                 if (milliseconds == -1)
                 {
@@ -482,7 +482,7 @@ namespace VeltaDex.Iris
                 if (statMsg == null)
                 {
                     throw new USBExpressDeviceException(String.Format("Failed to get a valid response from device !",
-                        device.GetDeviceID()));
+                        deviceID));
                 }
             }
         }
@@ -495,6 +495,10 @@ namespace VeltaDex.Iris
                 {
                     statMsg = new InkStatusMsg();
                     UsbXpressMsgHelper.SendReceiveMarshal(device, commMsg, statMsg);
+                }
+                else
+                {
+                    statMsg = null;
                 }
             }
         }
@@ -544,40 +548,25 @@ namespace VeltaDex.Iris
         /// </summary>
         public void PurgeWhite(TimeSpan duration)
         {
-            if (Object.Equals(whitePurgeCount, 0))
+            if (Interlocked.Increment(ref whitePurgeCount) == 1)
             {
-                Interlocked.Exchange(ref whitePurgeCount, 1);
                 ThreadPool.QueueUserWorkItem(delegate(object junk) { ThreadPurgeWhite(duration); });
-            }
-            else
-            {
-                Interlocked.Increment(ref whitePurgeCount);
             }
         }
 
         public void PurgeColor(TimeSpan duration)
         {
-            if (Object.Equals(colorPurgeCount, 0))
+            if (Interlocked.Increment(ref colorPurgeCount) == 1)
             {
-                Interlocked.Exchange(ref colorPurgeCount, 1);
                 ThreadPool.QueueUserWorkItem(delegate(object junk) { ThreadPurgeSingle(duration, colorPurgePump); });
-            }
-            else
-            {
-                Interlocked.Increment(ref colorPurgeCount);
             }
         }
 
         public void PurgeAll(TimeSpan duration)
         {
-            if (Object.Equals(allPurgeCount, 0))
+            if (Interlocked.Increment(ref allPurgeCount) == 1)
             {
-                Interlocked.Exchange(ref allPurgeCount, 1);
                 ThreadPool.QueueUserWorkItem(delegate(object junk) { ThreadPurgeAll(duration); });
-            }
-            else
-            {
-                Interlocked.Increment(ref allPurgeCount);
             }
         }
 
