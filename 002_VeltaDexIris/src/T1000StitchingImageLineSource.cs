@@ -58,10 +58,8 @@ namespace VeltaDex.Iris
                     {
                         Int64 sourceLineIndex = lineIndex - readRange.Begin;
 
-                        // sourceLine is filled only by the first covering range. Later covering
-                        // ranges, even from other sources, insert that same first line again and
-                        // are not read themselves.
-                        if (sourceLine == null && !curSourceInfo.LineSource.ReadLine(sourceLineIndex, out sourceLine))
+                        // Each covering range reads its own line from its source and inserts it.
+                        if (!curSourceInfo.LineSource.ReadLine(sourceLineIndex, out sourceLine))
                         {
                             imageLine = null;
                             return false;
