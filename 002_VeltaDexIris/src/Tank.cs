@@ -55,10 +55,11 @@ namespace VeltaDex.Iris
 
         /// <summary>
         /// DefaultValue affects only serialization: when the value is -1, the attribute is left out
-        /// of the XML. It does not set the field, so a missing attribute reads back as 0.
+        /// of the XML. It does not set the field, which therefore starts at -1, so a missing
+        /// attribute reads back as -1.
         /// </summary>
         [XmlAttribute("recircValve")]
         [DefaultValue(-1)]
-        public Int32 RecircValve;
+        public Int32 RecircValve = -1;
     }
 }
