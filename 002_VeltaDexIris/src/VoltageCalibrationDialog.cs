@@ -125,6 +125,10 @@ namespace VeltaDex.Iris {
                     GUITools.ProgressBarPerformStep(this, this.calibrationProgress_ProgressBar);
                 }
             }
+            catch {
+                this.runCalibrationThread = false;
+                throw;
+            }
             finally {
                 // Runs whether the loop finishes, is cancelled or throws, so the supply always
                 // ends powered off.
