@@ -105,9 +105,9 @@ namespace VeltaDex.Iris
             get { return ConfigurationElementCollectionType.AddRemoveClearMap; }
         }
         public ZenlaVoHeadElement this[int address] {
-            get { return (ZenlaVoHeadElement)base.BaseGet(address); }
+            get { return (ZenlaVoHeadElement)base.BaseGet((object)address); }
             set {
-                if (base.BaseGet(address) != null) {
+                if (base.BaseGet((object)address) != null) {
                     Remove(address);
                 }
                 base.BaseAdd(value);
