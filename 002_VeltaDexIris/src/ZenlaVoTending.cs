@@ -131,8 +131,8 @@ namespace VeltaDex.Iris
                 
             runUpdateLoop = false;
             inkModuleError = false;
-            // Each Thread object is created once here. A .NET Thread can be started only once, so
-            // StartUpdateThread cannot run these loops a second time after they end.
+            // Each Thread object is created here. A .NET Thread can be started only once, so
+            // StartUpdateThread creates fresh ones before starting the loops.
             updateThread = new Thread(TendingThread);
             inkUpdateThread = new Thread(AutoFillThread);
             headModules = new List<ZenlaVoHeadStats>();
@@ -615,6 +615,8 @@ namespace VeltaDex.Iris
             if (updateThread != null && !updateThread.IsAlive && inkUpdateThread != null && !inkUpdateThread.IsAlive)
             {
                 runUpdateLoop = true;
+                updateThread = new Thread(TendingThread);
+                inkUpdateThread = new Thread(AutoFillThread);
                 updateThread.Start();
                 inkUpdateThread.Start();
             }
@@ -1021,8 +1023,8 @@ namespace VeltaDex.Iris
                 if (gotData == false)
                 {
                     // voltageFailCounter counts failures from both UpdateVoltages and
-                    // UpdateHeadTemperatures. Nothing in this loop resets it, so three failures of
-                    // either kind over the thread's lifetime stop tending.
+                    // UpdateHeadTemperatures. It is reset after a cycle in which both succeed, so
+                    // three consecutive failing cycles stop tending.
                     voltageFailCounter++;
 
                     if (voltageFailCounter >= voltageFailThreshold)
@@ -1077,6 +1079,8 @@ namespace VeltaDex.Iris
                         continue;
                     }
                 }
+
+                voltageFailCounter = 0;
 
                 // Update last tank temperatures and ink levels of all tanks.
                 UpdateTankTemperaturesAndInkLevels(data);
