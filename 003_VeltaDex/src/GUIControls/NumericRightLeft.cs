@@ -53,8 +53,8 @@ namespace VeltaDex.GUIControls
 		}
 
 		/// <summary>
-		/// Digits, '.' and '-' pass through and Enter commits the typed text. Every other character
-		/// is swallowed.
+		/// Digits, '.', '-' and Backspace pass through and Enter commits the typed text. Every other
+		/// character is swallowed.
 		/// </summary>
 		private void textBox1_KeyPress(object sender, System.Windows.Forms.KeyPressEventArgs e)
 		{
@@ -78,6 +78,10 @@ namespace VeltaDex.GUIControls
 					}
 				}
 				catch{}
+			}
+			else if(e.KeyChar == '\b')
+			{
+				e.Handled = false;
 			}
 			else
 			{
