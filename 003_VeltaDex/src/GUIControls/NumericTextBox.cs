@@ -133,6 +133,8 @@ namespace VeltaDex.GUIControls
 						previousText = Text;
 				}
 			}
+			else
+				previousText = Text;
 
 			base.OnTextChanged (e);
 		} // end OnTextChanged
