@@ -28,10 +28,10 @@ namespace VeltaDex.Global
         protected bool editable;
         protected bool whiteOnly;
         /// <summary>
-        /// Starts empty while DefaultValue says "None", so an unset mode is still written out; a
-        /// stored "None" is omitted on save and reads back as "".
+        /// Starts at "None" to match DefaultValue("None") below; the serializer omits a value equal
+        /// to its DefaultValue, so the two must agree or loading yields the wrong value.
         /// </summary>
-        protected string waveType = "";
+        protected string waveType = "None";
         
         /// <summary>
         /// Both lists are created here so a mode built in code, or read from XML without those
