@@ -68,6 +68,10 @@ namespace VeltaDex.Global
         /// </summary>
         public override void Close()
         {
+            if (this.state == State.Idle)
+            {
+                this.Read();
+            }
             while (this.state != State.Completed)
             {
                 this.Skip();
@@ -209,9 +213,11 @@ namespace VeltaDex.Global
                     }
                     return isNotEof;
                 case State.OnAttribute:
-                    // No end check here, because reading from an attribute goes on from the owning
-                    // element.
-                    return this.BaseReader.Read();
+                    // Reading from an attribute goes on from the owning element, so the end check
+                    // is done from there.
+                    this.BaseReader.MoveToElement();
+                    this.state = State.InProcess;
+                    goto case State.InProcess;
                 default:
                     return false;
             }
