@@ -50,6 +50,10 @@ namespace VeltaDex.Global
             {
                 // Deletes the partial file, then restores the temporary copy; the temp file is
                 // created empty even when there was no previous file, so the restore still runs.
+                try { if (writer != null) writer.Close(); } catch { }
+                try { if (fs != null) fs.Close(); } catch { }
+                writer = null;
+                fs = null;
                 if (File.Exists(saveFile))
                     File.Delete(saveFile);
                 if (File.Exists(backupFile))
