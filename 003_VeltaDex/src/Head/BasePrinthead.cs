@@ -201,7 +201,7 @@ namespace VeltaDex.Head
 
         public virtual void MakeHeadLoads(bool reverse)
         {
-            MakeHeadLoads(reverse, 1, 1);
+            MakeHeadLoads(reverse, 1, 0);
         }
 
         public virtual void MakeHeadLoads()
