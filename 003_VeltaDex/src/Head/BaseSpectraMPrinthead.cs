@@ -95,9 +95,9 @@ namespace VeltaDex.Head
 
         protected override void BuildSwathHeader()
         {
-            // With bpp fixed at 1 this equals the nozzle count, 304, which is stored as two
-            // little-endian bytes (0x30, 0x01).
-            int headClusterWidthInBytes = this.nozzleCount * this.bpp;
+            // With bpp fixed at 1 this equals the bytes per load, 38, which is stored as two
+            // little-endian bytes (0x26, 0x00).
+            int headClusterWidthInBytes = this.nozzleCount * this.bpp / 8;
 
             // Build swath header
             this.swath.Header = new List<byte>();
