@@ -310,7 +310,7 @@ namespace VeltaDex.Head
                     for (int k = 0; k < nozzleCount; ++k)
                     {
                         shiftedImageLineData[nozzleList[k].LoadSequence] =
-                            (byte)((lines[nozzleList[k].LoadSequence].LineData[loadColumnIndex] & 0xF0) >> 4);
+                            (byte)((lines[k].LineData[loadColumnIndex] & 0xF0) >> 4);
                     }
                 }
                 else
@@ -318,7 +318,7 @@ namespace VeltaDex.Head
                     for (int k = 0; k < nozzleCount; ++k)
                     {
                         shiftedImageLineData[nozzleList[k].LoadSequence] =
-                            (byte)(lines[nozzleList[k].LoadSequence].LineData[loadColumnIndex] & 0x0F);
+                            (byte)(lines[k].LineData[loadColumnIndex] & 0x0F);
                     }
                 }
 
