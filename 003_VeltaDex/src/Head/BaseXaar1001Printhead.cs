@@ -172,6 +172,8 @@ namespace VeltaDex.Head
 
             muxSwathHeader = GetSwathHeader(true, false, 1);
             configurationData = GetConfigurationData(file, out waveformID, out sampleClock);
+            if (configurationData == null)
+                throw new IOException("Configuration data could not be read from " + file);
 
             // The same waveform block is sent twice.
             for (twoSets = 0; twoSets < 2; twoSets++)
