@@ -30,7 +30,7 @@ namespace VeltaDex.Head
         public HeadSwath(HeadSwath copy)
         {
              this.headLoads = new List<HeadLoad>(copy.headLoads);
-             reversedSwath = false;
+             reversedSwath = copy.reversedSwath;
         }
 
         public HeadSwath()
