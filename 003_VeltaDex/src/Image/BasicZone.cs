@@ -214,12 +214,11 @@ namespace VeltaDex.Image
 
                 for (int i = 0; i < height; i++)
                 {
-                    int curZone = i / partialHeight;
-                    // This check only catches index count; with a remainder of count or more,
-                    // curZone can go past the last zone.
-                    if (curZone == count)
+                    int curZone = partialHeight == 0 ? i : i / partialHeight;
+                    // Lines past the last full band stay in the last zone.
+                    if (curZone >= count)
                     {
-                        curZone -= 1;
+                        curZone = count - 1;
                     }
                     int offset = i - (curZone * partialHeight);
                     BasicZone work = bzs[curZone];
