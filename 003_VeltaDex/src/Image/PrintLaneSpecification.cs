@@ -91,6 +91,8 @@ namespace VeltaDex.Image {
         /// <param name="copy">Copy of this PrintLaneSpecification object.</param>
         public PrintLaneSpecification(PrintLaneSpecification copy)
             : this(copy.Path, copy.LeftEdge, copy.HorizontalCopies, copy.HorizontalCopyGap, copy.VerticalCopies, copy.VerticalCopyGap, copy.VerticalOffset, copy.HorizontalDPI) {
+            vDpi = copy.VerticalDPI;
+            vGapLines = copy.VerticalGapLines;
         }
 
         /// <summary>
