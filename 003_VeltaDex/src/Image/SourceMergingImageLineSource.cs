@@ -111,8 +111,13 @@ namespace VeltaDex.Image
                 retVal = false;
             }
 
-            // Lines are merged even when a read failed, so a failed source's out value reaches
-            // MergeImageLines while false is returned.
+            if (!retVal)
+            {
+                imageLine = null;
+                return false;
+            }
+
+            // Lines are merged only when both reads succeeded.
             imageLine = MergeImageLines(firstLine, secondLine);
             imageLine.LineNumber = lineNumber;
 
