@@ -110,9 +110,9 @@ namespace VeltaDex.Image
 			this.stringHeader = encode.GetString(this.byteHeader);
 			this.ExtractHeaderInfo();
 			// The version is raised to 5 only after ExtractHeaderInfo has chosen the header size
-			// from the stored version. A later WriteHeaderToFile therefore writes VERSION=5, while
-			// the image data still starts at the offset the old version required.
-			if (this.version < 5)
+			// from the stored version, and only when that header size matches version 5, so the
+			// image data offset stays valid after a later WriteHeaderToFile.
+			if ((this.version < 5) && (this.headerSize != VELVOVOFile.Version1HeaderSize))
 			{
 				this.version = 5;
 			}
@@ -834,7 +834,7 @@ namespace VeltaDex.Image
 
 			for (int inDex = 0; inDex < (int)input.Length; inDex++)
 			{
-				// Here bit 0 of each input byte maps to the first of its eight output bytes. Each
+				// Here bit 7 of each input byte maps to the first of its eight output bytes. Each
 				// set bit sets a whole byte to 0xFF.
 				for (int curBit = 0; curBit < 8; curBit++)
 				{
@@ -842,7 +842,7 @@ namespace VeltaDex.Image
 					{
 						break;
 					}
-					if ((input[inDex] & (1 << curBit)) != 0)
+					if ((input[inDex] & (1 << (7 - curBit))) != 0)
 					{
 						output[outDex + curBit] = 0xFF;
 					}
@@ -852,8 +852,8 @@ namespace VeltaDex.Image
 		}
 
 		/// <summary>
-		/// Each input byte covers 16 output bytes. A set bit fills its own byte and the next one,
-		/// so neighbouring set bits overlap.
+		/// Each input byte covers 16 output bytes. A set bit fills its own two-byte slot, most
+		/// significant bit first.
 		/// </summary>
 		protected virtual void ByteExpanderx16(byte[] input, byte[] output)
 		{
@@ -872,16 +872,16 @@ namespace VeltaDex.Image
 			{
 				for (int curBit = 0; curBit < 8; curBit++)
 				{
-					if ((outDex + curBit) >= output.Length)
+					if ((outDex + curBit * 2) >= output.Length)
 					{
 						break;
 					}
-					if ((input[inDex] & (1 << curBit)) != 0)
+					if ((input[inDex] & (1 << (7 - curBit))) != 0)
 					{
-						output[outDex + curBit] = 0xFF;
-						if ((outDex + curBit + 1) < output.Length)
+						output[outDex + curBit * 2] = 0xFF;
+						if ((outDex + curBit * 2 + 1) < output.Length)
 						{
-							output[outDex + curBit + 1] = 0xFF;
+							output[outDex + curBit * 2 + 1] = 0xFF;
 						}
 					}
 				}
@@ -890,8 +890,8 @@ namespace VeltaDex.Image
 		}
 
 		/// <summary>
-		/// Each input byte covers 32 output bytes. A set bit fills four consecutive bytes starting
-		/// at its own position.
+		/// Each input byte covers 32 output bytes. A set bit fills its own four-byte slot, most
+		/// significant bit first.
 		/// </summary>
 		protected virtual void ByteExpanderx32(byte[] input, byte[] output)
 		{
@@ -910,17 +910,17 @@ namespace VeltaDex.Image
 			{
 				for (int curBit = 0; curBit < 8; curBit++)
 				{
-					if ((outDex + curBit) >= output.Length)
+					if ((outDex + curBit * 4) >= output.Length)
 					{
 						break;
 					}
-					if ((input[inDex] & (1 << curBit)) != 0)
+					if ((input[inDex] & (1 << (7 - curBit))) != 0)
 					{
 						for (int extra = 0; extra < 4; extra++)
 						{
-							if ((outDex + curBit + extra) < output.Length)
+							if ((outDex + curBit * 4 + extra) < output.Length)
 							{
-								output[outDex + curBit + extra] = 0xFF;
+								output[outDex + curBit * 4 + extra] = 0xFF;
 							}
 						}
 					}
