@@ -321,21 +321,22 @@ namespace VeltaDex.Image
                 headerWriter.WriteElementString("imagename", imageName);
             }
 
-            headerWriter.WriteElementString("version", version.ToString());
+            headerWriter.WriteElementString("version", XmlConvert.ToString(version));
             headerWriter.WriteElementString("hdots", hDots.ToString());
             headerWriter.WriteElementString("vdots", vDots.ToString());
-            headerWriter.WriteElementString("hdpi", hDpi.ToString());
-            headerWriter.WriteElementString("vdpi", vDpi.ToString());
-            headerWriter.WriteElementString("xoffset", xOffset.ToString());
-            headerWriter.WriteElementString("yoffset", yOffset.ToString());
+            headerWriter.WriteElementString("hdpi", XmlConvert.ToString(hDpi));
+            headerWriter.WriteElementString("vdpi", XmlConvert.ToString(vDpi));
+            headerWriter.WriteElementString("xoffset", XmlConvert.ToString(xOffset));
+            headerWriter.WriteElementString("yoffset", XmlConvert.ToString(yOffset));
             headerWriter.WriteStartElement("copies");
             headerWriter.WriteElementString("hcopies", hCopies.ToString());
             headerWriter.WriteElementString("vcopies", vCopies.ToString());
-            headerWriter.WriteElementString("hcopygap", hCopyGap.ToString());
-            headerWriter.WriteElementString("vcopygap", vCopyGap.ToString());
+            headerWriter.WriteElementString("hcopygap", XmlConvert.ToString(hCopyGap));
+            headerWriter.WriteElementString("vcopygap", XmlConvert.ToString(vCopyGap));
             headerWriter.WriteEndElement();
 
             headerWriter.WriteElementString("bitsperpixel", bpp.ToString());
+            headerWriter.WriteElementString("testprint", XmlConvert.ToString(testPrint));
             headerWriter.WriteStartElement("colormap");
             foreach (string color in colorMap.Colors)
             {
@@ -346,8 +347,9 @@ namespace VeltaDex.Image
            
             headerWriter.WriteStartElement("printmode");
             headerWriter.WriteElementString("passes", printModePasses.ToString());
-            headerWriter.WriteElementString("hdpi", printModeHDpi.ToString());
-            headerWriter.WriteElementString("vdpi", printModeVDpi.ToString());
+            headerWriter.WriteElementString("hdpi", XmlConvert.ToString(printModeHDpi));
+            headerWriter.WriteElementString("vdpi", XmlConvert.ToString(printModeVDpi));
+            headerWriter.WriteElementString("interleave", printModeInterleave.ToString());
             if (printModeDirection == PrintDirection.Unidirectional)
             {
                 headerWriter.WriteElementString("direction", "unidirectional");
