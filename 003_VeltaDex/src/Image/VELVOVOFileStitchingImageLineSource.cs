@@ -118,6 +118,8 @@ namespace VeltaDex.Image {
             // initialize the ImageLineSources, which in this case,
             // are VELVOVOFileImageLineSource objects or supplied sources
             InitSources();
+            // number of horizontal copy entries added to individualImages so far
+            int imageOffset = 0;
             // setup the information of each image
             for (int i = 0; i < sourceInfo.Count; i++) {
                 // individual image horizontal gap copy index
@@ -157,7 +159,7 @@ namespace VeltaDex.Image {
                         copy = source.GetCopy();
                         // calculate left pixel edge
                         copy.LeftPixelEdge =
-                            (individualImages[i + hCopyIndex].LeftByteEdge * 8)
+                            (individualImages[i + imageOffset + hCopyIndex].LeftByteEdge * 8)
                             // use image width from this loop's source info
                             + imageWidth
                             // spacing band
@@ -169,7 +171,7 @@ namespace VeltaDex.Image {
                         individualImages.Add(copy);
                     }
                     // skip over individualImage created above
-                    i = i + (sourceInfo[i].HorizontalCopies - 1);
+                    imageOffset = imageOffset + sourceInfo[i].HorizontalCopies;
                 }
             }
             // calculate the horizontal and vertical dots of the aggregate image
