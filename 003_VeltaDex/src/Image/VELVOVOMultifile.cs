@@ -214,9 +214,9 @@ namespace VeltaDex.Image {
             StringReader sReader = new StringReader(xmlHeader);
             headerReader = XmlReader.Create(sReader, headerConformance);
             headerReader.MoveToContent();   // move to the head node
-            // The loop stops at the first node that is not an element, such as the head node's end
-            // tag.
-            while (headerReader.NodeType == XmlNodeType.Element) {
+            // The loop runs to the end of the header; nodes that are not known elements, such as
+            // text or end tags, are stepped past.
+            while (!headerReader.EOF) {
                 // Element names are matched case-insensitively.
                 switch (headerReader.Name.ToLower()) {
                     // VELVOVOHeader elements
