@@ -111,6 +111,9 @@ namespace VeltaDex.Ink
 					break;
 				}
 
+			if(head_num == HeadControl.Length)
+				throw new ArgumentException("No configured head matches the given name.", "headName");
+
 			return(headnum);
 		}
 
