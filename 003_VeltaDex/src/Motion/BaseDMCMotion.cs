@@ -346,9 +346,9 @@ namespace VeltaDex.Motion
 		/// </summary>
 		protected void SetVariable(string varName, double value)
 		{
-			// The value is formatted with the current culture, so under a locale with ',' as the
-			// decimal separator 1.5 is sent as "1,5".
-			SendMessage(String.Format("{0}={1};", varName, value));
+			// The value is formatted with en-US so '.' is always the decimal point, whatever the
+			// machine locale.
+			SendMessage(String.Format(enUSCulture, "{0}={1};", varName, value));
 		}
 
 		/// <summary>
