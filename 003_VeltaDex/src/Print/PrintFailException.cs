@@ -9,14 +9,14 @@ namespace VeltaDex.Print
 	{
 		private string message;
 
-		public PrintFailException(string message)
+		public PrintFailException(string message) : base(message)
 		{
 			this.message = message;
 		}
 
 		/// <summary>
-		/// This hides Exception.Message rather than overriding it, so code holding a base Exception
-		/// reference sees the default text, not this message.
+		/// This hides Exception.Message rather than overriding it; the same text is passed to the
+		/// base constructor, so code holding a base Exception reference also sees this message.
 		/// </summary>
 		public string Message
 		{
