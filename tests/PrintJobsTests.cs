@@ -85,6 +85,30 @@ namespace VeltaDex.Tests
 
             public void MotionTimeScale(double scale) { Machine.SetMotionTimeScale(scale); }
 
+            /// <summary>The gantry target (Galil ganY) given to the first print pass, and where the gantry stood then (_TPY).</summary>
+            public volatile string FirstPassTarget, GantryAtFirstPass;
+
+            /// <summary>Watches for the first print pass: ganY starts at -1 and changes when a pass is given its target.</summary>
+            public void WatchFirstPass()
+            {
+                Galil.DMCController.Instance.Command("ganY=-1");
+                FirstPassTarget = GantryAtFirstPass = null;
+                new Thread(() =>
+                {
+                    for (int ms = 0; FirstPassTarget == null && ms < 120000; ms++, Thread.Sleep(1))
+                    {
+                        string target = Mg("ganY");
+                        if (target != "-1.0000") { GantryAtFirstPass = Mg("_TPY"); FirstPassTarget = target; }
+                    }
+                }) { IsBackground = true }.Start();
+            }
+
+            static string Mg(string operand)
+            {
+                string reply = Galil.DMCController.Instance.Command("MG " + operand);
+                return reply.Substring(0, reply.IndexOf(':')).Trim();
+            }
+
             /// <summary>Makes a helper inside the program's domain.</summary>
             public T Make<T>() where T : MarshalByRefObject, new() { return new T(); }
         }
@@ -114,6 +138,7 @@ namespace VeltaDex.Tests
             gui.Call("printJetID_Button_Click", null, EventArgs.Empty);
             Assert.EndsWith("IQ-Hex-JetID.velvovo", gui.Text("imagePath_TextBox"));
             long sent = gui.ImageBytesSent;
+            gui.WatchFirstPass();
 
             gui.Click("StartPrintButton_Click");
 
@@ -127,6 +152,8 @@ namespace VeltaDex.Tests
             string passes = gui.PassesShown;
             Assert.StartsWith("IQ-Hex-JetID.velvovo - ", lines[0]);
             Assert.Equal(2 + int.Parse(passes.Substring(passes.LastIndexOf(' ') + 1)), lines.Length);
+            // The first pass prints where the print start move left the gantry; later passes move it on.
+            Assert.Equal(gui.GantryAtFirstPass, gui.FirstPassTarget);
         }
 
         [Fact]
