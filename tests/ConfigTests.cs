@@ -107,6 +107,18 @@ namespace VeltaDex.Tests
         }
 
         [Fact]
+        public void ConstantsFileWithoutPostPrintTimeoutGetsTheDefault()
+        {
+            string folder = IrisProgram.CopyExeFolder();
+            IrisProgram.Edit(folder, "constants.config", " postPrintTimeout=\"00:30:00\"", "");
+
+            Loaded loaded = LoadIn(folder);
+
+            Assert.False(loaded.ConfigError);
+            Assert.Equal(TimeSpan.FromMinutes(30), loaded.PostPrintTimeout);
+        }
+
+        [Fact]
         public void MissingFileIsReportedAndStopsLoading()
         {
             string folder = IrisProgram.CopyExeFolder();

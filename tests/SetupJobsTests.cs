@@ -70,6 +70,9 @@ namespace VeltaDex.Tests
                     {
                         IrisHeadAlignmentForm form = Open<IrisHeadAlignmentForm>();
                         if (form == null) return stage;
+                        // Copy Alignments before a resolution is chosen does nothing.
+                        try { ((Button)IrisProgram.Field(form, "copyAlignments_Button")).PerformClick(); }
+                        catch (Exception e) { seen["copyFailed"] = e.ToString(); }
                         ComboBox resolution = (ComboBox)IrisProgram.Field(form, "resolutionSelect_ComboBox");
                         foreach (object item in resolution.Items)
                             if (item.ToString() == "302.381 x 601.183") resolution.SelectedItem = item;
@@ -115,6 +118,9 @@ namespace VeltaDex.Tests
                         BulbModeSetupDialog dialog = Open<BulbModeSetupDialog>();
                         ((CheckBox)IrisProgram.Field(dialog, "trailingOn_CheckBox")).Checked = true;
                         ((ComboBox)IrisProgram.Field(dialog, "trailingForwardPower_ComboBox")).SelectedItem = "70";
+                        ((CheckBox)IrisProgram.Field(dialog, "leadingOn_CheckBox")).Checked = true;
+                        ((ComboBox)IrisProgram.Field(dialog, "leadingReversePower_ComboBox")).SelectedItem = "30";
+                        ((ComboBox)IrisProgram.Field(dialog, "trailingReversePower_ComboBox")).SelectedItem = "50";
                         IrisProgram.Call(dialog, "save_Button_Click", dialog, EventArgs.Empty);
                         ((Button)IrisProgram.Field(dialog, "done_Button")).PerformClick();
                         return 6;
@@ -224,6 +230,7 @@ namespace VeltaDex.Tests
         [Fact]
         public void AlignHeadsSavesTheEditedAlignmentsForTheResolution()
         {
+            Assert.False(outcome.Seen.ContainsKey("copyFailed"), Seen("copyFailed"));
             Assert.Equal("cyan", Seen("color"));
             int at = session.Alignments.IndexOf("HResolution=\"302.380952\"");
             Assert.True(at >= 0, session.Alignments);
@@ -239,8 +246,9 @@ namespace VeltaDex.Tests
         {
             Assert.Equal("True", Seen("refused"));
             Assert.Contains("<BulbMode name=\"Uni J4\" editable=\"true\" direction=\"Unidirectional\">", Seen("bulbModes"));
-            // The trailing lamp is the left one.
-            Assert.Contains("<LeftBulb lampOn=\"true\" forwardShutter=\"Open\" forwardPower=\"70\"", Seen("bulbModes"));
+            // The trailing lamp is the left one, the leading lamp the right one.
+            Assert.Contains("<LeftBulb lampOn=\"true\" forwardShutter=\"Open\" forwardPower=\"70\" reverseShutter=\"Open\" reversePower=\"50\"", Seen("bulbModes"));
+            Assert.Contains("<RightBulb lampOn=\"true\" forwardShutter=\"Closed\" forwardPower=\"0\" reverseShutter=\"Open\" reversePower=\"30\"", Seen("bulbModes"));
             Assert.Equal("Uni Lamps Off,Uni Trailing Lamp,Uni J4", Seen("uniModes"));
         }
 
