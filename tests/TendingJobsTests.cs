@@ -68,6 +68,16 @@ namespace VeltaDex.Tests
                 Machine.Board<HeaterBoard>().Plugged = false;
                 return "unplugged";
             }
+
+            /// <summary>
+            /// Three short carriage-board dropouts: 1.2 s off the bus (one or two failed tending reads
+            /// in a row), then 3 s back on it (good reads in between); then exit.
+            /// </summary>
+            public static string CarriageDropouts(IrisGUI gui, int tick)
+            {
+                Machine.Carriage.Plugged = tick % 42 >= 12;
+                return tick < 3 * 42 + 20 ? null : IrisProgram.FileExit(gui, "dropped out three times");
+            }
         }
 
         internal static void AssertShutDown(IrisProgram.Outcome outcome)
@@ -98,6 +108,15 @@ namespace VeltaDex.Tests
             AssertShutDown(outcome);
             Assert.Contains("Heater module has been absent for 3 cycles", outcome.Log);
             Assert.Contains("Heater Module Absent!", outcome.Boxes);
+        }
+
+        [Fact]
+        public void ShortCarriageDropoutsLeaveTendingRunning()
+        {
+            IrisProgram.Outcome outcome = IrisProgram.Run(typeof(Scripts), "CarriageDropouts");
+
+            Assert.True(outcome.Result == "dropped out three times", outcome.Result + outcome.Log);
+            Assert.DoesNotContain("Carriage module has been absent", outcome.Log);
         }
 
         [Fact]
