@@ -169,26 +169,25 @@ namespace VeltaDex.Iris
                 activeEntry = (ResolutionEntry)resolutionSelect_ComboBox.SelectedItem;
                 // Stored values are multiplied by Horizontal for display and divided by it on
                 // edit. Example: a stored 0.005 at 302 shows as 1.51.
-                double num = activeEntry.PrintAlignment.LeftRightAdjustment * activeEntry.Horizontal;
-                leftRightAdjustment_NumericTextBox.Value = num;
+                leftRightAdjustment_NumericTextBox.Value = activeEntry.PrintAlignment.LeftRightAdjustment * activeEntry.Horizontal;
                 foreach (ColorAdjustment colorAdjustment in activeEntry.PrintAlignment.ColorAdjustments)
                 {
-                    DataGridViewRow dataGridViewRow = new DataGridViewRow();
-                    double num2 = colorAdjustment.HalfheadAlignmentAdjustment * activeEntry.Horizontal;
-                    double num3 = colorAdjustment.HalfheadAlignmentAdjustmentReverse * activeEntry.Horizontal;
-                    double num4 = colorAdjustment.ColorToColorAdjustment * activeEntry.Horizontal;
-                    double num5 = colorAdjustment.ColorToColorAdjustmentReverse * activeEntry.Horizontal;
+                    DataGridViewRow row = new DataGridViewRow();
+                    double halfhead = colorAdjustment.HalfheadAlignmentAdjustment * activeEntry.Horizontal;
+                    double halfheadReverse = colorAdjustment.HalfheadAlignmentAdjustmentReverse * activeEntry.Horizontal;
+                    double colorToColor = colorAdjustment.ColorToColorAdjustment * activeEntry.Horizontal;
+                    double colorToColorReverse = colorAdjustment.ColorToColorAdjustmentReverse * activeEntry.Horizontal;
 
-                    dataGridViewRow.CreateCells(colorAlignment_DataGridView, colorAdjustment.ColorName.ToLower(), num2, num3, num4, num5);
+                    row.CreateCells(colorAlignment_DataGridView, colorAdjustment.ColorName.ToLower(), halfhead, halfheadReverse, colorToColor, colorToColorReverse);
                     // Each row gets its own copy of the style so the value cells show two
                     // decimals.
-                    DataGridViewCellStyle format = new DataGridViewCellStyle(dataGridViewRow.DefaultCellStyle);
+                    DataGridViewCellStyle format = new DataGridViewCellStyle(row.DefaultCellStyle);
                     format.Format = "N2";
-                    for (int i = 1; i < dataGridViewRow.Cells.Count; i++)
+                    for (int i = 1; i < row.Cells.Count; i++)
                     {
-                        dataGridViewRow.Cells[i].Style = format;
+                        row.Cells[i].Style = format;
                     }
-                    colorAlignment_DataGridView.Rows.Add(dataGridViewRow);
+                    colorAlignment_DataGridView.Rows.Add(row);
                 }
                 // Value columns are typed as double so edited text is converted to a number before
                 // CellValidated parses it.
@@ -244,27 +243,27 @@ namespace VeltaDex.Iris
 
         private void colorAlignment_DataGridView_CellValidated(object sender, DataGridViewCellEventArgs e)
         {
-            DataGridViewRow dataGridViewRow = colorAlignment_DataGridView.Rows[e.RowIndex];
+            DataGridViewRow row = colorAlignment_DataGridView.Rows[e.RowIndex];
             // Rows map back to adjustments by lower-cased colour name, and the first match wins.
-            string text = ((string)dataGridViewRow.Cells[0].Value).ToLower();
+            string colorName = ((string)row.Cells[0].Value).ToLower();
             // Parsing uses the current culture. Dividing by Horizontal turns the shown value back
             // into the stored one.
-            double num = double.Parse(dataGridViewRow.Cells[1].Value.ToString()) / activeEntry.Horizontal;
-            double num2 = double.Parse(dataGridViewRow.Cells[2].Value.ToString()) / activeEntry.Horizontal;
-            double num3 = double.Parse(dataGridViewRow.Cells[3].Value.ToString()) / activeEntry.Horizontal;
-            double num4 = double.Parse(dataGridViewRow.Cells[4].Value.ToString()) / activeEntry.Horizontal;
+            double halfhead = double.Parse(row.Cells[1].Value.ToString()) / activeEntry.Horizontal;
+            double halfheadReverse = double.Parse(row.Cells[2].Value.ToString()) / activeEntry.Horizontal;
+            double colorToColor = double.Parse(row.Cells[3].Value.ToString()) / activeEntry.Horizontal;
+            double colorToColorReverse = double.Parse(row.Cells[4].Value.ToString()) / activeEntry.Horizontal;
             for (int i = 0; i < activeEntry.PrintAlignment.ColorAdjustments.Count; i++)
             {
-                ColorAdjustment value = activeEntry.PrintAlignment.ColorAdjustments[i];
-                if (value.ColorName.ToLower() == text)
+                ColorAdjustment adjustment = activeEntry.PrintAlignment.ColorAdjustments[i];
+                if (adjustment.ColorName.ToLower() == colorName)
                 {
-                    value.HalfheadAlignmentAdjustment = num;
-                    value.HalfheadAlignmentAdjustmentReverse = num2;
-                    value.ColorToColorAdjustment = num3;
-                    value.ColorToColorAdjustmentReverse = num4;
+                    adjustment.HalfheadAlignmentAdjustment = halfhead;
+                    adjustment.HalfheadAlignmentAdjustmentReverse = halfheadReverse;
+                    adjustment.ColorToColorAdjustment = colorToColor;
+                    adjustment.ColorToColorAdjustmentReverse = colorToColorReverse;
                     // Writing the element back keeps the change even if ColorAdjustment is a value
                     // type.
-                    activeEntry.PrintAlignment.ColorAdjustments[i] = value;
+                    activeEntry.PrintAlignment.ColorAdjustments[i] = adjustment;
                     break;
                 }
             }
@@ -284,12 +283,12 @@ namespace VeltaDex.Iris
                 colorAlignment_DataGridView.Rows.Clear();
                 for (int i = 0; i < activeEntry.PrintAlignment.ColorAdjustments.Count; i++)
                 {
-                    ColorAdjustment value = activeEntry.PrintAlignment.ColorAdjustments[i];
-                    value.ColorToColorAdjustment = 0.0;
-                    value.ColorToColorAdjustmentReverse = 0.0;
-                    value.HalfheadAlignmentAdjustment = 0.0;
-                    value.HalfheadAlignmentAdjustmentReverse = 0.0;
-                    activeEntry.PrintAlignment.ColorAdjustments[i] = value;
+                    ColorAdjustment adjustment = activeEntry.PrintAlignment.ColorAdjustments[i];
+                    adjustment.ColorToColorAdjustment = 0.0;
+                    adjustment.ColorToColorAdjustmentReverse = 0.0;
+                    adjustment.HalfheadAlignmentAdjustment = 0.0;
+                    adjustment.HalfheadAlignmentAdjustmentReverse = 0.0;
+                    activeEntry.PrintAlignment.ColorAdjustments[i] = adjustment;
                 }
                 resolutionSelect_ComboBox_SelectedIndexChanged(this, null);
             }
@@ -326,8 +325,8 @@ namespace VeltaDex.Iris
                 res = Res.TwelveByThree;
             }
             // Target mode names: 3x6, 6x6 and 12x9, matching the vertical windows searched below.
-            string arg = (res == Res.ThreeByThree) ? "3x6" : ((res == Res.SixByThree) ? "6x6" : "12x9");
-            if (MessageBox.Show(string.Format("This will overwrite the alignments for the {0} mode.  Are you sure you want to do this?", arg), "Overwrite?", MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button2) == DialogResult.Yes)
+            string targetMode = (res == Res.ThreeByThree) ? "3x6" : ((res == Res.SixByThree) ? "6x6" : "12x9");
+            if (MessageBox.Show(string.Format("This will overwrite the alignments for the {0} mode.  Are you sure you want to do this?", targetMode), "Overwrite?", MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button2) == DialogResult.Yes)
             {
                 ResolutionEntry resolutionEntry = null;
                 // The target must share the source's horizontal band, with vertical near 600 or
@@ -360,7 +359,7 @@ namespace VeltaDex.Iris
                 }
                 if (resolutionEntry == null)
                 {
-                    MessageBox.Show(string.Format("Cannot find the {0} mode.  Aborting copy.", arg), "Copy Alignments Error!", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                    MessageBox.Show(string.Format("Cannot find the {0} mode.  Aborting copy.", targetMode), "Copy Alignments Error!", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 }
                 else
                 {
