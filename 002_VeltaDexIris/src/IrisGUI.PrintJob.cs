@@ -286,21 +286,20 @@ namespace VeltaDex.Iris
 		/// </summary>
 		private List<SinglePrintInfo> Get3PlusLayerSetup(List<IrisVELVOVOFile3> layers, string printFile)
 		{
-			List<SinglePrintInfo> list = new List<SinglePrintInfo>();
+			List<SinglePrintInfo> printList = new List<SinglePrintInfo>();
 			for (int i = 0; i < layers.Count; i++)
 			{
-				List<SinglePrintInfo> list2 = null;
-				list2 = GetLayerPrintInfoList(layers[i], printFile);
-				if (list2 == null)
+				List<SinglePrintInfo> layerList = GetLayerPrintInfoList(layers[i], printFile);
+				if (layerList == null)
 				{
 					LogEvent(new LogEventArgs("VELVOVO", $"ERROR:  There was an error reading the layer {i + 1} of the image.", EventLogEntryType.Error, 0, 0, true));
 					return null;
 				}
 
-				list.AddRange(list2);
+				printList.AddRange(layerList);
 			}
 
-			return list;
+			return printList;
 		}
 
 		/// <summary>
@@ -310,20 +309,20 @@ namespace VeltaDex.Iris
 		/// </summary>
 		public List<SinglePrintInfo> GetMultiLayerPrintInfoList(string printFile)
 		{
-			List<IrisVELVOVOFile3> list = null;
-			List<SinglePrintInfo> list2 = null;
-			VELVOVOMultifile velvoVoMultifile = null;
+			List<IrisVELVOVOFile3> layers = null;
+			List<SinglePrintInfo> printList = null;
+			VELVOVOMultifile multifile = null;
 			if (File.Exists(printFile))
 			{
 				if (Path.GetExtension(printFile).ToLower() == ".ism")
 				{
-					// list2 is created before the open check, but only the successful branch
+					// printList is created before the open check, but only the successful branch
 					// returns it; the failure paths all fall through to the null return at the
 					// end.
-					list2 = new List<SinglePrintInfo>();
-					velvoVoMultifile = new VELVOVOMultifile(printFile);
-					velvoVoMultifile.Open();
-					if (!velvoVoMultifile.IsOpen)
+					printList = new List<SinglePrintInfo>();
+					multifile = new VELVOVOMultifile(printFile);
+					multifile.Open();
+					if (!multifile.IsOpen)
 					{
 						LogEvent(new LogEventArgs("VELVOVO", "ERROR:  There was an error opening the image.", EventLogEntryType.Error, 0, 0, true));
 					}
@@ -331,78 +330,78 @@ namespace VeltaDex.Iris
 					{
 						try
 						{
-							list = velvoVoMultifile.GetLayers<IrisVELVOVOFile3>();
+							layers = multifile.GetLayers<IrisVELVOVOFile3>();
 						}
 						catch (IrisVELVOVOFileBadVersionException ex)
 						{
-							list = null;
+							layers = null;
 							LogEvent(new LogEventArgs("VELVOVO", ex.Message, EventLogEntryType.Error, 0, 0, true));
 						}
 
-						if (list == null)
+						if (layers == null)
 						{
 							LogEvent(new LogEventArgs("VELVOVO", "ERROR:  There was an error reading the image layers.", EventLogEntryType.Error, 0, 0, true));
 						}
 						else
 						{
-							if (!velvoVoMultifile.TestPrint)
+							if (!multifile.TestPrint)
 							{
-								switch (list.Count)
+								switch (layers.Count)
 								{
 								case 0:
 									LogEvent(new LogEventArgs("VELVOVO", "ERROR:  The image contains no valid layers.", EventLogEntryType.Error, 0, 0, true));
-									list2 = null;
+									printList = null;
 									break;
 								case 1:
 									// The third argument false marks an ordinary job, as opposed
 									// to the test-print path, which passes true.
-									list2 = GetLayerPrintInfoList(list[0], printFile, false);
+									printList = GetLayerPrintInfoList(layers[0], printFile, false);
 									break;
 								case 2:
-									list2 = Get2LayerSetup(list, printFile);
+									printList = Get2LayerSetup(layers, printFile);
 									break;
 								default:
-									list2 = Get3PlusLayerSetup(list, printFile);
+									printList = Get3PlusLayerSetup(layers, printFile);
 									break;
 								}
 							}
 							else
 							{
-								list2 = GetTestPrintMultiLayerPrintInfoList(list, printFile);
-								if (list2 != null)
+								printList = GetTestPrintMultiLayerPrintInfoList(layers, printFile);
+								if (printList != null)
 								{
-									for (int i = 0; i < list2.Count; i++)
+									for (int i = 0; i < printList.Count; i++)
 									{
-										SinglePrintInfo value = list2[i];
+										SinglePrintInfo printInfo = printList[i];
 										// Only the first test-print layer does a bounds check; the
 										// other layers share the same precalculated extent.
 										if (i == 0)
 										{
-											value.DoBoundsCheck = true;
+											printInfo.DoBoundsCheck = true;
 										}
 
-										value.UsePrecalculatedBounds = true;
+										printInfo.UsePrecalculatedBounds = true;
 										// Copies counts extra copies beyond the original, so the
 										// extent is n+1 images with n gaps between them. For
 										// example, a width of 10, 2 copies and a gap of 1 gives
 										// 10*3 + 1*2 = 32.
-										value.TestPrintWidth = velvoVoMultifile.Width * (value.HorizontalCopies + 1) + value.HorizontalCopyGap * value.HorizontalCopies;
-										value.TestPrintHeight = velvoVoMultifile.Height * (value.VerticalCopies + 1) + value.VerticalCopyGap * value.VerticalCopies;
-										value.GlobalXStart = value.LeftEdge;
-										value.GlobalYStart = value.TopEdge;
+										printInfo.TestPrintWidth = multifile.Width * (printInfo.HorizontalCopies + 1) + printInfo.HorizontalCopyGap * printInfo.HorizontalCopies;
+										printInfo.TestPrintHeight = multifile.Height * (printInfo.VerticalCopies + 1) + printInfo.VerticalCopyGap * printInfo.VerticalCopies;
+										printInfo.GlobalXStart = printInfo.LeftEdge;
+										printInfo.GlobalYStart = printInfo.TopEdge;
 										// SinglePrintInfo is a struct, so the modified copy has to
 										// be written back into the list.
-										list2[i] = value;
+										printList[i] = printInfo;
 									}
 								}
 							}
 
-                            if (velvoVoMultifile != null)
+                            if (multifile != null)
                             {
-                                velvoVoMultifile.Dispose();
+                                multifile.Dispose();
                             }
 
-                            return list2;
+                            return printList;
 						}
 					}
 				}
@@ -416,9 +415,9 @@ namespace VeltaDex.Iris
 				LogEvent(new LogEventArgs("VELVOVO", "ERROR:  The selected image file does not exist.", EventLogEntryType.Error, 0, 0, true));
 			}
 
-			if (velvoVoMultifile != null)
+			if (multifile != null)
 			{
-				velvoVoMultifile.Dispose();
+				multifile.Dispose();
 			}
 
             return null;
@@ -448,15 +447,15 @@ namespace VeltaDex.Iris
 		/// </summary>
 		private void SetModalProgressBar(SinglePrintInfo print)
 		{
-			int num = 0;
+			int extraPasses = 0;
 			modalPrintDialog.Clear();
 			modalPrintDialog.FileName = print.ImageSource.FilePath;
 			if (print.BulbMode != null && (print.BulbMode.LeftBulb.LampOn || print.BulbMode.RightBulb.LampOn))
 			{
-				num = print.PrintMode.NumberOfPasses - 1;
+				extraPasses = print.PrintMode.NumberOfPasses - 1;
 			}
 
-			modalPrintDialog.MaxPasses = printControl.expectedPasses + num;
+			modalPrintDialog.MaxPasses = printControl.expectedPasses + extraPasses;
 		}
 
         private void StartPrintButton_Click(object sender, EventArgs e)
