@@ -282,15 +282,15 @@ namespace VeltaDex.Motion
 			{
 				throw new DMCCommException("The motion controller has failed to respond.");
 			}
-			double num = ParseStringDouble(rVal);
-			if (double.IsNaN(num))
+			double threadState = ParseStringDouble(rVal);
+			if (double.IsNaN(threadState))
 			{
 				throw new DMCCommException(String.Format("The motion controller returned an invalid value for '{0}'.", 
 					threadRunningStrings[threadNum]));
 			}
 			// Any nonzero value, for example 1 or 2, counts as running; Convert.ToInt64 rounds, so
 			// 0.4 reads as idle.
-			if (Convert.ToInt64(num) == 0)
+			if (Convert.ToInt64(threadState) == 0)
 			{
 				return false;
 			}
@@ -425,8 +425,7 @@ namespace VeltaDex.Motion
 			}
 			// Convert.ToInt64 rounds half to even, so 2.5 becomes 2 and 3.5 becomes 4; a value
 			// outside the long range throws OverflowException.
-			long num = Convert.ToInt64(rVal);
-			return num;
+			return Convert.ToInt64(rVal);
 		}
 
 		/// <summary>
@@ -467,8 +466,7 @@ namespace VeltaDex.Motion
 				throw new DMCCommException(String.Format(
 					"Motion controller returned an invalid value for '{0}'.", motorPositionStrings[motorAxis]));
 			}
-			long num = Convert.ToInt64(rVal);
-			return num;
+			return Convert.ToInt64(rVal);
 		}
 
 		/// <summary>
@@ -507,8 +505,7 @@ namespace VeltaDex.Motion
 				throw new DMCCommException(String.Format(
 					"Motion controller returned an invalid value for '{0}'.", encoderPositionStrings[encoderAxis]));
 			}
-			long num = Convert.ToInt64(rVal);
-			return num;
+			return Convert.ToInt64(rVal);
 		}
 
 		/// <summary>
@@ -547,8 +544,7 @@ namespace VeltaDex.Motion
 				throw new DMCCommException(String.Format(
 					"Motion controller returned an invalid value for '{0}'.", axisErrorStrings[errorAxis]));
 			}
-			long num = Convert.ToInt64(rVal);
-			return num;
+			return Convert.ToInt64(rVal);
 		}
 
 		/// <summary>

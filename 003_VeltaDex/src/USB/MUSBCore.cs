@@ -133,28 +133,28 @@ namespace VeltaDex.USB
         [return: MarshalAs(UnmanagedType.U1)]
         public virtual bool Init(uint vendorID, uint productID, string deviceName)
         {
-            int num2;
-            string text;
+            int deviceIndex;
+            string eepromID;
             bool result = false;
             // The count is read before the static lock is taken; GetDeviceCount takes only
             // objSyncLock.
-            int num = GetDeviceCount();
+            int deviceCount = GetDeviceCount();
             Monitor.Enter(coreWideSyncLock);
 
             // Tries -1 (the value the two-argument overload uses), then 0 to count-1. For example,
             // 3 devices gives -1, 0, 1, 2. If nothing matches, it returns false and the last
             // candidate stays initialised.
-            for (num2 = -1; num2 < num; num2++)
+            for (deviceIndex = -1; deviceIndex < deviceCount; deviceIndex++)
             {
                 // The nested Init re-enters coreWideSyncLock. Monitor is reentrant, so the same
                 // thread does not block.
-                if (Init(vendorID, productID, num2))
+                if (Init(vendorID, productID, deviceIndex))
                 {
-                    text = GetEepromID();
+                    eepromID = GetEepromID();
                     // A successful read always yields 16 characters, so deviceName must match all
                     // 16 bytes, padding included. The comparison is case-sensitive and
                     // culture-sensitive.
-                    if (text != null && string.Compare(text, deviceName) == 0)
+                    if (eepromID != null && string.Compare(eepromID, deviceName) == 0)
                     {
                         result = true;
                         break;
@@ -293,9 +293,9 @@ namespace VeltaDex.USB
             Monitor.Enter(objSyncLock);
             // TimeOut is a signed native int. Reading casts it to uint, so -1 comes back as
             // 4294967295. Writing a value above int.MaxValue stores a negative number.
-            int num = NativeMethods.CCyUSBDevice_EndPointOf((CCyUSBDevice*)unman, (byte)endPoint)->TimeOut;
+            int timeOut = NativeMethods.CCyUSBDevice_EndPointOf((CCyUSBDevice*)unman, (byte)endPoint)->TimeOut;
             Monitor.Exit(objSyncLock);
-            return (uint)num;
+            return (uint)timeOut;
         }
 
         public void SetEndpointTimeOut(int endPoint, uint timeout)
