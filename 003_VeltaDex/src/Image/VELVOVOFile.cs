@@ -688,9 +688,9 @@ namespace VeltaDex.Image
 				throw new ArgumentNullException("output", "The output array cannot be null.");
 			}
 
-			for (int inDex = 0; inDex < (int)input.Length; inDex++)
+			for (int inDex = 0; inDex < input.Length; inDex++)
 			{
-				if (outDex >= (int)output.Length)
+				if (outDex >= output.Length)
 				{
 					break;
 				}
@@ -715,7 +715,7 @@ namespace VeltaDex.Image
 				}
 
 				// Writing stops cleanly when the output is shorter than twice the input.
-				if ((outDex + 1) >= (int)output.Length)
+				if ((outDex + 1) >= output.Length)
 				{
 					break;
 				}
@@ -757,9 +757,9 @@ namespace VeltaDex.Image
 				throw new ArgumentNullException("output", "The output array cannot be null.");
 			}
 
-			for (int inDex = 0; inDex < (int)input.Length; inDex++)
+			for (int inDex = 0; inDex < input.Length; inDex++)
 			{
-				if (outDex >= (int)output.Length)
+				if (outDex >= output.Length)
 				{
 					break;
 				}
@@ -773,7 +773,7 @@ namespace VeltaDex.Image
 					output[outDex] += 0x0F;
 				}
 
-				if ((outDex + 1) >= (int)output.Length)
+				if ((outDex + 1) >= output.Length)
 				{
 					break;
 				}
@@ -787,7 +787,7 @@ namespace VeltaDex.Image
 					output[outDex + 1] += 0x0F;
 				}
 
-				if ((outDex + 2) >= (int)output.Length)
+				if ((outDex + 2) >= output.Length)
 				{
 					break;
 				}
@@ -801,7 +801,7 @@ namespace VeltaDex.Image
 					output[outDex + 2] += 0x0F;
 				}
 
-				if ((outDex + 3) >= (int)output.Length)
+				if ((outDex + 3) >= output.Length)
 				{
 					break;
 				}
@@ -832,7 +832,7 @@ namespace VeltaDex.Image
 				throw new ArgumentNullException("output", "The output array cannot be null.");
 			}
 
-			for (int inDex = 0; inDex < (int)input.Length; inDex++)
+			for (int inDex = 0; inDex < input.Length; inDex++)
 			{
 				// Here bit 7 of each input byte maps to the first of its eight output bytes. Each
 				// set bit sets a whole byte to 0xFF.
@@ -868,7 +868,7 @@ namespace VeltaDex.Image
 				throw new ArgumentNullException("output", "The output array cannot be null.");
 			}
 
-			for (int inDex = 0; inDex < (int)input.Length; inDex++)
+			for (int inDex = 0; inDex < input.Length; inDex++)
 			{
 				for (int curBit = 0; curBit < 8; curBit++)
 				{
@@ -906,7 +906,7 @@ namespace VeltaDex.Image
 				throw new ArgumentNullException("output", "The output array cannot be null.");
 			}
 
-			for (int inDex = 0; inDex < (int)input.Length; inDex++)
+			for (int inDex = 0; inDex < input.Length; inDex++)
 			{
 				for (int curBit = 0; curBit < 8; curBit++)
 				{
@@ -1074,7 +1074,7 @@ namespace VeltaDex.Image
 				throw new ArgumentNullException("output", "The output array cannot be null.");
 			}
 
-			for (int inDex = 0; inDex < (int)input.Length; inDex += 8)
+			for (int inDex = 0; inDex < input.Length; inDex += 8)
 			{
 				for (int curBit = 0; curBit < 8; curBit++)
 				{
@@ -1105,7 +1105,7 @@ namespace VeltaDex.Image
 				throw new ArgumentNullException("output", "The output array cannot be null.");
 			}
 
-			for (int inDex = 0; inDex < (int)input.Length; inDex += 16)
+			for (int inDex = 0; inDex < input.Length; inDex += 16)
 			{
 				for (int curBit = 0; curBit < 8; curBit++)
 				{
@@ -1140,7 +1140,7 @@ namespace VeltaDex.Image
 				throw new ArgumentNullException("output", "The output array cannot be null.");
 			}
 
-			for (int inDex = 0; inDex < (int)input.Length; inDex += 32)
+			for (int inDex = 0; inDex < input.Length; inDex += 32)
 			{
 				for (int curBit = 0; curBit < 8; curBit++)
 				{
