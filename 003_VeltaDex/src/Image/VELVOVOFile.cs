@@ -1089,8 +1089,8 @@ namespace VeltaDex.Image
 		}
 
 		/// <summary>
-		/// A bit is set when either of a pair of adjacent input bytes is nonzero. Pairs that run
-		/// past the end of the input are skipped.
+		/// A bit is set when either byte of its own pair of input bytes is nonzero, most
+		/// significant bit first. Pairs that run past the end of the input are skipped.
 		/// </summary>
 		protected virtual void ByteCompressorx16(byte[] input, byte[] output)
 		{
@@ -1109,10 +1109,10 @@ namespace VeltaDex.Image
 			{
 				for (int curBit = 0; curBit < 8; curBit++)
 				{
-					if ((inDex + curBit + 1) < input.Length)
+					if ((inDex + curBit * 2 + 1) < input.Length)
 					{
-						if (((input[inDex + curBit] & 0xFF) != 0) ||
-							((input[inDex + curBit + 1] & 0xFF) != 0))
+						if (((input[inDex + curBit * 2] & 0xFF) != 0) ||
+							((input[inDex + curBit * 2 + 1] & 0xFF) != 0))
 						{
 							output[outDex] += (byte)(1 << (7 - curBit));
 						}
@@ -1124,8 +1124,9 @@ namespace VeltaDex.Image
 		}
 
 		/// <summary>
-		/// A bit is set when any of four consecutive input bytes is nonzero. A group of four that
-		/// runs past the end of the input is skipped entirely.
+		/// A bit is set when any byte of its own group of four input bytes is nonzero, most
+		/// significant bit first. A group of four that runs past the end of the input is skipped
+		/// entirely.
 		/// </summary>
 		protected virtual void ByteCompressorx32(byte[] input, byte[] output)
 		{
@@ -1144,12 +1145,12 @@ namespace VeltaDex.Image
 			{
 				for (int curBit = 0; curBit < 8; curBit++)
 				{
-					if ((inDex + curBit + 3) < input.Length)
+					if ((inDex + curBit * 4 + 3) < input.Length)
 					{
-						if (((input[inDex + curBit] & 0xFF) != 0) ||
-							((input[inDex + curBit + 1] & 0xFF) != 0) ||
-							((input[inDex + curBit + 2] & 0xFF) != 0) ||
-							((input[inDex + curBit + 3] & 0xFF) != 0))
+						if (((input[inDex + curBit * 4] & 0xFF) != 0) ||
+							((input[inDex + curBit * 4 + 1] & 0xFF) != 0) ||
+							((input[inDex + curBit * 4 + 2] & 0xFF) != 0) ||
+							((input[inDex + curBit * 4 + 3] & 0xFF) != 0))
 						{
 							output[outDex] += (byte)(1 << (7 - curBit));
 						}
