@@ -29,79 +29,79 @@ namespace VeltaDex.Iris
 		{
 			try
 			{
-			// Set Up Waveform Mapping
-			AdjustHeadPositionsByWaveform(e.CurrentPrint.WaveformMap, e.CurrentPrint.PrintAlignment, e.CurrentPrint.PrintMode, e.CurrentPrint.PrintBackwards);
-			// Head positions are adjusted from the waveform map before the waveforms are loaded
-			// into the carriage.
-			try
-			{
-				carriage.LoadWaveforms(e.CurrentPrint.PrintMode, e.CurrentPrint.WaveformMap, e.CurrentPrint.PrintAlignment, e.CurrentPrint.PrintBackwards);
-			}
-			catch (FileNotFoundException)
-			{
-				LogEvent(new LogEventArgs("VELVOVO",
-					"ERROR:  The sequence mapping file couldn't be found.",
-					EventLogEntryType.Error,
-					0,
-					0,
-					true));
-				// A missing or invalid mapping stops the print. The setup below still runs, and
-				// the init signal is still set.
-				printControl.StopPrint();
-			}
-			catch (ArgumentException)
-			{
-				LogEvent(new LogEventArgs("VELVOVO",
-					"ERROR:  A valid sequence mapping couldn't be found.",
-					EventLogEntryType.Error,
-					0,
-					0,
-					true));
-				printControl.StopPrint();
-			}
+				// Set Up Waveform Mapping
+				AdjustHeadPositionsByWaveform(e.CurrentPrint.WaveformMap, e.CurrentPrint.PrintAlignment, e.CurrentPrint.PrintMode, e.CurrentPrint.PrintBackwards);
+				// Head positions are adjusted from the waveform map before the waveforms are loaded
+				// into the carriage.
+				try
+				{
+					carriage.LoadWaveforms(e.CurrentPrint.PrintMode, e.CurrentPrint.WaveformMap, e.CurrentPrint.PrintAlignment, e.CurrentPrint.PrintBackwards);
+				}
+				catch (FileNotFoundException)
+				{
+					LogEvent(new LogEventArgs("VELVOVO",
+						"ERROR:  The sequence mapping file couldn't be found.",
+						EventLogEntryType.Error,
+						0,
+						0,
+						true));
+					// A missing or invalid mapping stops the print. The setup below still runs, and
+					// the init signal is still set.
+					printControl.StopPrint();
+				}
+				catch (ArgumentException)
+				{
+					LogEvent(new LogEventArgs("VELVOVO",
+						"ERROR:  A valid sequence mapping couldn't be found.",
+						EventLogEntryType.Error,
+						0,
+						0,
+						true));
+					printControl.StopPrint();
+				}
 
-			//Prepare Firing
-			carriage.SetHeadProperties(e.CurrentPrint.HorizontalDPI, e.CurrentPrint.PrintMode.ImageVerticalDPI, e.CurrentPrint.BitsPerPixel);
+				//Prepare Firing
+				carriage.SetHeadProperties(e.CurrentPrint.HorizontalDPI, e.CurrentPrint.PrintMode.ImageVerticalDPI, e.CurrentPrint.BitsPerPixel);
 
-			//print init must be called before power on.
-			//because we need to send the control to the voltage controller.
-			//otherwise it won't be set.
-			carriage.PrintInit(e.CurrentPrint.WaveformMap.FireFrequency, e.CurrentPrint.ImageSource.GetColorMap());
+				//print init must be called before power on.
+				//because we need to send the control to the voltage controller.
+				//otherwise it won't be set.
+				carriage.PrintInit(e.CurrentPrint.WaveformMap.FireFrequency, e.CurrentPrint.ImageSource.GetColorMap());
 
-			carriage.CarriageController.VoltageController.PowerOn();
-			// More than one bit per pixel means a halftone image, which takes different fire
-			// voltages.
-			if (e.CurrentPrint.BitsPerPixel > 1)
-			{//then we know that we are printing a halftone image.
-				AdjustHeadFireVoltagesFromWaveformMap(e.CurrentPrint.WaveformMap, true);
-			}
-			else
-			{//just print normally.
-				AdjustHeadFireVoltagesFromWaveformMap(e.CurrentPrint.WaveformMap, false);
-			}
+				carriage.CarriageController.VoltageController.PowerOn();
+				// More than one bit per pixel means a halftone image, which takes different fire
+				// voltages.
+				if (e.CurrentPrint.BitsPerPixel > 1)
+				{//then we know that we are printing a halftone image.
+					AdjustHeadFireVoltagesFromWaveformMap(e.CurrentPrint.WaveformMap, true);
+				}
+				else
+				{//just print normally.
+					AdjustHeadFireVoltagesFromWaveformMap(e.CurrentPrint.WaveformMap, false);
+				}
 
-			if (printTemperatureDumpBooleanSwitch.Enabled)
-			{
-				string dirText = "unidirectional";
-				if (e.CurrentPrint.PrintMode.Direction == PrintDirection.Bidirectional)
-					dirText = "bidirectional";
-				// print header
-				printTemperatureDumpTraceListener.WriteLine
-					(String.Format("{0} - {1}x{2} - {3} - {4}",
-					Path.GetFileName(e.CurrentPrint.ImagePath),
-					e.CurrentPrint.HorizontalDPI,
-					e.CurrentPrint.PrintMode.ImageVerticalDPI,
-					e.CurrentPrint.PrintMode.NumberOfPasses,
-					dirText));
-				printTemperatureDumpTraceListener.WriteLine
-					(String.Format("{0} - {1} - {2} - {3}",
-					headTemp0Setting_NumericTextBox.Value,
-					headTemp1Setting_NumericTextBox.Value,
-					vac0Setting_MetricEnglishConversionTextBox.GetInUnits(MetricEnglishConversionTextBox.ConversionUnits.Metric),
-					vac1Setting_MetricEnglishConversionTextBox.GetInUnits(MetricEnglishConversionTextBox.ConversionUnits.Metric)));
-				printTemperatureDumpTraceListener.Flush();
+				if (printTemperatureDumpBooleanSwitch.Enabled)
+				{
+					string dirText = "unidirectional";
+					if (e.CurrentPrint.PrintMode.Direction == PrintDirection.Bidirectional)
+						dirText = "bidirectional";
+					// print header
+					printTemperatureDumpTraceListener.WriteLine
+						(String.Format("{0} - {1}x{2} - {3} - {4}",
+						Path.GetFileName(e.CurrentPrint.ImagePath),
+						e.CurrentPrint.HorizontalDPI,
+						e.CurrentPrint.PrintMode.ImageVerticalDPI,
+						e.CurrentPrint.PrintMode.NumberOfPasses,
+						dirText));
+					printTemperatureDumpTraceListener.WriteLine
+						(String.Format("{0} - {1} - {2} - {3}",
+						headTemp0Setting_NumericTextBox.Value,
+						headTemp1Setting_NumericTextBox.Value,
+						vac0Setting_MetricEnglishConversionTextBox.GetInUnits(MetricEnglishConversionTextBox.ConversionUnits.Metric),
+						vac1Setting_MetricEnglishConversionTextBox.GetInUnits(MetricEnglishConversionTextBox.ConversionUnits.Metric)));
+					printTemperatureDumpTraceListener.Flush();
 
-			}
+				}
 
 
 			}
