@@ -86,8 +86,8 @@ namespace VeltaDex.Global
             return xml;
         }
         /// <summary>
-        /// Writes the object as config XML, replacing fileName. If serialization throws, the method
-        /// returns silently and no file is touched.
+        /// Writes the object as config XML, replacing fileName. If serialization throws, the
+        /// exception goes on to the caller and no file is touched.
         /// </summary>
         public static void SaveObjectToFile(string fileName, object o)
         {
@@ -101,7 +101,7 @@ namespace VeltaDex.Global
             }
             catch
             {
-                return;
+                throw;
             }
 
             fs = new System.IO.FileStream(fileName, System.IO.FileMode.Create);
