@@ -90,6 +90,24 @@ namespace VeltaDex.Tests
                     case 2:
                         if (Open<IrisHeadAlignmentForm>() != null) return stage;
                         File.Copy(Path.Combine(folder, "printAlignments.xml"), Path.Combine(folder, "printAlignments.xml.kept"));
+                        IrisProgram.Post(gui, "alignHeadsToolStripMenuItem_Click");
+                        return 22;
+                    case 22:
+                    {
+                        // A left/right offset typed and then cancelled.
+                        IrisHeadAlignmentForm form = Open<IrisHeadAlignmentForm>();
+                        if (form == null) return stage;
+                        ComboBox resolution = (ComboBox)IrisProgram.Field(form, "resolutionSelect_ComboBox");
+                        foreach (object item in resolution.Items)
+                            if (item.ToString() == "302.381 x 601.183") resolution.SelectedItem = item;
+                        ((VeltaDex.GUIControls.NumericTextBox)IrisProgram.Field(form, "leftRightAdjustment_NumericTextBox")).Value = 9;
+                        ((Button)IrisProgram.Field(form, "cancel_Button")).PerformClick();
+                        return 23;
+                    }
+                    case 23:
+                        if (Open<IrisHeadAlignmentForm>() != null) return stage;
+                        PrintAlignment kept = ((IrisGlobalConfigObject)IrisProgram.Field(gui, "configObject")).PrintAlignments.Find(a => Math.Round(a.HResolution, 3) == 302.381 && Math.Round(a.VResolution, 3) == 601.183);
+                        seen["cancelledOffset"] = Math.Round(kept.LeftRightAdjustment * kept.HResolution, 3).ToString();
                         IrisProgram.Post(gui, "setupBulbModesToolStripMenuItem_Click");
                         return 3;
                     case 3:
@@ -239,6 +257,8 @@ namespace VeltaDex.Tests
             // Shown values are dots; stored values are inches (dots / horizontal resolution).
             Assert.Contains("<HalfheadAlignmentAdjustment>" + (1.5 / 302.380952).ToString("R"), cyan);
             Assert.Contains("<LeftRightAdjustment>" + (3 / 302.380952).ToString("R"), entry);
+            // Cancel leaves the program's alignments as they were.
+            Assert.Equal("3", Seen("cancelledOffset"));
         }
 
         [Fact]

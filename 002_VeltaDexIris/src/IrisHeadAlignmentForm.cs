@@ -122,8 +122,9 @@ namespace VeltaDex.Iris
         {
             InitializeComponent();
             // New lists are made, so the properties never return the caller's own list instances.
+            // Each alignment is copied too, so edits left by Cancel do not reach the caller's data.
             maps = new List<WaveformMap>(waveformMaps);
-            alignments = new List<PrintAlignment>(printAlignments);
+            alignments = printAlignments.ConvertAll(alignment => new PrintAlignment(alignment));
             activeEntry = null;
             InitResolutions();
         }
