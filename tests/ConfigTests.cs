@@ -31,10 +31,10 @@ namespace VeltaDex.Tests
 
         public class Loader : MarshalByRefObject
         {
-            public Loaded Load(string folder)
+            public Loaded Load(string folder, string workingFolder)
             {
                 Loaded result = new Loaded();
-                Directory.SetCurrentDirectory(folder);
+                Directory.SetCurrentDirectory(workingFolder);
                 IrisGlobalConfigObject.executableFolderPath = folder + Path.DirectorySeparatorChar;
                 IrisGlobalConfigObject.configError = false;
                 Timer closer = new Timer { Interval = 50 };
@@ -65,13 +65,13 @@ namespace VeltaDex.Tests
             }
         }
 
-        static Loaded LoadIn(string folder)
+        static Loaded LoadIn(string folder, string workingFolder = null)
         {
             AppDomain domain;
             Loader loader = IrisProgram.InDomain<Loader>(folder, out domain);
             try
             {
-                return loader.Load(folder);
+                return loader.Load(folder, workingFolder ?? folder);
             }
             finally
             {
@@ -116,6 +116,17 @@ namespace VeltaDex.Tests
 
             Assert.False(loaded.ConfigError);
             Assert.Equal(TimeSpan.FromMinutes(30), loaded.PostPrintTimeout);
+        }
+
+        [Fact]
+        public void ShippedFilesLoadWhenStartedFromAnotherFolder()
+        {
+            string folder = IrisProgram.CopyExeFolder();
+
+            Loaded loaded = LoadIn(folder, Path.GetTempPath());
+
+            Assert.False(loaded.ConfigError);
+            Assert.Empty(loaded.Boxes);
         }
 
         [Fact]

@@ -696,7 +696,7 @@ namespace VeltaDex.Iris
 
             // FinishProfile runs before the profile is loaded. A null profile is reported through
             // ProfileLoadFailureEvent, and printControl keeps its previous profile.
-            this.gantryProfile = configObject.LoadGantryProfile(IrisGlobalConfigObject.ProfilePath);
+            this.gantryProfile = configObject.LoadGantryProfile(IrisGlobalConfigObject.executableFolderPath + IrisGlobalConfigObject.ProfilePath);
 
             // Died while profiling...
             if (this.gantryProfile == null)

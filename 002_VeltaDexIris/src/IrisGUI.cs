@@ -385,7 +385,7 @@ namespace VeltaDex.Iris {
 
             
 
-        	gantryProfile = configObject.LoadGantryProfile( IrisGlobalConfigObject.ProfilePath );
+        	gantryProfile = configObject.LoadGantryProfile( IrisGlobalConfigObject.executableFolderPath + IrisGlobalConfigObject.ProfilePath );
         	// A null profile means the file could not be read. It is reported through
         	// ConfigFileLoadFailure and the GUI marks itself as exiting.
         	if( gantryProfile == null )

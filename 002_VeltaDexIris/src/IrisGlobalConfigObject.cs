@@ -52,9 +52,7 @@ namespace VeltaDex.Iris {
             if (!File.Exists(executableFolderPath + PrintRemappingsFile)) ConfigFileNotFound(PrintRemappingsFile);
             if (!File.Exists(executableFolderPath + PrintAlignmentsFile)) ConfigFileNotFound(PrintAlignmentsFile);
             if (!File.Exists(executableFolderPath + PrintModeFile)) ConfigFileNotFound(PrintModeFile);
-            // This path is checked as given, relative to the current working directory, not under
-            // executableFolderPath like the others.
-            if (!File.Exists(ProfilePath)) ConfigFileNotFound(ProfilePath);
+            if (!File.Exists(executableFolderPath + ProfilePath)) ConfigFileNotFound(ProfilePath);
             if (!File.Exists(executableFolderPath + QualitySetsFile)) ConfigFileNotFound(QualitySetsFile);
             if (!File.Exists(executableFolderPath + SequenceFile)) ConfigFileNotFound(SequenceFile);
             if (!File.Exists(executableFolderPath + VoltageCalibrationFile)) ConfigFileNotFound(VoltageCalibrationFile);
