@@ -13,17 +13,17 @@ namespace VeltaDex.Tests
         static readonly string[] Colors = { "cyan", "magenta", "yellow", "black" };
 
         /// <summary>
-        /// Writes a version 6 file the way the library writes one: header, an empty preview block
+        /// Writes a version 6 or 7 file the way the library writes one: header, an empty preview block
         /// (libgdiplus cannot draw the 16-bit preview), then one plane per color for each line. Byte i of line l of color c is (l * 16 + c * 4 + i).
         /// </summary>
-        static string WriteVelvovo(int hDots, int vDots)
+        static string WriteVelvovo(int hDots, int vDots, int version)
         {
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".velvovo");
             VELVOVOFile3 file = new VELVOVOFile3(path, FileMode.Create, FileAccess.ReadWrite);
             Assert.True(file.Open());
             file.HorizontalDots = hDots;
             file.VerticalDots = vDots;
-            file.Version = 6;
+            file.Version = version;
             Assert.True(file.WriteHeaderToFile());
             int bytes = (hDots + 7) / 8;
             for (int line = 0; line < vDots; line++)
@@ -37,10 +37,10 @@ namespace VeltaDex.Tests
             return path;
         }
 
-        [Fact]
-        public void FileWrittenByTheLibraryReadsBackLineByLine()
+        [Theory, InlineData(6), InlineData(7)]
+        public void FileWrittenByTheLibraryReadsBackLineByLine(int version)
         {
-            string path = WriteVelvovo(32, 5);
+            string path = WriteVelvovo(32, 5, version);
             VELVOVOFileImageLineSource source = new VELVOVOFileImageLineSource(path, false);
             Assert.True(source.Open());
             Assert.Equal(4, source.LineLengthBytes);
@@ -62,6 +62,28 @@ namespace VeltaDex.Tests
             // Reading stops at VerticalDots, not one line later.
             Assert.Equal(5, read);
             source.Dispose();
+            File.Delete(path);
+        }
+
+        [Fact]
+        public void LowResolutionHeaderRewrittenKeepsItsStoredDotsAndDpi()
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".velvovo");
+            byte[] file = new byte[1024 + 2 * 4 * 2];
+            byte[] header = System.Text.Encoding.ASCII.GetBytes("VERSION=5\r\nHDOTS=16\r\nVDOTS=2\r\nDPI=90\r\n");
+            Array.Copy(header, file, header.Length);
+            File.WriteAllBytes(path, file);
+            VELVOVOFile rewritten = new VELVOVOFile(path, FileMode.Open, FileAccess.ReadWrite);
+            Assert.True(rewritten.Open());
+            Assert.True(rewritten.WriteHeaderToFile());
+            rewritten.Dispose();
+
+            // Read again, the 90 DPI data is scaled up as before: 16 dots stored, 32 shown.
+            VELVOVOFile read = new VELVOVOFile(path, FileMode.Open, FileAccess.Read);
+            Assert.True(read.Open());
+            Assert.Equal(16, read.OrigHDots);
+            Assert.Equal(32, read.HorizontalDots);
+            read.Dispose();
             File.Delete(path);
         }
 

@@ -249,7 +249,7 @@ namespace VeltaDex.Tests
                 // Latin-1 keeps every byte (the writer's byte-order mark too) as one char.
                 System.Text.Encoding bytewise = System.Text.Encoding.GetEncoding(28591);
                 string header = bytewise.GetString(bytes, 0, 24576).TrimEnd('\0');
-                header = header.Replace("</header>", "<previewsize>" + bmp.Length + "</previewsize><targetprinter>" + target + "</targetprinter></header>");
+                header = header.Replace("<previewsize>0</previewsize>", "<previewsize>" + bmp.Length + "</previewsize>").Replace("</header>", "<targetprinter>" + target + "</targetprinter></header>");
                 MemoryStream shaped = new MemoryStream();
                 shaped.Write(bytewise.GetBytes(header), 0, header.Length);
                 shaped.SetLength(24576);
@@ -278,12 +278,12 @@ namespace VeltaDex.Tests
                 return path;
             }
 
-            /// <summary>Two layers after a global header and preview, as VELVOVOMultifile reads them.</summary>
-            static string WriteIsm(string name)
+            /// <summary>Two layers after a global header (after before, starting with first) and preview, as VELVOVOMultifile reads them.</summary>
+            static string WriteIsm(string name, string before, string first)
             {
                 byte[] bmp = Bmp();
                 MemoryStream ism = new MemoryStream();
-                byte[] header = System.Text.Encoding.ASCII.GetBytes("<header><version>1</version><hinches>0.2</hinches><vinches>0.1</vinches><previewsize>" + bmp.Length + "</previewsize></header>");
+                byte[] header = System.Text.Encoding.UTF8.GetBytes(before + "<header>" + first + "<version>1</version><hinches>0.2</hinches><vinches>0.1</vinches><previewsize>" + bmp.Length + "</previewsize></header>");
                 ism.Write(header, 0, header.Length);
                 ism.Write(bmp, 0, bmp.Length);
                 for (int layer = 0; layer < 2; layer++)
@@ -334,11 +334,17 @@ namespace VeltaDex.Tests
                 Browse(Write("plain.velvovo", Image("t660", false)));
                 Assert.Null(Ui("preview_PictureBox", c => ((PictureBox)c).Image));
 
-                string ism = WriteIsm("layers.ism");
+                string ism = WriteIsm("layers.ism", "", "");
                 Browse(ism);
                 Assert.True(ism == gui.Text("imagePath_TextBox"), gui.Log);
                 Assert.NotNull(Ui("preview_PictureBox", c => ((PictureBox)c).Image));
                 Assert.EndsWith("Type:  Color / Color", gui.Text("imageInfo_TextBox"));
+
+                // The same layers after an XML declaration, with a name that is not ASCII.
+                ism = WriteIsm("declared.ism", "<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n", "<imagename>Caf\u00e9</imagename>");
+                Browse(ism);
+                Assert.True(ism == gui.Text("imagePath_TextBox"), gui.Log);
+                Assert.NotNull(Ui("preview_PictureBox", c => ((PictureBox)c).Image));
             }
 
             public void RefuseImages()

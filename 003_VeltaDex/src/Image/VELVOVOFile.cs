@@ -262,7 +262,8 @@ namespace VeltaDex.Image
 		/// <summary>
 		/// Before the header is written, the inch sizes are recomputed from the current dot counts,
 		/// so any inch values read from the file are replaced. Fields that were never read are
-		/// written out as they are.
+		/// written out as they are. A low-resolution file keeps its stored dot counts and DPI, so
+		/// the next read scales it up again.
 		/// </summary>
 		public virtual bool WriteHeaderToFile()
 		{
@@ -283,13 +284,13 @@ namespace VeltaDex.Image
 			toWrite = toWrite + "PANEL=" + this.panelControl + "\r\n";
 			toWrite = toWrite + "HINCHES=" + this.hInches + "\r\n";
 			toWrite = toWrite + "VINCHES=" + this.vInches + "\r\n";
-			toWrite = toWrite + "HDOTS=" + this.hDots + "\r\n";
-			toWrite = toWrite + "VDOTS=" + this.vDots + "\r\n";
+			toWrite = toWrite + "HDOTS=" + this.hDots / this.xScaleFactor + "\r\n";
+			toWrite = toWrite + "VDOTS=" + this.vDots / this.yScaleFactor + "\r\n";
 			toWrite = toWrite + "FILETYPE=" + this.fileType + "\r\n";
 			toWrite = toWrite + "SPEED=" + this.speed + "\r\n";
 			toWrite = toWrite + "PASSES=" + this.numPasses + "\r\n";
 			toWrite = toWrite + "BIDIR=" + this.biDir + "\r\n";
-			toWrite = toWrite + "DPI=" + this.DPI + "\r\n";
+			toWrite = toWrite + "DPI=" + (this.lowResFlag ? this.origDPI : this.DPI) + "\r\n";
 			toWrite = toWrite + "JUSTIFY=" + this.justification + "\r\n";
 			toWrite = toWrite + "CORRECTION=" + this.mediaFeedCorrection + "\r\n";
 			toWrite = toWrite + "ACCURACY=" + this.mediaAccuracy + "\r\n";

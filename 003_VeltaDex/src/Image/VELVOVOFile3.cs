@@ -337,6 +337,8 @@ namespace VeltaDex.Image
 
             headerWriter.WriteElementString("bitsperpixel", bpp.ToString());
             headerWriter.WriteElementString("testprint", XmlConvert.ToString(testPrint));
+            // A header without it reads back with the default 512 KB preview.
+            headerWriter.WriteElementString("previewsize", previewBlockSize.ToString());
             headerWriter.WriteStartElement("colormap");
             foreach (string color in colorMap.Colors)
             {

@@ -169,11 +169,16 @@ namespace VeltaDex.Image {
                     // read the global header
                     XmlReader headerReader = r.ReadSubtree();
                     headerReader.MoveToContent(); // skip the Whitespace
-                    // The header's outer XML is taken as text, so its length in bytes can locate
-                    // where the preview starts.
                     string header = headerReader.ReadOuterXml();
+                    // The preview starts right after the header's end tag as it stands on disk,
+                    // whatever comes before the header and however its text is written.
+                    byte[] endTag = Encoding.UTF8.GetBytes(header.Substring(header.LastIndexOf("</")));
+                    int matched = 0, next;
+                    velvovoStream.Seek(0, SeekOrigin.Begin);
+                    while (matched < endTag.Length && (next = velvovoStream.ReadByte()) != -1)
+                        matched = (next == endTag[matched]) ? matched + 1 : ((next == endTag[0]) ? 1 : 0);
                     // store the number of image bytes read
-                    imageBytes = Encoding.ASCII.GetByteCount(header);
+                    imageBytes = velvovoStream.Position;
                     // parse the result and set the properties
                     ParseGlobalHeaderString(header);
                     // Layout on disk: header, then a preview of globalPreviewSize bytes, then the
