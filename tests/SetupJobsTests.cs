@@ -73,9 +73,7 @@ namespace VeltaDex.Tests
                         // Copy Alignments before a resolution is chosen does nothing.
                         try { ((Button)IrisProgram.Field(form, "copyAlignments_Button")).PerformClick(); }
                         catch (Exception e) { seen["copyFailed"] = e.ToString(); }
-                        ComboBox resolution = (ComboBox)IrisProgram.Field(form, "resolutionSelect_ComboBox");
-                        foreach (object item in resolution.Items)
-                            if (item.ToString() == "302.381 x 601.183") resolution.SelectedItem = item;
+                        ChooseResolution(form, "302.381 x 601.183");
                         // Half head forward of the first colour: 1.5 dots, as typed into the grid.
                         DataGridView grid = (DataGridView)IrisProgram.Field(form, "colorAlignment_DataGridView");
                         grid.CurrentCell = grid.Rows[0].Cells[1];
@@ -97,9 +95,7 @@ namespace VeltaDex.Tests
                         // A left/right offset typed and then cancelled.
                         IrisHeadAlignmentForm form = Open<IrisHeadAlignmentForm>();
                         if (form == null) return stage;
-                        ComboBox resolution = (ComboBox)IrisProgram.Field(form, "resolutionSelect_ComboBox");
-                        foreach (object item in resolution.Items)
-                            if (item.ToString() == "302.381 x 601.183") resolution.SelectedItem = item;
+                        ChooseResolution(form, "302.381 x 601.183");
                         ((VeltaDex.GUIControls.NumericTextBox)IrisProgram.Field(form, "leftRightAdjustment_NumericTextBox")).Value = 9;
                         ((Button)IrisProgram.Field(form, "cancel_Button")).PerformClick();
                         return 23;
@@ -220,6 +216,13 @@ namespace VeltaDex.Tests
                     }
                 }
                 return stage;
+            }
+
+            static void ChooseResolution(IrisHeadAlignmentForm form, string resolution)
+            {
+                ComboBox box = (ComboBox)IrisProgram.Field(form, "resolutionSelect_ComboBox");
+                foreach (object item in box.Items)
+                    if (item.ToString() == resolution) box.SelectedItem = item;
             }
 
             static List<string> Names(ComboBox box)
